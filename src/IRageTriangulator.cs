@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IRageTriangulator
+{
+    int[] Triangulate(Vector2[] verts);
+}

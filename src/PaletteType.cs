@@ -1,0 +1,9 @@
+/// <summary>
+/// Story is 0, so an unassigned field reads as Story.
+/// </summary>
+public enum PaletteType
+{
+    Story,
+    Classic,
+    Special
+}

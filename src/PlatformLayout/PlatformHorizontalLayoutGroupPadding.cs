@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.UI;
+namespace PlatformLayout
+{
+	public class PlatformHorizontalLayoutGroupPadding : MonoBehaviour
+	{
+		[SerializeField]
+		private Platform _platform;
+		[SerializeField]
+		private int _top;
+		[SerializeField]
+		private int _bottom;
+		[SerializeField]
+		private int _left;
+		[SerializeField]
+		private int _right;
+		private void Awake()
+		{
+			// Applies only on notched devices; other platform values leave the inspector padding
+			// in place.
+			if (this._platform == Platform.iPhoneX && LayoutHelper.IsIphoneX())
+			{
+				HorizontalLayoutGroup component = base.GetComponent<HorizontalLayoutGroup>();
+				// All four sides are overwritten together, so unset fields become zero padding.
+				if (component != null)
+				{
+					component.padding.top = this._top;
+					component.padding.bottom = this._bottom;
+					component.padding.left = this._left;
+					component.padding.right = this._right;
+				}
+			}
+		}
+	}
+}

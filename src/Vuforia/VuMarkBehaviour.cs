@@ -1,0 +1,12 @@
+// ReSharper disable once CheckNamespace
+
+namespace Vuforia
+{
+    /// <summary>
+    /// This is a concrete type that Unity can attach as a component. All behaviour comes unchanged
+    /// from VuMarkAbstractBehaviour.
+    /// </summary>
+    public class VuMarkBehaviour : VuMarkAbstractBehaviour
+    {
+    }
+}
