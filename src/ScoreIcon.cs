@@ -1,14 +1,6 @@
 using UnityEngine;
 using GameData;
 
-public enum ScoreIconStyle
-{
-    None = 0,
-    Classic,
-    Perfect,
-    Hidden,
-}
-
 /// <summary>
 /// Score badge built from a hexagon paper mesh and a gold sticker quad on the LevelSelectUI layer.
 /// Its materials take their fade from the nearest enclosing CanvasGroups every frame.

@@ -8,5 +8,6 @@ public enum ScoreIconStyle
     Perfect,
     Okay,
     Fail,
-    Hidden
+    Hidden,
+    Unknown
 }

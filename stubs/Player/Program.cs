@@ -1,0 +1,66 @@
+// The start: a console program doing the engine's part. It loads the first scene, runs frames,
+// prints the Debug.Log output, and reads on standard input what the host delivers, one a line:
+//   wait SECONDS | tap NAME | touch X Y | key NAME | type TEXT | tree | quit
+using System;
+using System.Globalization;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        Console.WriteLine("Data folder: " + Application.persistentDataPath);
+        FirstScene.Load();
+        Host.Run(1f);
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+            string[] words = line.Split(new[] { ' ' }, 2);
+            string rest = words.Length > 1 ? words[1] : "";
+            try
+            {
+                switch (words[0])
+                {
+                    case "wait":
+                        Host.Run(float.Parse(rest, CultureInfo.InvariantCulture));
+                        continue;
+                    case "tap":
+                        Host.Tap(rest);
+                        break;
+                    case "touch":
+                        string[] xy = rest.Split(' ');
+                        Host.TouchAt(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "key":
+                        Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                        break;
+                    case "type":
+                        Host.Type(rest);
+                        break;
+                    case "tree":
+                        Console.Write(Host.Tree());
+                        continue;
+                    case "quit":
+                        Host.Quit();
+                        return 0;
+                    default:
+                        Console.WriteLine("Unknown command: " + words[0]);
+                        continue;
+                }
+                Host.Frames(2);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error: " + e.Message);
+            }
+        }
+        Host.Quit();
+        return 0;
+    }
+}

@@ -1,0 +1,368 @@
+// Stand-in for TextMesh Pro's text components: text and settings, with textInfo from a fixed-width layout.
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Asset : ScriptableObject
+    {
+    }
+
+    public class TMP_FontAsset : TMP_Asset
+    {
+    }
+
+    public struct TMP_CharacterInfo
+    {
+        public char character;
+        public int index;
+        public int lineNumber;
+        public bool isVisible;
+        public float pointSize;
+        public Vector3 bottomLeft;
+        public Vector3 topLeft;
+        public Vector3 topRight;
+        public Vector3 bottomRight;
+        public float origin;
+        public float xAdvance;
+        public float ascender;
+        public float baseLine;
+        public float descender;
+    }
+
+    public struct TMP_LineInfo
+    {
+        public int characterCount;
+        public int visibleCharacterCount;
+        public int spaceCount;
+        public int firstCharacterIndex;
+        public int firstVisibleCharacterIndex;
+        public int lastCharacterIndex;
+        public int lastVisibleCharacterIndex;
+        public float length;
+        public float lineHeight;
+        public float ascender;
+        public float baseline;
+        public float descender;
+        public float width;
+        public float marginLeft;
+        public float marginRight;
+    }
+
+    public class TMP_TextInfo
+    {
+        public TMP_Text textComponent;
+        public int characterCount;
+        public int spaceCount;
+        public int wordCount;
+        public int lineCount;
+        public int pageCount;
+        public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
+        public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
+
+        public TMP_TextInfo()
+        {
+        }
+
+        public TMP_TextInfo(TMP_Text textComponent)
+        {
+            this.textComponent = textComponent;
+        }
+    }
+
+    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
+    {
+        string m_text = "";
+        TMP_FontAsset m_fontAsset;
+        readonly TMP_TextInfo m_textInfo;
+
+        public float fontSize = 36f;
+        public float fontSizeMin = 18f;
+        public float fontSizeMax = 72f;
+        public bool enableAutoSizing;
+        public float characterSpacing;
+        public float lineSpacing;
+        public bool richText = true;
+        public bool parseCtrlCharacters = true;
+        public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
+        public Vector4 margin;
+
+        protected TMP_Text()
+        {
+            m_textInfo = new TMP_TextInfo(this);
+        }
+
+        public virtual string text
+        {
+            get { return m_text; }
+            set { m_text = value ?? ""; }
+        }
+
+        public TMP_FontAsset font
+        {
+            get { return m_fontAsset; }
+            set { m_fontAsset = value; }
+        }
+
+        public float alpha
+        {
+            get { return color.a; }
+            set { Color c = color; c.a = value; color = c; }
+        }
+
+        public TMP_TextInfo textInfo
+        {
+            get
+            {
+                Layout(m_text, m_textInfo);
+                return m_textInfo;
+            }
+        }
+
+        public float preferredWidth { get { return GetPreferredValues(m_text).x; } }
+
+        public float preferredHeight { get { return GetPreferredValues(m_text).y; } }
+
+        public float minWidth { get { return 0f; } }
+
+        public float minHeight { get { return 0f; } }
+
+        public float flexibleWidth { get { return -1f; } }
+
+        public float flexibleHeight { get { return -1f; } }
+
+        public int layoutPriority { get { return 0; } }
+
+        public void CalculateLayoutInputHorizontal()
+        {
+        }
+
+        public void CalculateLayoutInputVertical()
+        {
+        }
+
+        public void SetText(string sourceText)
+        {
+            text = sourceText;
+        }
+
+        public void SetText(string sourceText, bool syncTextInputBox)
+        {
+            text = sourceText;
+        }
+
+        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
+        {
+            Layout(m_text, m_textInfo);
+        }
+
+        public TMP_TextInfo GetTextInfo(string text)
+        {
+            TMP_TextInfo info = new TMP_TextInfo(this);
+            Layout(text, info);
+            return info;
+        }
+
+        public Vector2 GetPreferredValues()
+        {
+            return GetPreferredValues(m_text);
+        }
+
+        public Vector2 GetPreferredValues(float width, float height)
+        {
+            return GetPreferredValues(m_text);
+        }
+
+        public Vector2 GetPreferredValues(string text, float width, float height)
+        {
+            return GetPreferredValues(text);
+        }
+
+        public Vector2 GetPreferredValues(string text)
+        {
+            TMP_TextInfo info = new TMP_TextInfo(this);
+            Layout(text, info);
+            float width = 0f;
+            for (int i = 0; i < info.lineCount; i++)
+            {
+                width = Mathf.Max(width, info.lineInfo[i].length);
+            }
+            float height = info.lineCount * LineHeight();
+            return info.lineCount == 0
+                ? Vector2.zero
+                : new Vector2(width + margin.x + margin.z, height + margin.y + margin.w);
+        }
+
+        float Advance()
+        {
+            return fontSize * 0.5f + characterSpacing * fontSize * 0.01f;
+        }
+
+        float LineHeight()
+        {
+            return fontSize + lineSpacing * fontSize * 0.01f;
+        }
+
+        // The characters that are laid out: rich-text tags dropped, escaped "\n" turned into line feeds.
+        string Parse(string source, out int[] sourceIndex)
+        {
+            StringBuilder sb = new StringBuilder();
+            System.Collections.Generic.List<int> indices = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < source.Length; i++)
+            {
+                char c = source[i];
+                if (c == '\r')
+                {
+                    continue;
+                }
+                if (parseCtrlCharacters && c == '\\' && i + 1 < source.Length && source[i + 1] == 'n')
+                {
+                    sb.Append('\n');
+                    indices.Add(i);
+                    i++;
+                    continue;
+                }
+                if (richText && c == '<')
+                {
+                    int close = source.IndexOf('>', i + 1);
+                    int nextOpen = source.IndexOf('<', i + 1);
+                    if (close > i + 1 && (nextOpen < 0 || nextOpen > close)
+                        && (char.IsLetter(source[i + 1]) || source[i + 1] == '/' || source[i + 1] == '#'))
+                    {
+                        i = close;
+                        continue;
+                    }
+                }
+                sb.Append(c);
+                indices.Add(i);
+            }
+            sourceIndex = indices.ToArray();
+            return sb.ToString();
+        }
+
+        // Lines split at '\n', each character fontSize * 0.5 wide, the block placed in the rect by the alignment.
+        void Layout(string source, TMP_TextInfo info)
+        {
+            int[] sourceIndex;
+            string chars = Parse(source ?? "", out sourceIndex);
+            string[] lines = chars.Split('\n');
+            int lineCount = chars.Length == 0 ? 0 : (chars.EndsWith("\n") ? lines.Length - 1 : lines.Length);
+
+            RectTransform rt = rectTransform;
+            Rect rect = rt != null ? rt.rect : new Rect(0f, 0f, 0f, 0f);
+            float left = rect.xMin + margin.x;
+            float right = rect.xMax - margin.z;
+            float top = rect.yMax - margin.y;
+            float bottom = rect.yMin + margin.w;
+            float advance = Advance();
+            float lineHeight = LineHeight();
+            float glyphWidth = fontSize * 0.5f;
+            int horizontal = (int)alignment & 0xFF;
+            int vertical = (int)alignment & 0xFF00;
+            float blockHeight = lineCount * lineHeight;
+            float firstTop = vertical == (int)VerticalAlignmentOptions.Top ? top
+                : vertical == (int)VerticalAlignmentOptions.Bottom ? bottom + blockHeight
+                : (top + bottom) * 0.5f + blockHeight * 0.5f;
+
+            info.characterCount = chars.Length;
+            info.lineCount = lineCount;
+            info.pageCount = lineCount > 0 ? 1 : 0;
+            info.spaceCount = 0;
+            info.wordCount = 0;
+            if (info.characterInfo.Length < chars.Length)
+            {
+                info.characterInfo = new TMP_CharacterInfo[chars.Length];
+            }
+            if (info.lineInfo.Length < lineCount)
+            {
+                info.lineInfo = new TMP_LineInfo[lineCount];
+            }
+
+            int index = 0;
+            for (int line = 0; line < lineCount; line++)
+            {
+                string content = lines[line];
+                float length = content.Length * advance;
+                float startX = horizontal == (int)HorizontalAlignmentOptions.Right ? right - length
+                    : horizontal == (int)HorizontalAlignmentOptions.Center || horizontal == (int)HorizontalAlignmentOptions.Geometry
+                        ? (left + right) * 0.5f - length * 0.5f
+                        : left;
+                float ascender = firstTop - line * lineHeight;
+                float descender = ascender - fontSize;
+                float baseline = descender + fontSize * 0.2f;
+                bool hasFeed = line < lines.Length - 1;
+                int count = content.Length + (hasFeed ? 1 : 0);
+                TMP_LineInfo lineInfo = new TMP_LineInfo
+                {
+                    characterCount = count,
+                    firstCharacterIndex = index,
+                    lastCharacterIndex = index + count - 1,
+                    firstVisibleCharacterIndex = -1,
+                    lastVisibleCharacterIndex = -1,
+                    length = length,
+                    lineHeight = lineHeight,
+                    ascender = ascender,
+                    baseline = baseline,
+                    descender = descender,
+                    width = right - left,
+                    marginLeft = margin.x,
+                    marginRight = margin.z
+                };
+                bool inWord = false;
+                for (int c = 0; c < count; c++, index++)
+                {
+                    char ch = c < content.Length ? content[c] : '\n';
+                    bool visible = !char.IsWhiteSpace(ch);
+                    float x = startX + c * advance;
+                    float w = ch == '\n' ? 0f : glyphWidth;
+                    info.characterInfo[index] = new TMP_CharacterInfo
+                    {
+                        character = ch,
+                        index = sourceIndex[index],
+                        lineNumber = line,
+                        isVisible = visible,
+                        pointSize = fontSize,
+                        bottomLeft = new Vector3(x, descender, 0f),
+                        topLeft = new Vector3(x, ascender, 0f),
+                        topRight = new Vector3(x + w, ascender, 0f),
+                        bottomRight = new Vector3(x + w, descender, 0f),
+                        origin = x,
+                        xAdvance = x + (ch == '\n' ? 0f : advance),
+                        ascender = ascender,
+                        baseLine = baseline,
+                        descender = descender
+                    };
+                    if (ch == ' ')
+                    {
+                        lineInfo.spaceCount++;
+                        info.spaceCount++;
+                    }
+                    if (visible)
+                    {
+                        lineInfo.visibleCharacterCount++;
+                        if (lineInfo.firstVisibleCharacterIndex < 0)
+                        {
+                            lineInfo.firstVisibleCharacterIndex = index;
+                        }
+                        lineInfo.lastVisibleCharacterIndex = index;
+                        if (!inWord && char.IsLetterOrDigit(ch))
+                        {
+                            info.wordCount++;
+                        }
+                    }
+                    inWord = char.IsLetterOrDigit(ch);
+                }
+                info.lineInfo[line] = lineInfo;
+            }
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+
+    public class TextMeshPro : TMP_Text
+    {
+    }
+}

@@ -1,0 +1,362 @@
+// Stand-in for Unity's built-in components (renderers, colliders, canvas, animator, audio, light) and RenderSettings: holders of what the game sets and reads.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+
+    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
+
+    public sealed class MeshFilter : Component
+    {
+        private Mesh m_Mesh;
+        private bool m_Owned;
+
+        public Mesh sharedMesh
+        {
+            get { return m_Mesh; }
+            set { m_Mesh = value; m_Owned = false; }
+        }
+
+        // As in Unity, reading mesh gives this filter its own copy of a shared mesh.
+        public Mesh mesh
+        {
+            get
+            {
+                if (m_Mesh == null) m_Mesh = new Mesh();
+                else if (!m_Owned)
+                {
+                    string n = m_Mesh.name;
+                    m_Mesh = (Mesh)m_Mesh.CloneAsset();
+                    m_Mesh.name = n + " Instance";
+                }
+                m_Owned = true;
+                return m_Mesh;
+            }
+            set { m_Mesh = value; m_Owned = true; }
+        }
+    }
+
+    public class Renderer : Component
+    {
+        private Material[] m_Materials = new Material[0];
+        private bool m_Owned;
+
+        public bool enabled { get; set; } = true;
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+
+        public Material sharedMaterial
+        {
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+            set
+            {
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                m_Materials[0] = value;
+                m_Owned = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Owned = false; }
+        }
+
+        // As in Unity, reading material gives this renderer its own copies of the shared materials.
+        public Material material
+        {
+            get { return materials.Length > 0 ? m_Materials[0] : null; }
+            set { sharedMaterial = value; m_Owned = true; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                if (!m_Owned)
+                {
+                    for (int i = 0; i < m_Materials.Length; i++)
+                        if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
+                    m_Owned = true;
+                }
+                return (Material[])m_Materials.Clone();
+            }
+            set { sharedMaterials = value; m_Owned = true; }
+        }
+
+        public virtual Bounds bounds
+        {
+            get
+            {
+                MeshFilter f = GetComponent<MeshFilter>();
+                if (f == null || f.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds local = f.sharedMesh.bounds;
+                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                Vector3 e = local.extents;
+                for (int i = 0; i < 8; i++)
+                    world.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+                return world;
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public Vector2 size { get; set; } = Vector2.one;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                if (sprite == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds b = sprite.bounds;
+                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
+            }
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+
+        public virtual Bounds bounds
+        {
+            get { return new Bounds(transform.position, Vector3.zero); }
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+
+        public override Bounds bounds
+        {
+            get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public Vector2 offset { get; set; }
+        public bool isTrigger { get; set; }
+
+        public virtual Bounds bounds
+        {
+            get { return new Bounds(transform.TransformPoint(offset), Vector3.zero); }
+        }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+
+        public override Bounds bounds
+        {
+            get { return new Bounds(transform.TransformPoint(offset), Vector3.Scale(size, transform.lossyScale)); }
+        }
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
+                return new Bounds(transform.TransformPoint(offset), new Vector3(r * 2f, r * 2f, 0f));
+            }
+        }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public bool overrideSorting { get; set; }
+        public bool pixelPerfect { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+
+        public bool isRootCanvas
+        {
+            get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
+        }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                    if (t.GetComponent<Canvas>() != null) root = t.GetComponent<Canvas>();
+                return root;
+            }
+        }
+
+        // There is no layout pass to force.
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
+        private readonly Dictionary<int, string> m_Names = new Dictionary<int, string>();
+
+        public float speed { get; set; } = 1f;
+        // The state last asked for through Play or CrossFade.
+        public string playedState { get; private set; }
+
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                int h = 17;
+                foreach (char c in name) h = h * 31 + c;
+                return h;
+            }
+        }
+
+        private int Id(string name)
+        {
+            int id = StringToHash(name);
+            m_Names[id] = name;
+            return id;
+        }
+
+        private T Get<T>(int id, T fallback)
+        {
+            return m_Params.TryGetValue(id, out object v) && v is T t ? t : fallback;
+        }
+
+        public void SetTrigger(string name) { m_Params[Id(name)] = true; }
+        public void SetTrigger(int id) { m_Params[id] = true; }
+        public void ResetTrigger(string name) { m_Params[Id(name)] = false; }
+        public void ResetTrigger(int id) { m_Params[id] = false; }
+        public void SetBool(string name, bool value) { m_Params[Id(name)] = value; }
+        public void SetBool(int id, bool value) { m_Params[id] = value; }
+        public bool GetBool(string name) { return Get(Id(name), false); }
+        public bool GetBool(int id) { return Get(id, false); }
+        public void SetInteger(string name, int value) { m_Params[Id(name)] = value; }
+        public void SetInteger(int id, int value) { m_Params[id] = value; }
+        public int GetInteger(string name) { return Get(Id(name), 0); }
+        public int GetInteger(int id) { return Get(id, 0); }
+        public void SetFloat(string name, float value) { m_Params[Id(name)] = value; }
+        public void SetFloat(int id, float value) { m_Params[id] = value; }
+        public float GetFloat(string name) { return Get(Id(name), 0f); }
+        public float GetFloat(int id) { return Get(id, 0f); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { playedState = stateName; }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { playedState = m_Names.TryGetValue(stateNameHash, out string n) ? n : stateNameHash.ToString(); }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        private double m_PlayingUntil = -1;
+        private bool m_Paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public float time { get; set; }
+
+        public bool isPlaying
+        {
+            get { return !m_Paused && m_PlayingUntil >= 0 && (double.IsPositiveInfinity(m_PlayingUntil) || Time.s_Unscaled < m_PlayingUntil); }
+        }
+
+        private void OnEnable() { if (playOnAwake && clip != null) Play(); }
+        private void OnDisable() { Stop(); }
+        public void Play(ulong delay) { Play(); }
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+        public void Pause() { m_Paused = true; }
+        public void UnPause() { m_Paused = false; }
+
+        private static double Length(AudioClip c, float pitch)
+        {
+            return c == null ? 0 : c.length / Math.Max(0.01f, Math.Abs(pitch));
+        }
+
+        public void Play()
+        {
+            m_Paused = false;
+            m_PlayingUntil = loop && clip != null ? double.PositiveInfinity : Time.s_Unscaled + Length(clip, pitch);
+        }
+
+        public void PlayDelayed(float delay)
+        {
+            Play();
+            if (!double.IsPositiveInfinity(m_PlayingUntil)) m_PlayingUntil += delay;
+        }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            m_Paused = false;
+            m_PlayingUntil = Math.Max(m_PlayingUntil, Time.s_Unscaled + Length(clip, pitch));
+        }
+
+        public void Stop()
+        {
+            m_PlayingUntil = -1;
+            m_Paused = false;
+        }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+
+    public static class RenderSettings
+    {
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+        public static float ambientIntensity { get; set; } = 1f;
+    }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Directional;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public float spotAngle { get; set; } = 30f;
+    }
+}

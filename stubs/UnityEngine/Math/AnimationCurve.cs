@@ -1,0 +1,198 @@
+// Stand-in for UnityEngine.AnimationCurve, Keyframe and WrapMode: keyed curves with cubic Hermite evaluation.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        Default = 0,
+        ClampForever = 8,
+        Clamp = 1,
+    }
+
+    public enum WeightedMode
+    {
+        None = 0,
+        In = 1,
+        Out = 2,
+        Both = 3,
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+        public float inWeight { get; set; }
+        public float outWeight { get; set; }
+        public WeightedMode weightedMode { get; set; }
+
+        public Keyframe(float time, float value)
+            : this(time, value, 0f, 0f)
+        {
+        }
+
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+            : this(time, value, inTangent, outTangent, 1f / 3f, 1f / 3f)
+        {
+        }
+
+        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
+        {
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+            this.inWeight = inWeight;
+            this.outWeight = outWeight;
+            weightedMode = WeightedMode.None;
+        }
+    }
+
+    [Serializable]
+    public class AnimationCurve : IEquatable<AnimationCurve>
+    {
+        private readonly List<Keyframe> m_Keys = new List<Keyframe>();
+
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            this.keys = keys;
+        }
+
+        public AnimationCurve()
+        {
+        }
+
+        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
+        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
+
+        public Keyframe[] keys
+        {
+            get { return m_Keys.ToArray(); }
+            set
+            {
+                m_Keys.Clear();
+                if (value != null) m_Keys.AddRange(value);
+                m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
+            }
+        }
+
+        public int length { get { return m_Keys.Count; } }
+        public Keyframe this[int index] { get { return m_Keys[index]; } }
+
+        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
+
+        public int AddKey(Keyframe key)
+        {
+            int i = 0;
+            while (i < m_Keys.Count && m_Keys[i].time < key.time) i++;
+            if (i < m_Keys.Count && m_Keys[i].time == key.time) return -1;
+            m_Keys.Insert(i, key);
+            return i;
+        }
+
+        public int MoveKey(int index, Keyframe key)
+        {
+            Keyframe old = m_Keys[index];
+            m_Keys.RemoveAt(index);
+            if (m_Keys.Exists(k => k.time == key.time)) key.time = old.time;
+            return AddKey(key);
+        }
+
+        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
+
+        public void ClearKeys() { m_Keys.Clear(); }
+
+        public void CopyFrom(AnimationCurve other)
+        {
+            keys = other.keys;
+            preWrapMode = other.preWrapMode;
+            postWrapMode = other.postWrapMode;
+        }
+
+        // Sets both tangents to the slope through the neighbours (Catmull-Rom); the weight is not used.
+        public void SmoothTangents(int index, float weight)
+        {
+            if (index < 0 || index >= m_Keys.Count) return;
+            Keyframe k = m_Keys[index];
+            Keyframe prev = index > 0 ? m_Keys[index - 1] : k;
+            Keyframe next = index < m_Keys.Count - 1 ? m_Keys[index + 1] : k;
+            float dt = next.time - prev.time;
+            float slope = dt > 0f ? (next.value - prev.value) / dt : 0f;
+            k.inTangent = slope;
+            k.outTangent = k.inTangent;
+            m_Keys[index] = k;
+        }
+
+        public float Evaluate(float time)
+        {
+            int n = m_Keys.Count;
+            if (n == 0) return 0f;
+            if (n == 1) return m_Keys[0].value;
+            float start = m_Keys[0].time, end = m_Keys[n - 1].time, span = end - start;
+            if (time < start) time = Wrap(preWrapMode, time, start, span);
+            else if (time > end) time = Wrap(postWrapMode, time, start, span);
+            if (time <= start) return m_Keys[0].value;
+            if (time >= end) return m_Keys[n - 1].value;
+            int i = 0;
+            while (m_Keys[i + 1].time < time) i++;
+            return Hermite(m_Keys[i], m_Keys[i + 1], time);
+        }
+
+        private static float Wrap(WrapMode mode, float time, float start, float span)
+        {
+            if (span <= 0f) return start;
+            if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
+            if (mode == WrapMode.PingPong) return start + Mathf.PingPong(time - start, span);
+            return time;
+        }
+
+        private static float Hermite(Keyframe k0, Keyframe k1, float time)
+        {
+            float dt = k1.time - k0.time;
+            if (dt <= 0f) return k1.value;
+            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+            float t = (time - k0.time) / dt;
+            float m0 = k0.outTangent * dt, m1 = k1.inTangent * dt;
+            float t2 = t * t, t3 = t2 * t;
+            return (2f * t3 - 3f * t2 + 1f) * k0.value + (t3 - 2f * t2 + t) * m0 + (-2f * t3 + 3f * t2) * k1.value + (t3 - t2) * m1;
+        }
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
+        {
+            return Linear(timeStart, value, timeEnd, value);
+        }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
+        }
+
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+        }
+
+        public override bool Equals(object o) { return Equals(o as AnimationCurve); }
+
+        public bool Equals(AnimationCurve other)
+        {
+            if (other is null) return false;
+            if (ReferenceEquals(this, other)) return true;
+            if (other.length != length || other.preWrapMode != preWrapMode || other.postWrapMode != postWrapMode) return false;
+            for (int i = 0; i < length; i++) if (!m_Keys[i].Equals(other.m_Keys[i])) return false;
+            return true;
+        }
+
+        public override int GetHashCode() { return length; }
+    }
+}

@@ -1,0 +1,200 @@
+// Stand-in for UnityEngine.SceneManagement: scenes by name; a scene named after a component type holds one root object carrying it.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    internal sealed class SceneData
+    {
+        private static int s_NextHandle;
+        internal readonly int handle = ++s_NextHandle;
+        internal string name;
+        internal int buildIndex;
+        internal bool isLoaded;
+    }
+
+    public struct Scene
+    {
+        private readonly SceneData m_Data;
+
+        internal Scene(SceneData data) { m_Data = data; }
+
+        public int handle { get { return m_Data?.handle ?? 0; } }
+        public string name { get { return m_Data?.name; } }
+        public string path { get { return m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity"; } }
+        public int buildIndex { get { return m_Data?.buildIndex ?? -1; } }
+        public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
+        public bool isDirty { get { return false; } }
+        public int rootCount { get { return GetRootGameObjects().Length; } }
+        internal SceneData Data { get { return m_Data; } }
+
+        public bool IsValid() { return m_Data != null; }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            return m_Data == null ? new GameObject[0] : new List<GameObject>(Engine.Roots(m_Data)).ToArray();
+        }
+
+        public void GetRootGameObjects(List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            rootGameObjects.AddRange(GetRootGameObjects());
+        }
+
+        public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Data == rhs.m_Data; }
+        public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Data != rhs.m_Data; }
+        public override bool Equals(object other) { return other is Scene s && s == this; }
+        public override int GetHashCode() { return handle; }
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
+        internal static SceneData s_DontDestroy;
+        private static SceneData s_Active;
+        private static readonly Dictionary<string, int> s_BuildIndex = new Dictionary<string, int>();
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        internal static SceneData ActiveSceneData
+        {
+            get
+            {
+                Ensure();
+                return s_Active;
+            }
+        }
+
+        private static void Ensure()
+        {
+            if (s_Active == null) s_Active = NewScene("Main");
+        }
+
+        internal static SceneData DontDestroyScene
+        {
+            get { return s_DontDestroy ?? (s_DontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true }); }
+        }
+
+        private static SceneData NewScene(string name)
+        {
+            if (!s_BuildIndex.TryGetValue(name, out int index)) s_BuildIndex[name] = index = s_BuildIndex.Count;
+            SceneData s = new SceneData { name = name, buildIndex = index, isLoaded = true };
+            s_Scenes.Add(s);
+            return s;
+        }
+
+        public static int sceneCount { get { Ensure(); return s_Scenes.Count; } }
+        public static int sceneCountInBuildSettings { get { return s_BuildIndex.Count; } }
+
+        public static Scene GetActiveScene() { return new Scene(ActiveSceneData); }
+        public static Scene GetSceneAt(int index) { Ensure(); return new Scene(s_Scenes[index]); }
+        public static Scene GetSceneByName(string name) { return new Scene(s_Scenes.Find(s => s.name == name)); }
+        public static Scene GetSceneByBuildIndex(int index) { return new Scene(s_Scenes.Find(s => s.buildIndex == index)); }
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (scene.Data == null || !s_Scenes.Contains(scene.Data)) return false;
+            Scene old = GetActiveScene();
+            s_Active = scene.Data;
+            if (old != scene) Engine.Guard(() => activeSceneChanged?.Invoke(old, scene));
+            return true;
+        }
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go != null && (object)go.transform.parent == null && scene.Data != null) go.m_Scene = scene.Data;
+        }
+
+        // Loading completes at the start of the next frame, as in Unity.
+        public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
+        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex)); }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            AsyncOperation op = new AsyncOperation();
+            op.m_Run = () => Load(sceneName, mode);
+            Host.s_Pending.Add(op);
+            return op;
+        }
+
+        private static string NameOf(int buildIndex)
+        {
+            foreach (KeyValuePair<string, int> p in s_BuildIndex)
+                if (p.Value == buildIndex) return p.Key;
+            return "Scene" + buildIndex;
+        }
+
+        private static void Load(string sceneName, LoadSceneMode mode)
+        {
+            Scene old = GetActiveScene();
+            if (mode == LoadSceneMode.Single)
+                foreach (SceneData s in s_Scenes.ToArray()) Unload(s);
+            SceneData scene = NewScene(sceneName);
+            if (mode == LoadSceneMode.Single)
+            {
+                s_Active = scene;
+                Time.s_LevelLoad = Time.s_Time;
+            }
+            Type type = TypeFinder.Find(sceneName, typeof(Component));
+            if (type != null)
+            {
+                SceneData previous = Engine.sceneOverride;
+                Engine.sceneOverride = scene;
+                try
+                {
+                    new GameObject(sceneName).AddComponent(type);
+                }
+                finally
+                {
+                    Engine.sceneOverride = previous;
+                }
+            }
+            Engine.Guard(() => sceneLoaded?.Invoke(new Scene(scene), mode));
+            if (mode == LoadSceneMode.Single && old.Data != scene) Engine.Guard(() => activeSceneChanged?.Invoke(old, new Scene(scene)));
+        }
+
+        private static void Unload(SceneData s)
+        {
+            foreach (GameObject root in Engine.Roots(s)) Engine.DestroyNow(root);
+            s.isLoaded = false;
+            s_Scenes.Remove(s);
+            if (s_Active == s) s_Active = s_Scenes.Count > 0 ? s_Scenes[0] : null;
+            Engine.Guard(() => sceneUnloaded?.Invoke(new Scene(s)));
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            SceneData s = scene.Data;
+            if (s == null || !s.isLoaded) return null;
+            AsyncOperation op = new AsyncOperation();
+            op.m_Run = () =>
+            {
+                if (s.isLoaded) Unload(s);
+                Ensure();
+            };
+            Host.s_Pending.Add(op);
+            return op;
+        }
+
+        internal static void Reset()
+        {
+            s_Scenes.Clear();
+            s_DontDestroy = null;
+            s_Active = null;
+            s_BuildIndex.Clear();
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
+        }
+    }
+}

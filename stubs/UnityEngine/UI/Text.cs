@@ -1,0 +1,91 @@
+// Stand-in for UnityEngine.UI.Text: a holder of the string and font settings, sized by a fixed-width layout.
+namespace UnityEngine.UI
+{
+    public class Text : MaskableGraphic, ILayoutElement
+    {
+        string m_Text = "";
+        Font m_Font;
+        int m_FontSize = 14;
+
+        public virtual string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? ""; }
+        }
+
+        public Font font
+        {
+            get { return m_Font; }
+            set { m_Font = value; }
+        }
+
+        public int fontSize
+        {
+            get { return m_FontSize; }
+            set { m_FontSize = value; }
+        }
+
+        public TextAnchor alignment { get; set; }
+
+        public float lineSpacing { get; set; } = 1f;
+
+        public bool supportRichText { get; set; } = true;
+
+        public bool resizeTextForBestFit { get; set; }
+
+        public int resizeTextMinSize { get; set; } = 10;
+
+        public int resizeTextMaxSize { get; set; } = 40;
+
+        public virtual float preferredWidth
+        {
+            get
+            {
+                int longest = 0;
+                foreach (string line in VisibleText().Split('\n'))
+                {
+                    longest = Mathf.Max(longest, line.Length);
+                }
+                return longest * m_FontSize * 0.5f;
+            }
+        }
+
+        public virtual float preferredHeight
+        {
+            get
+            {
+                string visible = VisibleText();
+                return visible.Length == 0 ? 0f : visible.Split('\n').Length * m_FontSize * lineSpacing;
+            }
+        }
+
+        public virtual float minWidth { get { return 0f; } }
+
+        public virtual float minHeight { get { return 0f; } }
+
+        public virtual float flexibleWidth { get { return -1f; } }
+
+        public virtual float flexibleHeight { get { return -1f; } }
+
+        public virtual int layoutPriority { get { return 0; } }
+
+        public virtual void CalculateLayoutInputHorizontal()
+        {
+        }
+
+        public virtual void CalculateLayoutInputVertical()
+        {
+        }
+
+        // The text without rich-text tags (b, i, size, color, material, quad) when rich text is on.
+        string VisibleText()
+        {
+            if (!supportRichText)
+            {
+                return m_Text;
+            }
+            return System.Text.RegularExpressions.Regex.Replace(m_Text,
+                "</?(b|i|size|color|material|quad)(=[^<>]*)?>", "");
+        }
+    }
+}
