@@ -98,7 +98,7 @@ public class AdvertManager : SingletonBehaviour<AdvertManager>
 	void SendPush(int id, string title, string body, float hours)
 	{
 		// Converts hours to milliseconds. For example, 47 hours becomes 169,200,000 ms.
-		LocalNotification.SendNotification(id, (long)Mathf.RoundToInt(hours*60.0f*60.0f*1000), title, body, new Color32(0xff, 0x44, 0x44, 255), false, false, false, "app_icon");
+		LocalNotification.SendNotification(id, (long)System.Math.Round(hours*60.0*60.0*1000), title, body, new Color32(0xff, 0x44, 0x44, 255), false, false, false, "app_icon");
 	}
 
 	public void OnNativeExceptionReceivedFromSDK(string message){

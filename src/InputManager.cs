@@ -24,7 +24,7 @@ public class InputManager : SingletonBehaviour<InputManager>
 	{
 		bool inputAllowed = true;
 
-		if (type == InputType.UserInterface || type == InputType.Game) {
+		if (type == InputType.UI || type == InputType.Game) {
 			// Null checks let input through when the overlay or tutorial singletons don't exist.
 			if (SingletonPrefab<OverlayManager>.Instance != null && 
 				SingletonPrefab<OverlayManager>.Instance.BlockedByOverlay()) {
@@ -35,7 +35,7 @@ public class InputManager : SingletonBehaviour<InputManager>
 			// are never blocked here.
 			if (SingletonPrefab<Tutorial>.Instance != null && 
 				SingletonPrefab<Tutorial>.Instance.ShowingStep) {
-				if (type == InputType.UserInterface && !SingletonPrefab<Tutorial>.Instance.UIInputAllowed) {
+				if (type == InputType.UI && !SingletonPrefab<Tutorial>.Instance.UIInputAllowed) {
 					inputAllowed = false;
 				}
 				if (type == InputType.Game && !SingletonPrefab<Tutorial>.Instance.GameInputAllowed) {

@@ -194,7 +194,7 @@ public class LevelDirector : MonoBehaviour
 
         string paletteName = levelInfo.Palette;
         // Check if we're a numbered level scheme
-        if (levelInfo.Type == LevelType.NumberedLevelScheme)
+        if (levelInfo.Type == LevelType.Story)
         {
             // For a numbered scheme the level GUID minus its last character names a shared
             // palette. A GUID "abc7" tries palette "abc" and keeps levelInfo.Palette if no such

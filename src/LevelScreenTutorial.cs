@@ -85,7 +85,7 @@ public class LevelScreenTutorial {
             SingletonPrefab<Tutorial>.Instance.ShowStep((TutorialStep)slotIndex, -SingletonPrefab<Tutorial>.Instance.PuzzleWorldToTutorialWorld(_director.GetTilesView().transform.position).x, null, new List<CanvasGroup>{ _playButtonsCanvas }, _colorSelection.SlotsMaterials);
         }
         else if(_playMode == LevelPlayMode.EditPainting) {
-            SingletonPrefab<Tutorial>.Instance.ShowStep(TutorialStep.WorkshopSelectTile, -SingletonPrefab<Tutorial>.Instance.PuzzleWorldToTutorialWorld(_director.GetTilesView().transform.position).x, null, new List<CanvasGroup>{ _editButtonsCanvas, _modeButtonCanvas}, _colorSelection.SlotsMaterials);
+            SingletonPrefab<Tutorial>.Instance.ShowStep(TutorialStep.WorkshopColourIn, -SingletonPrefab<Tutorial>.Instance.PuzzleWorldToTutorialWorld(_director.GetTilesView().transform.position).x, null, new List<CanvasGroup>{ _editButtonsCanvas, _modeButtonCanvas}, _colorSelection.SlotsMaterials);
         }
     }
 

@@ -47,5 +47,9 @@ public class Notifications
     
     static void SendPush(string title, string body, float hours)
     {
+        // Ids 1 to 3 follow the delays, as AdvertManager schedules them, so a reschedule replaces
+        // the same three reminders.
+        int id = hours < 48 ? 1 : (hours < 120 ? 2 : 3);
+        LocalNotification.SendNotification(id, (long)System.Math.Round(hours * 60.0 * 60.0 * 1000), title, body, new Color32(0xff, 0x44, 0x44, 255), false, false, false, "app_icon");
     }
 }

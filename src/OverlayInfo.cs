@@ -8,7 +8,7 @@ public class OverlayInfo
     public SObject Data { get; private set; }
     public string OverlayType { get; private set; }
     
-    public OverlayInfo(string overlayType, SObject _data)
+    public OverlayInfo(string overlayType, SObject _data = null)
     {
         OverlayType = overlayType;
         Data = _data;

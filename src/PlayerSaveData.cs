@@ -129,7 +129,7 @@ public class PlayerSaveData
 
     public bool IsFullGameUnlocked()
     {
-        return true;
+        return PlayerPrefs.HasKey(SaveKeys.UNLOCKED_KEY) && PlayerPrefsX.GetBool(SaveKeys.UNLOCKED_KEY);
     }
 
     public void SetTempPassword(string password)

@@ -7,5 +7,9 @@ public enum RankPage
     Endless,
     Daily,
     Explore,
-    Special
+    Special,
+    /// <summary>
+    /// A rank earned by finishing a story page, which is a Story rank: the same value as Story.
+    /// </summary>
+    StoryFinish = Story
 }

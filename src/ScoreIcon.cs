@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameData;
 
 /// <summary>
 /// Score badge built from a hexagon paper mesh and a gold sticker quad on the LevelSelectUI layer.

@@ -116,7 +116,7 @@ public class ScreenshotDirector : MonoBehaviour
 		}
 		this.Initialise();
 		string text = levelInfo.Palette;
-		if (levelInfo.Type == LevelType.STORY)
+		if (levelInfo.Type == LevelType.Story)
 		{
 			// For story levels, dropping the last GUID character gives a candidate palette name,
 			// which is used only if a palette with that name exists.

@@ -889,7 +889,7 @@ namespace KamiModel
 
 			// Requires _levelInfo to be set.
 			bool beatableLevel = _levelInfo.Type != LevelType.ARHuntA &&
-				_levelInfo.Type != LevelType.Standard &&
+				_levelInfo.Type != LevelType.Story &&
 				_levelInfo.Type != LevelType.LocalWorkshop &&
 				_levelInfo.Type != LevelType.AdminEdit;
 			

@@ -73,7 +73,7 @@ namespace LandeTor
 
         public LevelSelectButton ExtractLastLevel()
         {
-            return ExtractLevelAtIndex(LEVELS_PER_PAGE - 1, false);
+            return ExtractLevelAtIndex(STORY_PUZZLES_PER_PAGE - 1, false);
         }
 
         private LevelSelectButton ExtractLevelAtIndex(int index, bool reposition = true)
@@ -110,7 +110,7 @@ namespace LandeTor
             {                
                 // The replacement starts at the slot just past the page end and then two page
                 // widths further right, so it slides in from off screen.
-                Transform xform = SetLevelButtonPosition(replacement.transform, LEVELS_PER_PAGE);
+                Transform xform = SetLevelButtonPosition(replacement.transform, STORY_PUZZLES_PER_PAGE);
                 xform.localPosition +=  new Vector3(_width * 2, 0, 0);
                 
                 _levelButtons.Add(replacement);                
@@ -136,7 +136,7 @@ namespace LandeTor
             {                                               
                 // Reaching the last slot means that button would be pushed off the page, so it is
                 // destroyed instead and the loop stops.
-                if (i == LEVELS_PER_PAGE - 1)
+                if (i == STORY_PUZZLES_PER_PAGE - 1)
                 {
                     GameObject obj = _levelButtons[i].gameObject;
                     _levelButtons.Remove(obj.GetComponent<LevelSelectButton>());
@@ -188,13 +188,13 @@ namespace LandeTor
                                     
             // On a part-filled page the last real level has no neighbour to swap with on its
             // right.
-            if (_numLevels < LEVELS_PER_PAGE && pos == _numLevels-1)
+            if (_numLevels < STORY_PUZZLES_PER_PAGE && pos == _numLevels-1)
             {
                 return;
             }
 
             // The button in the final slot moves onto the next page.
-            if (pos == LEVELS_PER_PAGE - 1)
+            if (pos == STORY_PUZZLES_PER_PAGE - 1)
             {                
                 OnLevelMovedOffPageRight(button);
                 return;

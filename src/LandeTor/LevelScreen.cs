@@ -581,7 +581,7 @@ namespace LandeTor
 				//HACK: tutorial workaround for when user leaves to claim sticker, which shifts tutorial step without finishing switch colour
 				if (_levelInfo != null && 
 				    _playMode == LevelPlayMode.Play &&
-				    _levelInfo.Type == LevelType.StoryPack)
+				    _levelInfo.Type == LevelType.Story)
 				{
 					// This only applies to story levels 4 and 5 with one move showing.
 					if (_levelIndex == 4 || _levelIndex == 5)
@@ -1105,7 +1105,7 @@ namespace LandeTor
 			{
 				StartCoroutine(TweenMoveCountUp(int.Parse(_items._currentMoveCountText.text), _levelInfo.MoveCount));
 
-				if (_playMode == LevelPlayMode.Play && _levelInfo.Type == LevelType.StoryPack)
+				if (_playMode == LevelPlayMode.Play && _levelInfo.Type == LevelType.Story)
 				{
 					//Update tutorial so that it will work next time we reset
 					_tutorial.NotifyForSwitchColourTutorial(1, _levelIndex);
@@ -1736,7 +1736,7 @@ namespace LandeTor
 				bool inProgress = false;
 				// This is captured before any score is saved. A page only counts as newly complete
 				// when it was not complete before this solve.
-				if (_levelInfo.Type == LevelType.StoryPack)
+				if (_levelInfo.Type == LevelType.Story)
 				{
 					inProgress = SaveLoadManager.Instance.StoryPageCompleteFor(_levelInfo);
 				}
@@ -1776,7 +1776,7 @@ namespace LandeTor
 				}
 
 				bool newPageComplete = false;
-				if (!inProgress && _levelInfo.Type == LevelType.StoryPack)
+				if (!inProgress && _levelInfo.Type == LevelType.Story)
 				{
 					newPageComplete = SaveLoadManager.Instance.StoryPageCompleteFor(_levelInfo);
 				}
@@ -1875,7 +1875,7 @@ namespace LandeTor
 		private void HandlePuzzleLanded()
 		{
 			//Sticker claimed from pack, show new pack
-			if (_levelInfo.Type == LevelType.StoryPack && _storyPageNewlyComplete && EventNewPackCompleted != null)
+			if (_levelInfo.Type == LevelType.Story && _storyPageNewlyComplete && EventNewPackCompleted != null)
 			{
 				EventNewPackCompleted(_levelInfo.StoryPage);
 			}

@@ -472,7 +472,7 @@ namespace LandeTor {
 							}
 						}
 					}
-					if (LevelInfo.Type != LevelType.Daily) {
+					if (LevelInfo.Type != LevelType.DailyChallenge) {
 
 						// Resets per complete per move. Example: 30 resets, 10 completes and 6
 						// moves give 30 / 10 / 6 = 0.5. Zero completes or moves yield 0 instead of
@@ -522,7 +522,7 @@ namespace LandeTor {
 				}
 			}
 			
-			if (AdminSettings.IsAdmin && LevelInfo.Type != LevelType.Daily && LevelInfo.Type != LevelType.LocalWorkshop) {
+			if (AdminSettings.IsAdmin && LevelInfo.Type != LevelType.DailyChallenge && LevelInfo.Type != LevelType.LocalWorkshop) {
 				SetQuality(LevelInfo.Quality);
 			}
 		}

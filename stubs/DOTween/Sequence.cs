@@ -69,7 +69,7 @@ namespace DG.Tweening
             Insert(0f, t);
         }
 
-        internal void AppendInterval(float interval)
+        internal void AddInterval(float interval)
         {
             _lastTweenInsertTime = duration;
             duration += interval;

@@ -239,7 +239,7 @@ namespace DG.Tweening
 
         public static Sequence AppendInterval(this Sequence s, float interval)
         {
-            if (s != null && s.CanAdd(null)) s.AppendInterval(interval);
+            if (s != null && s.CanAdd(null)) s.AddInterval(interval);
             return s;
         }
 

@@ -1,0 +1,31 @@
+using System.Collections;
+
+namespace KamiYield
+{
+	/// <summary>
+	/// Yielded from a coroutine, waits the given number of frames before it goes on.
+	/// </summary>
+	public class WaitForFrames : IEnumerator
+	{
+		private int _framesLeft;
+
+		public WaitForFrames(int frames)
+		{
+			_framesLeft = frames;
+		}
+
+		public object Current
+		{
+			get { return null; }
+		}
+
+		public bool MoveNext()
+		{
+			return _framesLeft-- > 0;
+		}
+
+		public void Reset()
+		{
+		}
+	}
+}

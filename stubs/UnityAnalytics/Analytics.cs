@@ -1,0 +1,56 @@
+// Stand-in for Unity Analytics (UnityEngine.Analytics): custom events are recorded in process, in order.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult
+    {
+        Ok,
+        NotInitialized,
+        AnalyticsDisabled,
+        TooManyItems,
+        SizeLimitReached,
+        TooManyRequests,
+        InvalidData,
+        UnsupportedPlatform
+    }
+
+    public static class Analytics
+    {
+        public class RecordedEvent
+        {
+            public string Name { get; private set; }
+            public Dictionary<string, object> Data { get; private set; }
+
+            public RecordedEvent(string name, Dictionary<string, object> data)
+            {
+                Name = name;
+                Data = data;
+            }
+        }
+
+        /// <summary>Every event sent, with a copy of its data as it was when sent.</summary>
+        public static readonly List<RecordedEvent> Events = new List<RecordedEvent>();
+
+        public static bool enabled = true;
+
+        public static AnalyticsResult CustomEvent(string customEventName)
+        {
+            return CustomEvent(customEventName, null);
+        }
+
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            if (!enabled)
+            {
+                return AnalyticsResult.AnalyticsDisabled;
+            }
+            if (string.IsNullOrEmpty(customEventName))
+            {
+                return AnalyticsResult.InvalidData;
+            }
+            Events.Add(new RecordedEvent(customEventName, eventData == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventData)));
+            return AnalyticsResult.Ok;
+        }
+    }
+}
