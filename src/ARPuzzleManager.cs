@@ -9,8 +9,8 @@ using Vuforia;
 /// AR mode. StartAR leaves the menus through the AR loading scene for the AR scene, where this
 /// manager watches the camera's image targets: a target found is the printed puzzle of the same
 /// name, which is marked as found and opened for play. Quit leaves through the AR unloading scene
-/// back to the main menu. The three AR scenes carry no objects of their own, so the work their
-/// objects would do is done here when each one loads.
+/// for the scene the game was in before AR, and the main menu. The three AR scenes carry no objects
+/// of their own, so the work their objects would do is done here when each one loads.
 /// </summary>
 public class ARPuzzleManager : MonoBehaviour
 {
@@ -24,6 +24,7 @@ public class ARPuzzleManager : MonoBehaviour
 	public const string FOUND_KEY = "ARFndP_";
 
 	private static bool _loading;
+	private static string _homeScene;
 
 	/// <summary>
 	/// Whether the current AR visit was opened from a link or code rather than the settings menu.
@@ -43,6 +44,19 @@ public class ARPuzzleManager : MonoBehaviour
 	{
 		SceneManager.sceneLoaded -= HandleSceneLoaded;
 		SceneManager.sceneLoaded += HandleSceneLoaded;
+		SceneManager.activeSceneChanged -= HandleActiveSceneChanged;
+		SceneManager.activeSceneChanged += HandleActiveSceneChanged;
+	}
+
+	/// <summary>
+	/// Remembers the scene the game leaves for AR, to come back to it.
+	/// </summary>
+	private static void HandleActiveSceneChanged(Scene previous, Scene next)
+	{
+		if (next.name == SCENE_LOADING && previous.IsValid() && !previous.name.StartsWith(SCENE_AR))
+		{
+			_homeScene = previous.name;
+		}
 	}
 
 	public static bool InAR()
@@ -101,6 +115,14 @@ public class ARPuzzleManager : MonoBehaviour
 	private static IEnumerator ReturnToMenu()
 	{
 		yield return new WaitForEndOfFrame();
+		if (_homeScene != null)
+		{
+			SceneManager.LoadScene(_homeScene, LoadSceneMode.Single);
+			while (SceneManager.GetActiveScene().name != _homeScene)
+			{
+				yield return new WaitForEndOfFrame();
+			}
+		}
 		AbstractSingleton<AnalyticsManager>.Instance.ModeChanged(AnalyticsManager.ModeOption.MainMenu);
 		SObject data = new SObject();
 		data.AddInt("startPage", 0);

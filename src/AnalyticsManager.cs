@@ -221,7 +221,10 @@ public class AnalyticsManager : SingletonBehaviour<AnalyticsManager> {
                 break;
         }
 
-        AddOrUpdate(info, "LevelMoveCount", levelInfo.MoveCount);
+        // levelInfo is null when the video is watched outside a puzzle, as in HintsPurchased.
+        if (levelInfo != null) {
+            AddOrUpdate(info, "LevelMoveCount", levelInfo.MoveCount);
+        }
 
         // The counter is read before IncHasWatchedAdHints, so the _First event goes out only while
         // the count is zero.

@@ -15,6 +15,7 @@ public class KeyboardController : MonoBehaviour
 	private int _max = -1;
 	private bool _changed;
 	private bool _ended;
+	private int _changedFrame = -1;
 
 	public string Text
 	{
@@ -72,11 +73,16 @@ public class KeyboardController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// True once after the keyboard was finished, cancelled or closed.
+	/// True once after the keyboard was finished, cancelled or closed; no sooner than the frame after
+	/// the last change of text, so the field shows what was typed before it stops editing.
 	/// </summary>
 	public bool GetEnded()
 	{
 		Poll();
+		if (_changedFrame == Time.frameCount)
+		{
+			return false;
+		}
 		bool ended = _ended;
 		_ended = false;
 		return ended;
@@ -105,6 +111,7 @@ public class KeyboardController : MonoBehaviour
 		{
 			_text = text;
 			_changed = true;
+			_changedFrame = Time.frameCount;
 		}
 
 		if (!_keyboard.active || _keyboard.status != TouchScreenKeyboard.Status.Visible)

@@ -52,6 +52,11 @@ public class KeyboardHolder
 		// How far (in pixels) the field's bottom edge sits below the keyboard's top.
 		Rect rect = field.rect;
 		Vector3 bottom = camera.WorldToScreenPoint(field.TransformPoint(new Vector3(rect.center.x, rect.yMin, 0f)));
+		if (bottom.z <= 0f || float.IsNaN(bottom.y) || float.IsInfinity(bottom.y))
+		{
+			// Not in front of the camera: nothing to measure against.
+			return;
+		}
 		float keyboardTop = TouchScreenKeyboard.area.height + MARGIN * Screen.height;
 		float pixels = keyboardTop - bottom.y;
 

@@ -591,9 +591,15 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 		{
 			if (t.IsFaulted || t.IsCanceled)
 			{
+				// A lost connection gets its own popup from the handler; any other failure means the
+				// server refused the code.
 				HandleParseFaultedTask(t);
-				RunOnMainThread(() => SingletonPrefab<OverlayManager>.Instance.QueueOverlay(new OverlayInfo(ScriptLocalization.Get("_POPT_CODE"),
-					ScriptLocalization.Get("_POPM_CODEINVALID"), new string[] { ScriptLocalization.Get("_POPB_OKAY") })));
+				bool refused = t.Exception == null || !t.Exception.Flatten().InnerExceptions.OfType<ParseException>().Any(e => e.Code == ParseException.ErrorCode.ConnectionFailed);
+				if (refused)
+				{
+					RunOnMainThread(() => SingletonPrefab<OverlayManager>.Instance.QueueOverlay(new OverlayInfo(ScriptLocalization.Get("_POPT_CODE"),
+						ScriptLocalization.Get("_POPM_CODEINVALID"), new string[] { ScriptLocalization.Get("_POPB_OKAY") })));
+				}
 				return;
 			}
 

@@ -7,10 +7,12 @@ namespace KamiYield
 	/// </summary>
 	public class WaitForFrames : IEnumerator
 	{
+		private readonly int _frames;
 		private int _framesLeft;
 
 		public WaitForFrames(int frames)
 		{
+			_frames = frames;
 			_framesLeft = frames;
 		}
 
@@ -26,6 +28,7 @@ namespace KamiYield
 
 		public void Reset()
 		{
+			_framesLeft = _frames;
 		}
 	}
 }

@@ -184,7 +184,16 @@ namespace LandeTor
 
 		protected virtual IEnumerator LoadContent()
 		{
-			LoadPages(false, true);
+			// A list that fails to lay out still lets the screen come in, rather than holding the
+			// transition.
+			try
+			{
+				LoadPages(false, true);
+			}
+			catch (System.Exception e)
+			{
+				Debug.LogException(e);
+			}
 
 			yield return new WaitForEndOfFrame();
 

@@ -6,7 +6,6 @@ using Ins = I2.Loc.ScriptLocalization;
 
 namespace LandeTor
 {
-	[RequireComponent(typeof(GenericScroller))]
 	public class DailyChallengeScreen : AbstractScreen
 	{
 		private const float PUZZLE_SCALE = 0.5987f;

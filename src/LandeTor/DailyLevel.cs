@@ -50,6 +50,16 @@ namespace LandeTor
 			if (_heart != null && !_heart.transform.IsChildOf(transform)) _heart = null;
 			if (_starsText != null && !_starsText.transform.IsChildOf(transform)) _starsText = null;
 
+			// The score icon fades with the two canvas groups above it: its own and the tile's.
+			if (GetComponent<CanvasGroup>() == null)
+			{
+				gameObject.AddComponent<CanvasGroup>();
+			}
+			if (_scoreIcon != null && _scoreIcon.GetComponent<CanvasGroup>() == null)
+			{
+				_scoreIcon.gameObject.AddComponent<CanvasGroup>();
+			}
+
 			if (_heart != null)
 			{
 				_heartCanvas = _heart.GetComponent<CanvasGroup>();

@@ -8,7 +8,6 @@ using DG.Tweening;
 
 namespace LandeTor
 {
-	[RequireComponent(typeof(HintsScroller))]
 	public class HintsPopup : AbstractPopup {
 
 		private const float DEACTIVATED_ALPHA = 0.1f;

@@ -4,8 +4,8 @@ using UnityEngine.EventSystems;
 namespace LandeTor
 {
 	/// <summary>
-	/// A button on a RectTransform that reports its index on click. Clicks normally arrive through
-	/// the EventSystem; with ForceTouchInputs set, presses are read from the pointer directly and
+	/// A button on a RectTransform that reports its index on click. Clicks arrive through the
+	/// EventSystem; with ForceTouchInputs set, presses are also read from the pointer directly and
 	/// hit-tested against the rect (OnButton), for when the EventSystem is not delivering them,
 	/// such as while the on-screen keyboard is open.
 	/// </summary>
@@ -22,6 +22,7 @@ namespace LandeTor
 
 		private bool _inputsBlocked;
 		private bool _forcedPress;
+		private int _clickFrame = -1;
 
 		public int Index { get { return _index; } }
 		public bool InputsBlocked { get { return _inputsBlocked; } }
@@ -112,12 +113,6 @@ namespace LandeTor
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			// Forced buttons take their clicks from Update only, so one tap is not reported twice.
-			if (ForceTouchInputs)
-			{
-				return;
-			}
-
 			Click();
 		}
 
@@ -128,10 +123,13 @@ namespace LandeTor
 
 		protected void Click()
 		{
-			if (!CanClick())
+			// A forced button can see one tap both ways in the same frame; it counts once.
+			if (!CanClick() || _clickFrame == Time.frameCount)
 			{
 				return;
 			}
+
+			_clickFrame = Time.frameCount;
 
 			if (OnClick != null)
 			{

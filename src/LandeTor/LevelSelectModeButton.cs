@@ -53,7 +53,7 @@ namespace LandeTor
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (!isActiveAndEnabled || !AbstractSingleton<InputManager>.Instance.InputAllowed(InputType.UI))
+			if (!isActiveAndEnabled)
 			{
 				return;
 			}

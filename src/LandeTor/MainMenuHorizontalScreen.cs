@@ -12,7 +12,6 @@ namespace LandeTor
 {
     /**This class handles the main menu, including generating the mode buttons and displaying their progress.
      It then has functionality relating to changing screens for viewing certain modes */
-    [RequireComponent(typeof(GenericMultiScroller))]
     public class MainMenuHorizontalScreen : AbstractScreen
     {
         private const float SCALE = 330f;

@@ -10,7 +10,6 @@ namespace LandeTor
 	/// Four horizontally scrolled pages of rank buttons, indexed 0 Story, 1 Endless, 2 Daily, 3
 	/// Explore. Page index and RankPage are mapped by the helpers at the bottom.
 	/// </summary>
-	[RequireComponent(typeof(GenericMultiScroller))]
 	public class RankScreen : AbstractScreen 
 	{
 		[System.Serializable]

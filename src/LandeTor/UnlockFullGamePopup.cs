@@ -38,7 +38,7 @@ namespace LandeTor
             _buyButton.OnClick += HandleButtonClick;
             _backButton.OnClick += HandleButtonClick;
 
-            GetComponent<RectTransform>().localPosition = Vector3.zero;
+            transform.localPosition = Vector3.zero;
 
             base.Begin(info, anim);
         }

@@ -126,12 +126,35 @@ namespace FyberPlugin
         public static event Action<Ad> AdStarted;
         public static event Action<AdResult> AdFinished;
 
-        internal static void FireCurrency(VirtualCurrencyResponse response) { if (VirtualCurrencySuccess != null) VirtualCurrencySuccess(response); }
-        internal static void FireAdAvailable(Ad ad) { if (AdAvailable != null) AdAvailable(ad); }
-        internal static void FireAdNotAvailable(AdFormat format) { if (AdNotAvailable != null) AdNotAvailable(format); }
-        internal static void FireRequestFail(RequestError error) { if (RequestFail != null) RequestFail(error); }
-        internal static void FireAdStarted(Ad ad) { if (AdStarted != null) AdStarted(ad); }
-        internal static void FireAdFinished(AdResult result) { if (AdFinished != null) AdFinished(result); }
+        internal static void FireCurrency(VirtualCurrencyResponse response) { Raise(VirtualCurrencySuccess, response); }
+        internal static void FireAdAvailable(Ad ad) { Raise(AdAvailable, ad); }
+        internal static void FireAdNotAvailable(AdFormat format) { Raise(AdNotAvailable, format); }
+        internal static void FireRequestFail(RequestError error) { Raise(RequestFail, error); }
+        internal static void FireAdStarted(Ad ad) { Raise(AdStarted, ad); }
+        internal static void FireAdFinished(AdResult result) { Raise(AdFinished, result); }
+
+        /// <summary>
+        /// The SDK calls the game back from its own message loop: a failing handler is logged and
+        /// does not reach the game code that asked.
+        /// </summary>
+        private static void Raise<T>(Action<T> handlers, T value)
+        {
+            if (handlers == null)
+            {
+                return;
+            }
+            foreach (Action<T> handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(value);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -296,7 +296,7 @@ namespace UnityEngine.Purchasing
         {
             if (builder.Products.Count == 0)
             {
-                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                Answer(() => listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable));
                 return;
             }
             Product[] products = builder.Products.Select(p => new Product(p.Key, MetadataFor(p.Key.id))).ToArray();
@@ -308,7 +308,23 @@ namespace UnityEngine.Purchasing
                 }
             }
             StoreController controller = new StoreController(listener, new ProductCollection(products));
-            listener.OnInitialized(controller, new ExtensionProvider(controller));
+            Answer(() => listener.OnInitialized(controller, new ExtensionProvider(controller)));
+        }
+
+        /// <summary>
+        /// The store answers from its own callbacks: a failing listener is logged and does not
+        /// reach the game code that asked.
+        /// </summary>
+        private static void Answer(Action answer)
+        {
+            try
+            {
+                answer();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         private static ProductMetadata MetadataFor(string id)
@@ -345,7 +361,7 @@ namespace UnityEngine.Purchasing
                 if (product == null)
                 {
                     PurchaseRequests.Add(productId);
-                    _listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId, ProductType.Consumable), MetadataFor(productId)), PurchaseFailureReason.ProductUnavailable);
+                    Answer(() => _listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId, ProductType.Consumable), MetadataFor(productId)), PurchaseFailureReason.ProductUnavailable));
                     return;
                 }
                 InitiatePurchase(product);
@@ -356,12 +372,12 @@ namespace UnityEngine.Purchasing
                 PurchaseRequests.Add(product.definition.id);
                 if (!Pays)
                 {
-                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                    Answer(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
                     return;
                 }
                 if (product.definition.type != ProductType.Consumable && _owned.Contains(product.definition.id))
                 {
-                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.DuplicateTransaction);
+                    Answer(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.DuplicateTransaction));
                     return;
                 }
                 product.transactionID = "T" + (++_transactions);
@@ -370,7 +386,7 @@ namespace UnityEngine.Purchasing
                 {
                     _owned.Add(product.definition.id);
                 }
-                _listener.ProcessPurchase(new PurchaseEventArgs(product));
+                Answer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
             }
 
             public void ConfirmPendingPurchase(Product product)
@@ -386,7 +402,7 @@ namespace UnityEngine.Purchasing
                     if (product.definition.type != ProductType.Consumable && _owned.Contains(product.definition.id))
                     {
                         product.receipt = ReceiptFor(product);
-                        _listener.ProcessPurchase(new PurchaseEventArgs(product));
+                        Answer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
                     }
                 }
                 if (callback != null)

@@ -17,7 +17,8 @@ namespace Parse.Internal
     /// <summary>
     /// The store: objects by class, files, sessions, the client's current user (kept across restarts,
     /// as the SDK kept it) and the settings only the server functions read. Every call runs at once
-    /// and hands back a finished task, faulted with a ParseException on failure.
+    /// and hands back a finished task, faulted with a ParseException on failure; while the host has no
+    /// network (Application.internetReachability) every request fails with ConnectionFailed.
     /// </summary>
     public static class ParseStore
     {
@@ -354,9 +355,19 @@ namespace Parse.Internal
             return current == null ? null : (string)Decode(current["token"]);
         }
 
+        /// <summary>Without a network (the host's Application.internetReachability) no request reaches the server.</summary>
+        internal static void CheckOnline()
+        {
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                throw new ParseException(ParseException.ErrorCode.ConnectionFailed, "The Internet connection appears to be offline.");
+            }
+        }
+
         /// <summary>Every request carries the client's session; one the server no longer knows fails.</summary>
         internal static void CheckSession()
         {
+            CheckOnline();
             string token = CurrentToken();
             if (token == null)
             {
@@ -424,6 +435,7 @@ namespace Parse.Internal
             lock (Lock)
             {
                 EnsureLoaded();
+                CheckOnline();
                 if (user.ObjectId != null)
                 {
                     throw new ParseException(ParseException.ErrorCode.OtherCause, "This user has already signed up.");
@@ -457,6 +469,7 @@ namespace Parse.Internal
             lock (Lock)
             {
                 EnsureLoaded();
+                CheckOnline();
                 JsonObject record = Records(UserClassName).FirstOrDefault(r =>
                     (string)Decode(r["username"]) == username && r["_password"] != null
                     && (string)Decode(r["_password"]) == Hash((string)Decode(r["objectId"]), password ?? string.Empty));

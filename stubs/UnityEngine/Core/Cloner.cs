@@ -53,6 +53,7 @@ namespace UnityEngine
             GameObject go = new GameObject(src.m_Name, false);
             go.m_Scene = scene;
             go.m_ActiveSelf = src.m_ActiveSelf;
+            go.m_StandIn = src.m_StandIn;
             go.tag = src.tag;
             go.layer = src.layer;
             go.hideFlags = src.hideFlags;

@@ -46,14 +46,14 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return go.transform;
             if (type == typeof(RectTransform)) return MakeRect(go);
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.GetComponent(type) != null)
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.FindComponent(type) != null)
             {
                 Debug.LogWarning("Can't add component '" + type.Name + "' to " + go.name + " because such a component is already added.");
                 return null;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (r != null && go.GetComponent(r) == null) AddComponent(go, r, depth);
+                    if (r != null && go.FindComponent(r) == null) AddComponent(go, r, depth);
             Component c = Construct(go, type);
             SceneFill.Fill(c, go, depth, true);
             Behaviour b = c as Behaviour;

@@ -15,6 +15,8 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal SceneData m_Scene;
         internal bool m_IsAsset;
+        // Stands for scene or prefab content that is not written: it supplies what the game asks of it.
+        internal bool m_StandIn;
         private string m_Tag = "Untagged";
         private int m_Layer;
 
@@ -85,7 +87,13 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType) { return Engine.AddComponent(this, componentType, 0); }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return m_Components.Find(type.IsInstanceOfType); }
+        public Component GetComponent(Type type)
+        {
+            Component c = FindComponent(type);
+            return c == null && m_StandIn ? SceneFill.Supply(this, type) : c;
+        }
+
+        internal Component FindComponent(Type type) { return m_Components.Find(type.IsInstanceOfType); }
         public Component GetComponent(string type) { return m_Components.Find(c => c.GetType().Name == type || c.GetType().FullName == type); }
         public T[] GetComponents<T>() { List<T> list = new List<T>(); GetComponents(list); return list.ToArray(); }
         public Component[] GetComponents(Type type) { return m_Components.FindAll(type.IsInstanceOfType).ToArray(); }
@@ -100,13 +108,13 @@ namespace UnityEngine
 
         public bool TryGetComponent<T>(out T component)
         {
-            component = GetComponent<T>();
+            component = (T)(object)FindComponent(typeof(T));
             return component != null;
         }
 
         public bool TryGetComponent(Type type, out Component component)
         {
-            component = GetComponent(type);
+            component = FindComponent(type);
             return component != null;
         }
 
@@ -119,10 +127,16 @@ namespace UnityEngine
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
+            Component c = FindInChildren(type, includeInactive);
+            return c == null && m_StandIn && (includeInactive || activeInHierarchy) ? SceneFill.Supply(this, type) : c;
+        }
+
+        private Component FindInChildren(Type type, bool includeInactive)
+        {
             if (!includeInactive && !activeInHierarchy) return null;
-            Component c = GetComponent(type);
+            Component c = FindComponent(type);
             foreach (Transform child in transform.m_Children.ToArray())
-                if (c == null) c = child.gameObject.GetComponentInChildren(type, includeInactive);
+                if (c == null) c = child.gameObject.FindInChildren(type, includeInactive);
             return c;
         }
 
@@ -151,7 +165,7 @@ namespace UnityEngine
         {
             for (Transform t = transform; (object)t != null; t = t.m_Parent)
             {
-                Component c = includeInactive || t.gameObject.activeInHierarchy ? t.gameObject.GetComponent(type) : null;
+                Component c = includeInactive || t.gameObject.activeInHierarchy ? t.gameObject.FindComponent(type) : null;
                 if (c != null) return c;
             }
             return null;

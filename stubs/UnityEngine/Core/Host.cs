@@ -281,7 +281,7 @@ namespace UnityEngine
         {
             for (Transform t = go.transform; (object)t != null; t = t.m_Parent)
             {
-                CanvasGroup g = t.gameObject.GetComponent<CanvasGroup>();
+                CanvasGroup g = (CanvasGroup)t.gameObject.FindComponent(typeof(CanvasGroup));
                 if (g == null || !g.enabled) continue;
                 if (!g.blocksRaycasts) return true;
                 if (g.ignoreParentGroups) break;

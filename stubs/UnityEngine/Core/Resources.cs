@@ -28,14 +28,14 @@ namespace UnityEngine
                 {
                     if (Object.IsNull(a)) continue;
                     if (type.IsInstanceOfType(a)) return a;
-                    if (a is GameObject g && typeof(Component).IsAssignableFrom(type) && g.GetComponent(type) != null) return g.GetComponent(type);
+                    if (a is GameObject g && typeof(Component).IsAssignableFrom(type) && g.FindComponent(type) != null) return g.FindComponent(type);
                 }
             }
             Object asset = Create(path, type);
             if (asset == null) return null;
             if (list == null) s_Cache[path] = list = new List<Object>();
             list.Add(asset);
-            if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            if (asset is GameObject go && typeof(Component).IsAssignableFrom(type)) return go.FindComponent(type);
             return asset;
         }
 
@@ -140,6 +140,7 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(name);
             go.m_IsAsset = true;
+            go.m_StandIn = true;
             go.m_Scene = null;
             if (component != null) Engine.AddComponent(go, component, 0);
             return go;

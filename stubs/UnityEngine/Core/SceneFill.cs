@@ -99,7 +99,7 @@ namespace UnityEngine
             if (owner != null)
                 for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
                 {
-                    Component c = t.gameObject.GetComponent(ft);
+                    Component c = t.gameObject.FindComponent(ft);
                     if (c != null) return c;
                 }
             if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.ContainsGenericParameters) return null;
@@ -108,9 +108,17 @@ namespace UnityEngine
             return Engine.AddComponent(go, ft, depth + 1);
         }
 
-        private static GameObject Child(GameObject owner, string name)
+        // A stand-in object answers a lookup of a component it lacks by carrying it, as the content it stands for would.
+        internal static Component Supply(GameObject go, Type type)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || type == typeof(Transform)) return null;
+            return Engine.AddComponent(go, type, 1);
+        }
+
+        internal static GameObject Child(GameObject owner, string name)
         {
             GameObject go = new GameObject(name);
+            go.m_StandIn = true;
             go.layer = owner.layer;
             go.transform.SetParent(owner.transform, false);
             if (owner.transform is RectTransform) Engine.AddComponent(go, typeof(RectTransform), 0);

@@ -103,7 +103,11 @@ namespace UnityEngine
             return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
         }
 
-        public Transform GetChild(int index) { return m_Children[index]; }
+        public Transform GetChild(int index)
+        {
+            while (gameObject.m_StandIn && index >= m_Children.Count) SceneFill.Child(gameObject, "Child" + m_Children.Count);
+            return m_Children[index];
+        }
         public Transform FindChild(string n) { return Find(n); }
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
@@ -114,7 +118,9 @@ namespace UnityEngine
             Transform t = this;
             foreach (string part in n.Split('/'))
             {
+                Transform parent = t;
                 t = t.m_Children.Find(c => c.gameObject.m_Name == part);
+                if ((object)t == null && parent.gameObject.m_StandIn) t = SceneFill.Child(parent.gameObject, part).transform;
                 if ((object)t == null) return null;
             }
             return t;

@@ -152,7 +152,9 @@ namespace UnityEngine.SceneManagement
                 Engine.sceneOverride = scene;
                 try
                 {
-                    new GameObject(sceneName).AddComponent(type);
+                    GameObject root = new GameObject(sceneName);
+                    root.m_StandIn = true;
+                    root.AddComponent(type);
                 }
                 finally
                 {
