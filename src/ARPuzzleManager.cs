@@ -39,7 +39,17 @@ public class ARPuzzleManager : MonoBehaviour
 	private bool _unloadAsked;
 	private bool _quitting;
 
+	/// <summary>
+	/// Each start of the game begins outside AR.
+	/// </summary>
 	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+	private static void Initialise()
+	{
+		_loading = false;
+		_homeScene = null;
+		ListenForScenes();
+	}
+
 	private static void ListenForScenes()
 	{
 		SceneManager.sceneLoaded -= HandleSceneLoaded;
@@ -53,21 +63,28 @@ public class ARPuzzleManager : MonoBehaviour
 	/// </summary>
 	private static void HandleActiveSceneChanged(Scene previous, Scene next)
 	{
-		if (next.name == SCENE_LOADING && previous.IsValid() && !previous.name.StartsWith(SCENE_AR))
+		if (next.name == SCENE_LOADING && previous.IsValid() && !IsARScene(previous))
 		{
 			_homeScene = previous.name;
 		}
+		else if (!IsARScene(next))
+		{
+			_loading = false;
+		}
 	}
 
-	public static bool InAR()
+	/// <summary>
+	/// The AR scene itself and its loading and unloading scenes.
+	/// </summary>
+	private static bool IsARScene(Scene scene)
 	{
-		return SceneManager.GetActiveScene().name == SCENE_AR;
+		return scene.IsValid() && scene.name.StartsWith(SCENE_AR);
 	}
 
 	public static void StartAR(bool fromLink)
 	{
-		// One visit at a time: a second request while loading or already in AR is ignored.
-		if (_loading || InAR())
+		// One visit at a time: a second request while loading or in an AR scene is ignored.
+		if (_loading || IsARScene(SceneManager.GetActiveScene()))
 		{
 			return;
 		}
@@ -208,7 +225,7 @@ public class ARPuzzleManager : MonoBehaviour
 			_levelScreen = FindObjectOfType<LevelScreen>();
 			if (_levelScreen == null)
 			{
-				_levelScreen = new GameObject("LevelScreen").AddComponent<LevelScreen>();
+				_levelScreen = Instantiate(Resources.Load<GameObject>(typeof(LevelScreen).Name)).GetComponent<LevelScreen>();
 			}
 		}
 

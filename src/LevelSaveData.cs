@@ -578,13 +578,9 @@ public class LevelSaveData
 			case LevelType.Favourites:
 				return new LevelListOnlineKnownList(LevelType.Favourites, new List<string>(_favourites), Application.persistentDataPath + SaveLoadManager.FAVOURITES_SAVE_PATH);
 			case LevelType.DailyChallenge:
-				ParseQuery<ParseObject> daily = levels.WhereGreaterThan("DailyChallengeDay", 0);
-				int today = SingletonPrefab<OnlineManager>.Instance != null ? SingletonPrefab<OnlineManager>.Instance.CurrentDailyDay : 0;
-				if (today > 0)
-				{
-					daily = daily.WhereLessThanOrEqualTo("DailyChallengeDay", today);
-				}
-				return new LevelListOnline(LevelType.DailyChallenge, daily.OrderByDescending("DailyChallengeDay"), false, ONLINE_LIST_MAX);
+				// The days' puzzles, today's first, as OnlineManager.GetDailyChallenge finds them; the
+				// known list reads their attempt counts and keeps copies for the screen.
+				return new LevelListOnlineKnownList(LevelType.DailyChallenge, new List<string>(), Application.persistentDataPath + SaveLoadManager.DAILYCHALLENGE_SAVE_PATH);
 			case LevelType.AdminDailyChallenge:
 				return new AdminDailyLevelList();
 			case LevelType.AdminPalette:

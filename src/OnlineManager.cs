@@ -36,6 +36,7 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 	private const string LEVEL_CLASS = "Level";
 	private const string MESSAGE_CLASS = "Message";
 	private const int MAX_TEMP_NAME_TRIES = 5;
+	private const int MAX_DAILY_DAYS = 1000;
 	private const float NO_CONNECTION_POPUP_GAP = 5f;
 
 	private class PendingVerify
@@ -392,9 +393,46 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 					callback(0, null);
 					return;
 				}
-				callback(day, AbstractSingleton<SaveLoadManager>.Instance.GetLevelList(new LevelListID(LevelType.DailyChallenge)));
+				RequestDailyPuzzles(day, ids =>
+				{
+					if (ids == null)
+					{
+						if (showFailedPopup)
+						{
+							ShowConnectionFailedPopup(RequestResult.Failed);
+						}
+						callback(0, null);
+						return;
+					}
+					LevelListOnlineKnownList list = (LevelListOnlineKnownList)AbstractSingleton<SaveLoadManager>.Instance.GetLevelList(new LevelListID(LevelType.DailyChallenge));
+					list.SetGuidList(ids);
+					callback(day, list);
+				});
 			});
 		}, showFailedPopup, showConnectingPopup);
+	}
+
+	/// <summary>
+	/// The ids of the daily puzzles up to the day, the newest day first; the callback (on the main
+	/// thread) gets null on failure.
+	/// </summary>
+	private void RequestDailyPuzzles(int day, Action<List<string>> callback)
+	{
+		ParseQuery<ParseObject> query = ParseObject.GetQuery(LEVEL_CLASS).WhereGreaterThan("DailyChallengeDay", 0).WhereLessThanOrEqualTo("DailyChallengeDay", day);
+		if (!AdminSettings.GetIsAdmin())
+		{
+			query = query.WhereEqualTo("Deleted", null);
+		}
+		query.OrderByDescending("DailyChallengeDay").Limit(MAX_DAILY_DAYS).FindAsync().ContinueWith(t =>
+		{
+			bool failed = t.IsFaulted || t.IsCanceled;
+			if (failed)
+			{
+				HandleParseFaultedTask(t, false);
+			}
+			List<string> ids = failed ? null : t.Result.Select(level => level.ObjectId).ToList();
+			RunOnMainThread(() => callback(ids));
+		});
 	}
 
 	/// <summary>

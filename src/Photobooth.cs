@@ -30,7 +30,7 @@ public class Photobooth : SingletonBehaviour<Photobooth>
 
 	private readonly List<Request> _queue = new List<Request>();
 	private ScreenshotDirector _director;
-	private Coroutine _worker;
+	private bool _working;
 
 	/// <summary>
 	/// Queues a thumbnail for the holder's current level. A newer request for the same holder
@@ -102,9 +102,11 @@ public class Photobooth : SingletonBehaviour<Photobooth>
 
 	private void Update()
 	{
-		if (_worker == null && QueueCount() > 0)
+		// Set before the start: a queue served wholly from disk ends inside StartCoroutine.
+		if (!_working && QueueCount() > 0)
 		{
-			_worker = StartCoroutine(Work());
+			_working = true;
+			StartCoroutine(Work());
 		}
 	}
 
@@ -166,7 +168,7 @@ public class Photobooth : SingletonBehaviour<Photobooth>
 		{
 			_director.HidePuzzle();
 		}
-		_worker = null;
+		_working = false;
 	}
 
 	/// <summary>

@@ -520,13 +520,19 @@ public class ShareLinkManager : MonoBehaviour
 
         if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
         {
-            // Only errors end the flow here; success does not call EndWithCallback, so the waiting
-            // popup and callback stay pending.
+            // A made link is handed to Update, which opens the share sheet on the main thread and
+            // ends the flow there.
             Branch.getShortURL(universalObject, linkProperties, (url, error) =>
             {
                 if (error != null)
                 {
                     EndWithCallback(false);
+                }
+                else
+                {
+                    _mainThreadCallback = EndWithCallback;
+                    _mainThreadLinkProperties = linkProperties;
+                    _mainThreadUniversalObject = universalObject;
                 }
             });
         }

@@ -44,6 +44,8 @@ namespace LandeTor
 
 		private void Awake()
 		{
+			// A slot cloned from another arrives holding the original's material; it draws its own colour.
+			_material = null;
 			EnsureParts();
 		}
 

@@ -6,7 +6,7 @@ namespace LandeTor
 	/// </summary>
 	public static class DemoConfig
 	{
-		public const int STORY_PAGES_INCLUDED = 3;
+		public const int STORY_PAGES_INCLUDED = 2;
 		public const bool PUBLIC_INCLUDED = true;
 		public const bool WORKSHOP_INCLUDED = false;
 		public const bool DAILY_CHALLENGE_INCLUDED = true;

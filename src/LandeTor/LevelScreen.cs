@@ -1026,7 +1026,7 @@ namespace LandeTor
 			}
 			else
 			{
-				if (_director.UnsavedChanges && (_playMode == LevelPlayMode.EditTest || _playMode == LevelPlayMode.EditTest))
+				if (_director.UnsavedChanges && (_playMode == LevelPlayMode.EditPainting || _playMode == LevelPlayMode.EditTest))
 				{
 					SaveLevelWhenEditing();
 					GoBack();
@@ -1909,7 +1909,7 @@ namespace LandeTor
 
 		/// <summary>
 		/// While painting, any solver is aborted because the grid changed and its result no longer
-		/// applies.
+		/// applies; a new one solves the changed grid.
 		/// </summary>
 		private void OnPuzzleChanged(PuzzleModel puzzle)
 		{
@@ -1920,6 +1920,9 @@ namespace LandeTor
 				if (puzzle != null)
 				{
 					SetTargetMoveCount("...");
+					_CurrentSolver = new SolverASync { ThePuzzle = puzzle };
+					_CurrentSolver.EventJobFinished += OnSolverUpdated;
+					_CurrentSolver.Start(this);
 				}
 			}
 		}

@@ -15,7 +15,7 @@ namespace LandeTor
 
 		private const float SELECTED_SCALE = 1.15f;
 
-		[SerializeField] private Graphic _selectedGraphic;
+		[SerializeField] private Image _selectedGraphic;
 
 		public bool Selected { get; private set; }
 

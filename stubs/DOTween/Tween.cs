@@ -227,7 +227,8 @@ namespace DG.Tweening
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                // A game callback's fault, reported as the frame loop reports any other.
+                Engine.Report(e);
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the Fyber ads SDK (FyberPlugin): every request is answered with an ad that can be shown
-// and closed; a rewarded video reports completion (and its virtual currency). What was asked is recorded.
+// and closed; a rewarded video reports completion (and its virtual currency), unless a test has the player
+// close it before the end. What was asked is recorded.
 using System;
 using System.Collections.Generic;
 
@@ -70,7 +71,8 @@ namespace FyberPlugin
     }
 
     /// <summary>
-    /// An ad ready to show. Start shows it: it starts, and closes at once, watched to the end.
+    /// An ad ready to show. Start shows it: it starts, and closes at once, watched to the end unless
+    /// Fyber.VideosWatchedToEnd is off.
     /// </summary>
     public class Ad
     {
@@ -95,7 +97,11 @@ namespace FyberPlugin
             _started = true;
             Fyber.ShownAds.Add(AdFormat);
             FyberCallback.FireAdStarted(this);
-            if (AdFormat == AdFormat.REWARDED_VIDEO)
+            if (AdFormat == AdFormat.REWARDED_VIDEO && !Fyber.VideosWatchedToEnd)
+            {
+                FyberCallback.FireAdFinished(new AdResult(AdFormat, AdStatus.OK, "CLOSE_ABORTED"));
+            }
+            else if (AdFormat == AdFormat.REWARDED_VIDEO)
             {
                 FyberCallback.FireAdFinished(new AdResult(AdFormat, AdStatus.OK, "CLOSE_FINISHED"));
                 if (_currency != null)
@@ -164,6 +170,8 @@ namespace FyberPlugin
     {
         /// <summary>Whether requests find an ad; a test may set it false to have none.</summary>
         public static bool AdsAvailable = true;
+        /// <summary>Whether the player watches a rewarded video to the end; a test may set it false to skip.</summary>
+        public static bool VideosWatchedToEnd = true;
         public static readonly List<AdFormat> Requests = new List<AdFormat>();
         public static readonly List<AdFormat> ShownAds = new List<AdFormat>();
         public static string AppId { get; private set; }
@@ -206,6 +214,7 @@ namespace FyberPlugin
         public static void Reset()
         {
             AdsAvailable = true;
+            VideosWatchedToEnd = true;
             Requests.Clear();
             ShownAds.Clear();
             AppId = null;

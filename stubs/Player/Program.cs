@@ -1,6 +1,8 @@
 // The start: a console program doing the engine's part. It loads the first scene, runs frames,
 // prints the Debug.Log output, and reads on standard input what the host delivers, one a line:
 //   wait SECONDS | tap NAME | touch X Y | key NAME | type TEXT | tree | quit
+// A tap names the active object as `tree` lists it: NAME, or a path ending in it (PARENT/NAME), and
+// NAME#N for the Nth of that name in the tree's order.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -31,7 +33,7 @@ public static class Program
                         Host.Run(float.Parse(rest, CultureInfo.InvariantCulture));
                         continue;
                     case "tap":
-                        Host.Tap(rest);
+                        Host.Tap(Target(rest));
                         break;
                     case "touch":
                         string[] xy = rest.Split(' ');
@@ -62,5 +64,38 @@ public static class Program
         }
         Host.Quit();
         return 0;
+    }
+
+    private static GameObject Target(string text)
+    {
+        int wanted = 1;
+        int hash = text.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(text.Substring(hash + 1), out int nth) && nth > 0)
+        {
+            wanted = nth;
+            text = text.Substring(0, hash);
+        }
+        string[] path = text.Split('/');
+        int seen = 0;
+        foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+        {
+            if (EndsWith(go.transform, path) && ++seen == wanted)
+            {
+                return go;
+            }
+        }
+        throw new InvalidOperationException("No active object named '" + text + "'" + (wanted > 1 ? " (only " + seen + ")" : ""));
+    }
+
+    private static bool EndsWith(Transform t, string[] path)
+    {
+        for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
+        {
+            if (t == null || t.name != path[i])
+            {
+                return false;
+            }
+        }
+        return true;
     }
 }

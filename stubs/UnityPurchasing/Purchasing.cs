@@ -1,5 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a billing stand-in that answers unpaid. Initialisation
 // works and lists the products with prices; a purchase fails and nothing is owned; a restore finds nothing.
+// Owned products come back as the stores do it: on Google Play at initialisation, on Apple by a restore.
 // Only a test's own call (StandInStore.Pays = true) makes the store take payment.
 using System;
 using System.Collections;
@@ -309,6 +310,11 @@ namespace UnityEngine.Purchasing
             }
             StoreController controller = new StoreController(listener, new ProductCollection(products));
             Answer(() => listener.OnInitialized(controller, new ExtensionProvider(controller)));
+            // Google Play hands owned products back by itself once initialised; Apple waits for a restore.
+            if (StoreName == GooglePlay.Name)
+            {
+                controller.HandBackOwned();
+            }
         }
 
         /// <summary>
@@ -393,10 +399,8 @@ namespace UnityEngine.Purchasing
             {
             }
 
-            /// <summary>Hands every owned non-consumable back to the game, as a store restore does.</summary>
-            public void Restore(Action<bool> callback)
+            internal void HandBackOwned()
             {
-                RestoreRequests++;
                 foreach (Product product in products.all)
                 {
                     if (product.definition.type != ProductType.Consumable && _owned.Contains(product.definition.id))
@@ -405,6 +409,13 @@ namespace UnityEngine.Purchasing
                         Answer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
                     }
                 }
+            }
+
+            /// <summary>Hands every owned non-consumable back to the game, as a store restore does.</summary>
+            public void Restore(Action<bool> callback)
+            {
+                RestoreRequests++;
+                HandBackOwned();
                 if (callback != null)
                 {
                     callback(true);

@@ -214,7 +214,7 @@ namespace UnityEngine
             {
                 Canvas root = this;
                 for (Transform t = transform.parent; t != null; t = t.parent)
-                    if (t.GetComponent<Canvas>() != null) root = t.GetComponent<Canvas>();
+                    if (t.gameObject.FindComponent(typeof(Canvas)) is Canvas c) root = c;
                 return root;
             }
         }

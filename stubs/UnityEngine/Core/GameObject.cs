@@ -128,7 +128,7 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             Component c = FindInChildren(type, includeInactive);
-            return c == null && m_StandIn && (includeInactive || activeInHierarchy) ? SceneFill.Supply(this, type) : c;
+            return c == null && m_StandIn && (includeInactive || activeInHierarchy) ? SceneFill.SupplyInChild(this, type) : c;
         }
 
         private Component FindInChildren(Type type, bool includeInactive)

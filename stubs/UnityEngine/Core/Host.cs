@@ -16,6 +16,8 @@ namespace UnityEngine
 
         public static readonly List<string> OpenedUrls = new List<string>();
         public static readonly List<Exception> Exceptions = new List<Exception>();
+        // Scenes the host holds written (the Player's scene files): loading one by name builds its root objects.
+        public static readonly Dictionary<string, Action> WrittenScenes = new Dictionary<string, Action>();
 
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
@@ -153,9 +155,11 @@ namespace UnityEngine
             AudioListener.volume = 1f;
             AudioListener.pause = false;
             OpenedUrls.Clear();
+            WrittenScenes.Clear();
             Exceptions.Clear();
             QuitRequested = false;
             PointerOverUI = false;
+            Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Engine.Guard(() => Resetting?.Invoke());
         }
 
@@ -164,6 +168,15 @@ namespace UnityEngine
             Messages.Broadcast("OnApplicationQuit", null, false);
             PlayerPrefs.Save();
             QuitRequested = true;
+        }
+
+        // Unity's start: the BeforeSceneLoad initialisers, the first scene loaded and made active before the first
+        // frame, then the AfterSceneLoad initialisers.
+        public static void LoadFirstScene(string sceneName)
+        {
+            RunInitializeOnLoadMethods(RuntimeInitializeLoadType.BeforeSceneLoad);
+            SceneManager.LoadFirst(sceneName);
+            RunInitializeOnLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
         public static void RunInitializeOnLoadMethods(RuntimeInitializeLoadType when)

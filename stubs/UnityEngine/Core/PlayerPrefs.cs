@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         private static Dictionary<string, object> s_Values;
         private static string s_File;
+        // Whether the values held differ from the file: a save with nothing changed leaves the file as it is.
+        private static bool s_Dirty;
 
         private static Dictionary<string, object> Values
         {
@@ -35,9 +37,9 @@ namespace UnityEngine
             }
         }
 
-        public static void SetInt(string key, int value) { Values[key] = value; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
-        public static void SetString(string key, string value) { Values[key] = value ?? ""; }
+        public static void SetInt(string key, int value) { Values[key] = value; s_Dirty = true; }
+        public static void SetFloat(string key, float value) { Values[key] = value; s_Dirty = true; }
+        public static void SetString(string key, string value) { Values[key] = value ?? ""; s_Dirty = true; }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static float GetFloat(string key) { return GetFloat(key, 0f); }
         public static string GetString(string key) { return GetString(key, ""); }
@@ -58,12 +60,13 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
+        public static void DeleteKey(string key) { Values.Remove(key); s_Dirty = true; }
+        public static void DeleteAll() { Values.Clear(); s_Dirty = true; }
 
         public static void Save()
         {
-            if (s_Values == null) return;
+            if (s_Values == null || !s_Dirty) return;
+            s_Dirty = false;
             Dictionary<string, int> ints = new Dictionary<string, int>();
             Dictionary<string, float> floats = new Dictionary<string, float>();
             Dictionary<string, string> strings = new Dictionary<string, string>();

@@ -142,7 +142,16 @@ namespace UnityEngine
             go.m_IsAsset = true;
             go.m_StandIn = true;
             go.m_Scene = null;
+            Prefab(go);
             if (component != null) Engine.AddComponent(go, component, 0);
+            return go;
+        }
+
+        // Prefab content carries a RectTransform (a Transform that also lays out as UI) from the start: a clone asked
+        // for its RectTransform keeps the transform the code already holds, as Unity's authored UI prefabs do.
+        internal static GameObject Prefab(GameObject go)
+        {
+            Engine.AddComponent(go, typeof(RectTransform), 0);
             return go;
         }
 

@@ -62,12 +62,12 @@ namespace UnityEngine
                     continue;
                 }
                 if (v != null) continue;
-                object nv = Placeholder(ft, f.Name, owner, depth, objects);
+                object nv = Placeholder(ft, f.Name, owner, depth, objects, target);
                 if (nv != null) f.SetValue(target, nv);
             }
         }
 
-        private static object Placeholder(Type ft, string name, GameObject owner, int depth, bool objects)
+        private static object Placeholder(Type ft, string name, GameObject owner, int depth, bool objects, object self)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
@@ -75,8 +75,8 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(ft))
             {
                 if (!objects || depth >= MaxDepth) return null;
-                if (ft == typeof(GameObject)) return owner != null ? Child(owner, name) : Assets.PrefabAsset(name, null);
-                if (typeof(Component).IsAssignableFrom(ft)) return ComponentPlaceholder(ft, name, owner, depth);
+                if (ft == typeof(GameObject)) return Assets.Prefab(owner != null ? Child(owner, name) : Assets.PrefabAsset(name, null));
+                if (typeof(Component).IsAssignableFrom(ft)) return ComponentPlaceholder(ft, name, owner, depth, self);
                 if (ft.IsAbstract) return null;
                 if (typeof(ScriptableObject).IsAssignableFrom(ft))
                 {
@@ -94,13 +94,15 @@ namespace UnityEngine
             return inst;
         }
 
-        private static Component ComponentPlaceholder(Type ft, string name, GameObject owner, int depth)
+        // A component's field of its own base type names another part (a menu's sub-menu), never the component itself.
+        private static Component ComponentPlaceholder(Type ft, string name, GameObject owner, int depth, object self)
         {
-            if (owner != null)
+            // Every object carries a Transform: a Transform field names an object of its own (a panel, a bar), not an ancestor.
+            if (owner != null && !typeof(Transform).IsAssignableFrom(ft))
                 for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
                 {
                     Component c = t.gameObject.FindComponent(ft);
-                    if (c != null) return c;
+                    if (c != null && !ReferenceEquals(c, self)) return c;
                 }
             if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.ContainsGenericParameters) return null;
             GameObject go = owner != null ? Child(owner, name) : Assets.PrefabAsset(name, null);
@@ -113,6 +115,13 @@ namespace UnityEngine
         {
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || type == typeof(Transform)) return null;
             return Engine.AddComponent(go, type, 1);
+        }
+
+        // Asked for in its children, the part is a child of its own, which the content can hide or move apart from the rest.
+        internal static Component SupplyInChild(GameObject go, Type type)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || type == typeof(Transform)) return null;
+            return Engine.AddComponent(Child(go, type.Name), type, 1);
         }
 
         internal static GameObject Child(GameObject owner, string name)

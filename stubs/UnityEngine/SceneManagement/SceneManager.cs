@@ -145,24 +145,43 @@ namespace UnityEngine.SceneManagement
                 s_Active = scene;
                 Time.s_LevelLoad = Time.s_Time;
             }
-            Type type = TypeFinder.Find(sceneName, typeof(Component));
-            if (type != null)
-            {
-                SceneData previous = Engine.sceneOverride;
-                Engine.sceneOverride = scene;
-                try
-                {
-                    GameObject root = new GameObject(sceneName);
-                    root.m_StandIn = true;
-                    root.AddComponent(type);
-                }
-                finally
-                {
-                    Engine.sceneOverride = previous;
-                }
-            }
+            Fill(scene, sceneName);
             Engine.Guard(() => sceneLoaded?.Invoke(new Scene(scene), mode));
             if (mode == LoadSceneMode.Single && old.Data != scene) Engine.Guard(() => activeSceneChanged?.Invoke(old, new Scene(scene)));
+        }
+
+        // The first scene, loaded before the first frame as the active one; scenes already there stay.
+        internal static void LoadFirst(string sceneName)
+        {
+            SceneData scene = NewScene(sceneName);
+            s_Active = scene;
+            Fill(scene, sceneName);
+            Engine.Guard(() => sceneLoaded?.Invoke(new Scene(scene), LoadSceneMode.Single));
+        }
+
+        // A scene the host holds written is built by it; else one named after a component type holds one root object carrying it.
+        private static void Fill(SceneData scene, string sceneName)
+        {
+            Host.WrittenScenes.TryGetValue(sceneName, out Action build);
+            Type type = build == null ? TypeFinder.Find(sceneName, typeof(Component)) : null;
+            if (build == null && type == null) return;
+            SceneData previous = Engine.sceneOverride;
+            Engine.sceneOverride = scene;
+            try
+            {
+                if (build != null)
+                {
+                    Engine.Guard(build);
+                    return;
+                }
+                GameObject root = new GameObject(sceneName);
+                root.m_StandIn = true;
+                root.AddComponent(type);
+            }
+            finally
+            {
+                Engine.sceneOverride = previous;
+            }
         }
 
         private static void Unload(SceneData s)

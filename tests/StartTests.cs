@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Reflection;
+using LandeTor;
+using SaveGame;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using Xunit;
+
+public class StartTests : GameTest
+{
+    readonly List<string> _errors = new List<string>();
+
+    // A fresh launch, with its error log watched.
+    public StartTests()
+    {
+        Application.logMessageReceived += (message, stack, type) =>
+        {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) _errors.Add(message);
+        };
+    }
+
+    static MenuManager Menus
+    {
+        get { return AbstractSingleton<MenuManager>.Instance; }
+    }
+
+    // The player's start: the first scene, the preloader through loading and the intro, and the main menu.
+    void Start()
+    {
+        FirstScene.Load();
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Preloader>() == null, 30f));
+        Host.Run(1f);
+    }
+
+    [Fact]
+    public void ThePreloaderHandsOverToTheMainMenu()
+    {
+        Start();
+
+        MainMenuHorizontalScreen menu = Object.FindObjectOfType<MainMenuHorizontalScreen>();
+        Assert.NotNull(menu);
+        Assert.Same(menu, Menus.CurrentScreen);
+        Assert.True(menu.IsShown);
+        Assert.False(menu.IsInputBlocked());
+        Assert.Empty(Host.Exceptions);
+        Assert.Empty(_errors);
+    }
+
+    // Going home from a screen loads the main menu's scene again: the menu comes back whole, and the
+    // preloader in it, finding the game loaded, leaves at once.
+    [Fact]
+    public void HomeFromTheStoryPagesBringsTheMainMenuBack()
+    {
+        Start();
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
+
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 5f));
+        Host.Run(1f);
+
+        Assert.Null(Object.FindObjectOfType<Preloader>());
+        Assert.Null(Object.FindObjectOfType<StoryScreen>());
+        Assert.NotNull(Object.FindObjectOfType<UserLevelStats>());
+        Assert.Empty(Host.Exceptions);
+        Assert.Empty(_errors);
+    }
+
+    // The README's walk-through: the story pages, and the first puzzle played with its one move.
+    [Fact]
+    public void TheFirstStoryPuzzleIsPlayedFromTheStartAndItsScoreSaved()
+    {
+        Start();
+
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
+        Host.Run(1f);
+
+        Host.Tap("_levelPrefab(Clone)");
+        LevelScreen level = Object.FindObjectOfType<LevelScreen>();
+        Assert.True(Host.RunUntil(() => level.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Host.Run(1f);
+        Host.Tap("ColorSlot(Clone)");
+        Host.Run(2f);
+        Host.TouchAt(360f, 614f);
+        Host.Run(5f);
+
+        SaveLoadManager save = AbstractSingleton<SaveLoadManager>.Instance;
+        LevelInfo first = save.GetLevels(new LevelListID(LevelType.Story), 0, 1)[0];
+        Assert.Equal(1, save.GetStoryLevelsComplete());
+        Assert.Equal(1, save.BestScoreFor(first.GUID));
+        Assert.Empty(Host.Exceptions);
+        Assert.Empty(_errors);
+    }
+}
