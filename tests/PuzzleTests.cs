@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using KamiHints;
 using KamiModel;
 using LandeTor;
@@ -30,7 +29,7 @@ public class PuzzleTests : GameTest
         FirstScene.Load();
         // The preloader warms up the screens (each with its level screen) and is gone once the menu shows.
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Preloader>() == null, 30f));
-        _screen = LevelScreenScene.Load();
+        _screen = Object.Instantiate(Resources.Load<GameObject>("LevelScreen")).GetComponent<LevelScreen>();
         _director = _screen.GetComponentInChildren<LevelDirector>();
     }
 
@@ -396,62 +395,4 @@ public class PuzzleTests : GameTest
     }
 
     #endregion
-}
-
-/// <summary>
-/// The level screen as its scene holds it, in place of the scene file: the stand-in loads the
-/// screen with blank placeholders, and this sets what the scene sets on them, the buttons of the
-/// panels each with the button it is, and the finished puzzle's sticker with its two faces.
-/// </summary>
-public static class LevelScreenScene
-{
-    public static LevelScreen Load()
-    {
-        Renderer sticker = Resources.Load<GameObject>("UI/PerfectSticker").GetComponent<PerfectSticker>().MyRenderer;
-        sticker.sharedMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
-
-        LevelScreen screen = Object.Instantiate(Resources.Load<GameObject>("LevelScreen")).GetComponent<LevelScreen>();
-        // Its buttons are set while it is off, as the scene holds them before it wakes.
-        screen.gameObject.SetActive(false);
-        // The UI panel, with the colours and the panels of buttons, runs along the bottom of the
-        // screen, over the puzzle, on a canvas drawn over everything.
-        Canvas canvas = new GameObject("Canvas").AddComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        canvas.transform.SetParent(screen.transform, false);
-        canvas.transform.position = new Vector3(Screen.width * 0.5f, PuzzleLayout.DEFAULT_PALETTE_HEIGHT * 0.5f, 0f);
-        Transform panel = screen.transform.Find("_UIPanel");
-        panel.SetParent(canvas.transform, false);
-        screen.transform.Find("_colorSelection").SetParent(panel, false);
-        screen.transform.Find("_layoutItems").SetParent(panel, false);
-
-        LevelScreenItems items = screen.GetComponentInChildren<LevelScreenButtonManager>(true).Standard;
-        Set(items._homeButton, "_button", LevelButton.Home);
-        Set(items._tipsButton, "_button", LevelButton.Tips);
-        Set(items._modeButton, "_button", LevelButton.Mode);
-        Set(items._toolsButtons, "_button", LevelButton.Tools);
-        items._testModeButtons = new[] { Button(items._testModePanel, "ResetButton", LevelButton.Restart) };
-        items._editModeButtons = new[]
-        {
-            Button(items._editModePanel, "DoneButton", LevelButton.Done),
-            Button(items._editModePanel, "PaletteButton", LevelButton.Palette),
-        };
-        // The timing of the reset and of the finished puzzle's wrap: slow at either end.
-        screen.GetComponentInChildren<LevelDirector>(true).ExitTimeCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
-        screen.gameObject.SetActive(true);
-        return screen;
-    }
-
-    static LevelBuilderButton Button(GameObject panel, string name, LevelButton kind)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(panel.transform, false);
-        LevelBuilderButton button = go.AddComponent<LevelBuilderButton>();
-        Set(button, "_button", kind);
-        return button;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
 }

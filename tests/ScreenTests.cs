@@ -197,4 +197,26 @@ public class ScreenTests : GameTest
         Assert.Equal("0", Text(stats, "_dailyChallengePerfects"));
         Assert.Empty(Host.Exceptions);
     }
+
+    [Fact]
+    public void RankStickerIsShownWhenARankIsGained()
+    {
+        Launch();
+        // One online puzzle perfect earns the first explore rank, presented when the menu
+        // reaches its explore page.
+        SaveLoadManager.Instance.SaveLevelComplete(LevelType.OnlineLatest);
+        PageScrollbarMarker explore = UnityEngine.Object.FindObjectsOfType<PageScrollbarMarker>().Single(m => m.transform.GetSiblingIndex() == 4);
+        Host.Tap(explore.gameObject);
+        Host.Run(1f);
+
+        KamiPopupRankGet popup = UnityEngine.Object.FindObjectOfType<KamiPopupRankGet>();
+        Assert.True(popup != null);
+        Assert.Equal("Tinkerer", Text(popup, "_titleText"));
+        Assert.True(UnityEngine.Object.FindObjectOfType<RankWinSticker>() != null);
+        Assert.Equal("rank_explore_1", SaveLoadManager.Instance.GetHighestExploreRank().Value.ID);
+
+        // The sticker flies on to the rank screen, where it takes its place.
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is RankScreen && !Menus.Transitioning(), 10f));
+        Assert.Empty(Host.Exceptions);
+    }
 }

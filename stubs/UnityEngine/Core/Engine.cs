@@ -56,6 +56,7 @@ namespace UnityEngine
                     if (r != null && go.FindComponent(r) == null) AddComponent(go, r, depth);
             Component c = Construct(go, type);
             SceneFill.Fill(c, go, depth, true);
+            if (go.m_StandIn && Host.WrittenContent.TryGetValue(type, out Action<Component> write)) Guard(() => write(c));
             Behaviour b = c as Behaviour;
             if ((object)b != null && !b.m_Destroyed && go.IsLive && go.activeInHierarchy) Wake(b);
             return c;

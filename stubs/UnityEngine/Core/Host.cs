@@ -18,6 +18,10 @@ namespace UnityEngine
         public static readonly List<Exception> Exceptions = new List<Exception>();
         // Scenes the host holds written (the Player's scene files): loading one by name builds its root objects.
         public static readonly Dictionary<string, Action> WrittenScenes = new Dictionary<string, Action>();
+        // Content the host holds written for a component (the Player's prefab files): when the stand-in makes an object
+        // carrying one in place of unwritten content (a placeholder, a prefab, a scene's root), this sets what the
+        // content holds on it, before it wakes.
+        public static readonly Dictionary<Type, Action<Component>> WrittenContent = new Dictionary<Type, Action<Component>>();
 
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
@@ -156,6 +160,7 @@ namespace UnityEngine
             AudioListener.pause = false;
             OpenedUrls.Clear();
             WrittenScenes.Clear();
+            WrittenContent.Clear();
             Exceptions.Clear();
             QuitRequested = false;
             PointerOverUI = false;

@@ -1,0 +1,434 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FyberPlugin;
+using KamiSaving;
+using LandeTor;
+using Parse;
+using SaveGame;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Analytics;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Vuforia;
+using Xunit;
+
+/// <summary>
+/// The services around the puzzles as the game calls them: the store through Purchaser, ads
+/// through AdvertManager, share links through ShareLinkManager, reminders, kiosk mode, analytics,
+/// screenshots through Photobooth, and AR. The stand-ins record what was asked of them; the store
+/// answers unpaid unless a test's own call makes it pay.
+/// </summary>
+public class ServiceTests : GameTest
+{
+    static readonly LevelListID Story = new LevelListID(LevelType.Story);
+
+    public override void Dispose()
+    {
+        Fyber.Reset();
+        Branch.Reset();
+        LocalNotification.Reset();
+        Analytics.Events.Clear();
+        Host.Platform = RuntimePlatform.Android;
+        base.Dispose();
+    }
+
+    #region The game, the device and the player
+
+    static SaveLoadManager Save
+    {
+        get { return AbstractSingleton<SaveLoadManager>.Instance; }
+    }
+
+    static MenuManager Menus
+    {
+        get { return AbstractSingleton<MenuManager>.Instance; }
+    }
+
+    // The app starts in a new process (nothing of an earlier run held in memory) and runs until the
+    // preloader has handed over to the main menu.
+    static void Launch()
+    {
+        Start();
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Preloader>() == null, 60f));
+    }
+
+    static void Start()
+    {
+        NewProcess();
+        FirstScene.Load();
+    }
+
+    // The player leaves the app and opens it again on the same device.
+    void Relaunch()
+    {
+        Host.Pause(true);
+        Host.Quit();
+        Host.Reset();
+        Host.DataPath = DataPath;
+        Launch();
+    }
+
+    // The app is deleted and installed again: its data are gone; the store still knows what was bought.
+    void Reinstall()
+    {
+        Host.Quit();
+        Host.Reset();
+        Host.DataPath = Path.Combine(DataPath, "reinstalled");
+        Launch();
+    }
+
+    static void TapButton<T>(int index) where T : Component
+    {
+        T popup = Object.FindObjectOfType<T>();
+        Assert.True(popup != null, typeof(T).Name + " is not up");
+        Host.Tap(popup.GetComponentsInChildren<KamiPopupGenericButton>().First(b => b.Index == index).gameObject);
+        Host.Run(1f);
+    }
+
+    // The title of the generic popup up, null when none is.
+    static string PopupTitle()
+    {
+        KamiPopupGeneric popup = Object.FindObjectOfType<KamiPopupGeneric>();
+        return popup == null ? null : popup.transform.Find("_titleText").GetComponent<TextMeshProUGUI>().text;
+    }
+
+    static LevelInfo[] StoryLevels(int first, int count)
+    {
+        LevelInfo[] levels = Save.GetLevels(Story, first, count);
+        Host.Step();
+        return levels;
+    }
+
+    // Every puzzle of the first story page completed in the fewest moves, as the level screen saves it.
+    static void CompleteFirstStoryPage()
+    {
+        foreach (LevelInfo level in StoryLevels(0, 6))
+        {
+            Save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
+        }
+    }
+
+    // The server's settings: the test group the player is put in, with the ads it is shown.
+    static void ServerSettings(bool hintVideos, bool interstitials)
+    {
+        ParseObject config = new ParseObject("Config");
+        config["hintsAd3"] = hintVideos;
+        config["otherAd"] = interstitials;
+        config.SaveAsync().Wait();
+    }
+
+    #endregion
+
+    #region Purchases (job 14)
+
+    // The locked pages offer the full game as LockedLevelsOverlay does, and the buy button is tapped.
+    static bool BuyFullGame()
+    {
+        bool unlocked = false;
+        SObject data = new SObject();
+        data.AddAction("callback", () => unlocked = true);
+        SingletonPrefab<OverlayManager>.Instance.QueueOverlay(new OverlayInfo("UnlockFullGamePopup", data));
+        Host.Run(1f);
+        TapButton<UnlockFullGamePopup>(0);
+        return unlocked;
+    }
+
+    // Three hints bought as the hints popup asks the purchaser for them.
+    static bool? BuyThreeHints()
+    {
+        bool? answer = null;
+        Object.FindObjectOfType<Purchaser>().HandleCreditsButtonPressed(IAPConfig.THREE_HINTS, ok => answer = ok, null, HintArrivalType.Full);
+        Host.Frames(2);
+        return answer;
+    }
+
+    [Fact]
+    public void UnpaidStoreLeavesTheFullGameLockedAndTheHintsAsTheyWere()
+    {
+        Launch();
+        int credits = Save.GetCredits();
+
+        Assert.False(BuyFullGame());
+        Assert.Equal(false, BuyThreeHints());
+
+        Assert.Equal(new[] { IAPConfig.UNLOCK_FULL_GAME.ID, IAPConfig.THREE_HINTS.ID }, StandInStore.PurchaseRequests);
+        Assert.False(Save.IsFullGameUnlocked());
+        Assert.Equal(credits, Save.GetCredits());
+        UnlockFullGamePopup popup = Object.FindObjectOfType<UnlockFullGamePopup>();
+        Assert.True(popup != null);
+        Assert.Equal("_HINT_PURCHASEERROR", popup.transform.Find("_messageText").GetComponent<TextMeshProUGUI>().text);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void PaidPurchaseUnlocksAndARestoreAfterReinstallingBringsItBack()
+    {
+        Host.Platform = RuntimePlatform.IPhonePlayer;
+        StandInStore.Pays = true;
+        Launch();
+        int credits = Save.GetCredits();
+
+        Assert.True(BuyFullGame());
+        Assert.Equal(true, BuyThreeHints());
+        Assert.True(Save.IsFullGameUnlocked());
+        Assert.Equal(credits + 3, Save.GetCredits());
+        Assert.True(Object.FindObjectOfType<UnlockFullGamePopup>() == null);
+
+        Reinstall();
+        Assert.False(Save.IsFullGameUnlocked());
+        Host.Tap("_settingsButton");
+        Host.Run(2f);
+        // The settings menu's restore button.
+        Object.FindObjectOfType<SettingsMenu>().RestorePurchasesPressed();
+        Host.Run(6f);
+
+        Assert.Equal(1, StandInStore.RestoreRequests);
+        Assert.True(Save.IsFullGameUnlocked());
+        // Hints are used up as they are bought: a restore does not give them again.
+        Assert.Equal(credits, Save.GetCredits());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
+    #region Ads (job 15)
+
+    [Fact]
+    public void WatchedRewardVideoGivesTheHintItPromisedAndASkippedOneDoesNot()
+    {
+        ServerSettings(true, false);
+        Launch();
+        // The starting hints used but one: reward videos are for players short of hints.
+        Save.RemoveCredits(2);
+        AdvertManager adverts = AdvertManager.Instance;
+        adverts.RequestRewardVideo();
+
+        Fyber.VideosWatchedToEnd = false;
+        bool? skipped = null;
+        Assert.True(adverts.ShowRewardVideo(ok => skipped = ok, null, HintArrivalType.Full));
+        Host.Run(1f);
+        Assert.Equal(false, skipped);
+        Assert.Equal(1, Save.GetCredits());
+        Assert.Equal("_POPT_VIDCLOSED", PopupTitle());
+        TapButton<KamiPopupGeneric>(0);
+
+        adverts.RequestRewardVideo();
+        Fyber.VideosWatchedToEnd = true;
+        bool? watched = null;
+        Assert.True(adverts.ShowRewardVideo(ok => watched = ok, null, HintArrivalType.Full));
+        Host.Run(1f);
+        Assert.Equal(true, watched);
+        Assert.Equal(2, Save.GetCredits());
+        Assert.Null(PopupTitle());
+        Assert.Equal(new[] { AdFormat.REWARDED_VIDEO, AdFormat.REWARDED_VIDEO }, Fyber.ShownAds);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void RemoveAdsLinkStopsInterstitials()
+    {
+        Host.Platform = RuntimePlatform.IPhonePlayer;
+        ServerSettings(false, true);
+        Launch();
+        Save.RemoveCredits(2);
+        CompleteFirstStoryPage();
+        AdvertManager adverts = AdvertManager.Instance;
+
+        // As a puzzle completes, and as its level list closes it.
+        adverts.RequestInterstitial();
+        Assert.True(adverts.ShowInterstitial());
+        Host.Run(1f);
+        Assert.Equal("_ADPOP_FIRST_T", PopupTitle());
+        TapButton<KamiPopupGeneric>(0);
+
+        Branch.OpenLink(Branch.LINK_BASE + "?URLCode=noadsplease");
+        Host.Frames(2);
+        adverts.RequestInterstitial();
+        Assert.False(adverts.ShowInterstitial());
+        Assert.Equal(new[] { AdFormat.INTERSTITIAL }, Fyber.ShownAds);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void APlayerHoldingSpareHintsIsShownNoAdsAndInterstitialsStayOffAfter()
+    {
+        ServerSettings(true, true);
+        Launch();
+        CompleteFirstStoryPage();
+        AdvertManager adverts = AdvertManager.Instance;
+
+        adverts.RequestRewardVideo();
+        adverts.RequestInterstitial();
+        Assert.False(adverts.ActuallyHasRewardVideoToShow());
+        Assert.False(adverts.ShowInterstitial());
+
+        // Down to one hint the videos come; the interstitials were turned off for good.
+        Save.RemoveCredits(2);
+        adverts.RequestRewardVideo();
+        adverts.RequestInterstitial();
+        Assert.True(adverts.ActuallyHasRewardVideoToShow());
+        Assert.False(adverts.ShowInterstitial());
+        Assert.Empty(Fyber.ShownAds);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
+    #region Share links (job 7)
+
+    // Another player has published a puzzle (the first story puzzle's tiles) from their account.
+    static string PublishedByAnotherPlayer()
+    {
+        LevelInfo story = StoryLevels(0, 1)[0];
+        ParseUser author = new ParseUser { Username = "author", Password = "secret1" };
+        author.SignUpAsync().Wait();
+        story.UserGUID = author.ObjectId;
+        ParseObject level = new ParseObject("Level");
+        level["Data"] = LevelEncoder.Encode(story);
+        level["createdBy"] = author;
+        level["Moves"] = story.MoveCount;
+        level.SaveAsync().Wait();
+        ParseUser.LogOutAsync().Wait();
+        return level.ObjectId;
+    }
+
+    [Fact]
+    public void RemindersAreScheduledOnceTheDailyNoteIsTakenAndEachLaunchReplacesThem()
+    {
+        Launch();
+        Assert.Empty(LocalNotification.Pending);
+        // The daily challenge asks once whether to remind the player; the answer is yes.
+        Notifications.AskDailyNote();
+        Host.Run(1f);
+        Assert.Equal("_NOTI_DAY_ASK_TITLE", PopupTitle());
+        TapButton<KamiPopupGeneric>(1);
+        Assert.Equal(new long[] { 47, 119, 671 }, LocalNotification.Pending.Values.OrderBy(n => n.Id).Select(n => n.DelayMs / 3600000));
+
+        int cancelled = LocalNotification.Cancelled.Count;
+        Relaunch();
+
+        Assert.Equal(new[] { 1, 2, 3 }, LocalNotification.Cancelled.Skip(cancelled));
+        Assert.Equal(new[] { 1, 2, 3 }, LocalNotification.Pending.Keys.OrderBy(id => id));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // Kiosk mode is entered only by its code, which also unlocks the puzzles and the builder; the
+    // code is not typed, so this is the kiosk as every other player's game starts it.
+    [Fact]
+    public void WithoutKioskModeAnIdleGameIsNotRestarted()
+    {
+        Launch();
+        CompleteFirstStoryPage();
+        AbstractSingleton<KioskManager>.Instance.StartTimer();
+
+        Host.TouchAt(100f, 100f);
+        Host.Run(90f);
+        Host.Focus(false);
+        Host.Run(1f);
+
+        Assert.Null(PopupTitle());
+        Assert.IsType<MainMenuHorizontalScreen>(Menus.CurrentScreen);
+        Assert.True(Save.GetStoryPageComplete(1));
+        Assert.True(Save.HasPlayedBefore());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void ACompletedPuzzleReachesAnalytics()
+    {
+        Launch();
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
+        Host.Run(1f);
+        Host.Tap("_levelPrefab(Clone)");
+        LevelScreen screen = Object.FindObjectOfType<LevelScreen>();
+        Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Host.Run(1f);
+        // The first puzzle's one move: its colour, then its tile.
+        Host.Tap("ColorSlot(Clone)");
+        Host.Run(2f);
+        Host.TouchAt(360f, 614f);
+        Host.Run(5f);
+
+        Analytics.RecordedEvent complete = Analytics.Events.First(e => e.Name == "6_Lvl_Complete");
+        Assert.Equal("L 1", complete.Data["Level"]);
+        Assert.Equal("Story", complete.Data["LevelType"]);
+        Assert.Contains(Analytics.Events, e => e.Name == "6_Lvl_Complete_First");
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
+    #region Screenshots (job 20)
+
+    [Fact]
+    public void EachStoryScreenshotAskedForAtTheStartReachesItsHolder()
+    {
+        Start();
+        // The preloader asks for each story puzzle's picture, with a holder of its own, as it loads.
+        PreloadScreenshot[] holders = null;
+        Assert.True(Host.RunUntil(() => (holders = Object.FindObjectsOfType<PreloadScreenshot>()).Length == Save.GetTotal(Story) && holders.All(holder => holder.Done), 30f));
+
+        Assert.All(holders, holder => Assert.NotNull(Screenshot.GetScreenshot(holder.MyLevelInfo.GUID, ScreenshotType.Story)));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // On the next launch the pictures are on disk: the buttons of each page shown are served from
+    // there, a page after another.
+    [Fact]
+    public void ScreenshotsStoredOnDiskReachTheirHoldersOnTheNextLaunch()
+    {
+        Launch();
+        Relaunch();
+        Assert.Empty(Object.FindObjectsOfType<PreloadScreenshot>());
+        GameObject buttons = new GameObject("Buttons");
+        Screenshotting requester = buttons.AddComponent<Screenshotting>();
+
+        foreach (int page in new[] { 0, 1 })
+        {
+            PreloadScreenshot[] holders = StoryLevels(page * 6, 6).Select(level =>
+            {
+                PreloadScreenshot holder = buttons.AddComponent<PreloadScreenshot>();
+                holder.MyLevelInfo = level;
+                Photobooth.Instance.GenerateScreenshot(requester, holder, ScreenshotType.Story);
+                return holder;
+            }).ToArray();
+            Host.Frames(3);
+
+            Assert.All(holders, holder => Assert.True(holder.Done));
+        }
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
+    #region AR (job 24)
+
+    [Fact]
+    public void APuzzleSeenByTheARCameraOpensForPlayAndQuittingReturnsToTheMenu()
+    {
+        Launch();
+        LevelInfo printed = StoryLevels(1, 1)[0];
+        ARPuzzleManager.StartAR(false);
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<ARPuzzleManager>() != null, 5f));
+        Assert.Equal(ARPuzzleManager.SCENE_AR, SceneManager.GetActiveScene().name);
+
+        // The camera finds the printed puzzle's image target.
+        new GameObject(printed.GUID).AddComponent<TrackableBehaviour>().SetStatus(TrackableBehaviour.Status.TRACKED);
+        LevelScreen screen = null;
+        Assert.True(Host.RunUntil(() => (screen = Object.FindObjectOfType<LevelScreen>()) != null && screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Assert.Equal(printed.Tiles.Count, screen.GetComponentInChildren<LevelDirector>().GetTileInfoList().Count);
+        Assert.Equal(1, PlayerPrefs.GetInt(ARPuzzleManager.FOUND_KEY + printed.GUID));
+
+        Object.FindObjectOfType<ARPuzzleManager>().Quit();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == FirstScene.Name && Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
+        Assert.True(Object.FindObjectOfType<ARPuzzleManager>() == null);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+}
