@@ -249,6 +249,33 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void PublicScreenOpenedAtPopularShowsThePublishedPuzzlesMostFavouritedFirst()
+    {
+        Run(() =>
+        {
+            FirstScene.Load();
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<Preloader>() == null, 60f));
+            Publish(0);
+            Publish(1);
+            LevelInfo[] newest = Load(new LevelListID(LevelType.OnlineLatest), 2);
+            Save.SetIsFavourite(newest[1], true, true);
+
+            // The main menu's explore button, once the connection is verified.
+            SObject data = new SObject();
+            data.Add<LevelSelectMode>("Mode", LevelSelectMode.OnlinePopular);
+            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+            menus.RequestScreen(typeof(UserLevelsScreen), TransitionType.SlideFromBottom, data);
+            Assert.True(Host.RunUntil(() => menus.CurrentScreen is UserLevelsScreen && !menus.Transitioning(), 10f));
+            Host.Run(1f);
+
+            PageView page = menus.CurrentScreen.GetComponentInChildren<PagesLayout>().GetCurrentPageView();
+            string[] shown = page.GetComponentsInChildren<LevelSelectButton>().Where(b => b.LevelInfo != null).Select(b => b.LevelInfo.GUID).ToArray();
+            Assert.Equal(new[] { newest[1].GUID, newest[0].GUID }, shown);
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
+    [Fact]
     public void FavouriteAndFollowShowInTheirLists()
     {
         Run(() =>

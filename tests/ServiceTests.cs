@@ -295,6 +295,39 @@ public class ServiceTests : GameTest
     }
 
     [Fact]
+    public void ShareLinkMadeForAPuzzleOpensThatPuzzle()
+    {
+        Host.Platform = RuntimePlatform.IPhonePlayer;
+        Launch();
+        string guid = PublishedByAnotherPlayer();
+        LevelInfo puzzle = new LevelInfoShared(guid).Load(SingletonPrefab<OnlineManager>.Instance);
+        Assert.True(Host.RunUntil(() => puzzle.IsLoaded == LevelInfo.LoadState.Loaded, 5f));
+
+        // The share button of the puzzle's info, in its level list.
+        bool? shared = null;
+        SingletonPrefab<OnlineManager>.Instance.GetComponentInChildren<ShareLinkManager>().ShareLink(puzzle, false, ok => shared = ok);
+        Assert.True(Host.RunUntil(() => shared.HasValue, 10f));
+        Assert.True(shared.Value);
+        // The waiting popup went once the share sheet had the link.
+        Host.Run(1f);
+        Assert.True(Object.FindObjectOfType<CylevoPopupWaiting>() == null);
+        string link = Branch.SharedLinks.Single().Key;
+
+        Branch.OpenLink(link);
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is UserLevelsScreen && !Menus.Transitioning(), 5f));
+        Host.Run(2f);
+
+        LevelInfo shown = ((UserLevelsScreen)Menus.CurrentScreen).LevelInFocus;
+        Assert.NotNull(shown);
+        Assert.Equal(guid, shown.GUID);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
+    #region Notifications (job 21), kiosk (job 19), analytics (job 25)
+
+    [Fact]
     public void RemindersAreScheduledOnceTheDailyNoteIsTakenAndEachLaunchReplacesThem()
     {
         Launch();

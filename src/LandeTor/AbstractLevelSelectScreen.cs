@@ -52,7 +52,8 @@ namespace LandeTor
 		protected IPagesLayout _activeLayout;
 		protected int _activePagesLayout;
 
-		protected LevelSelectMode _mode;
+		// The scene sets the list the screen opens at when it is given none.
+		[SerializeField] protected LevelSelectMode _mode;
 		protected LevelSelectMode _duePageRefresh;
 		protected bool _shouldRefresh;
 
@@ -128,7 +129,7 @@ namespace LandeTor
 		/// <summary>
 		/// Reads "Mode" (the list to show), "Page" (the page to open at) and "shareCode" (a shared
 		/// puzzle to bring up once the screen is in). Without them the screen returns to where it
-		/// was last left, or starts at the first page.
+		/// was last left, or starts at its scene's list and the first page.
 		/// </summary>
 		public override void OnScreenLoaded(SObject data = null)
 		{
