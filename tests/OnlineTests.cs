@@ -31,7 +31,6 @@ public class OnlineTests : GameTest
     public override void Dispose()
     {
         Host.Stepped -= _scheduler.RunQueued;
-        Host.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         base.Dispose();
     }
 

@@ -368,6 +368,7 @@ public class ServiceTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
+    // The README's walk-through: the story pages, and the first puzzle played with its one move.
     [Fact]
     public void ACompletedPuzzleReachesAnalytics()
     {

@@ -67,33 +67,4 @@ public class StartTests : GameTest
         Assert.Empty(Host.Exceptions);
         Assert.Empty(_errors);
     }
-
-    // The README's walk-through: the story pages, and the first puzzle played with its one move.
-    [Fact]
-    public void TheFirstStoryPuzzleIsPlayedFromTheStartAndItsScoreSaved()
-    {
-        Start();
-
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
-        Host.Run(1f);
-
-        Host.Tap("_levelPrefab(Clone)");
-        LevelScreen level = Object.FindObjectOfType<LevelScreen>();
-        Assert.True(Host.RunUntil(() => level.State == LevelScreen.LevelScreenState.Playing, 5f));
-        Host.Run(1f);
-        Host.Tap("ColorSlot(Clone)");
-        Host.Run(2f);
-        Host.TouchAt(360f, 614f);
-        Host.Run(5f);
-
-        SaveLoadManager save = AbstractSingleton<SaveLoadManager>.Instance;
-        LevelInfo first = save.GetLevels(new LevelListID(LevelType.Story), 0, 1)[0];
-        Assert.Equal(1, save.GetStoryLevelsComplete());
-        Assert.Equal(1, save.BestScoreFor(first.GUID));
-        Assert.Empty(Host.Exceptions);
-        Assert.Empty(_errors);
-    }
 }
