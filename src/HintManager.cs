@@ -181,8 +181,8 @@ public class HintManager : MonoBehaviour {
 			SingletonPrefab<OverlayManager>.Instance.DismissCurrentOverlay(true, null);
 		} else if (index > lastSeenHint && puzzle.IsReadyForHint(lastSeenHint + 1)) {
 			//we are in a wave after one that had hints, so show the first one we haven't, and then all new ones
-			AddHintForThisLevel();
-			// Only one hint is bought in this branch, yet the queue runs from the first unseen
+			AddMultipleHintsForThisLevel();
+			// The unpaid hints through index are bought; the queue runs from the first unseen
 			// hint through index.
 			SetHintQueue(lastSeenHint + 1, index - lastSeenHint);
 			ShowQueuedHint();
@@ -300,11 +300,6 @@ public class HintManager : MonoBehaviour {
 		// The count is cleared after saving so that a later call cannot charge for the same batch
 		// again.
 		_queuedHintsToAdd = 0;
-	}
-
-	private void AddHintForThisLevel() {
-		AddHint();
-		SaveHints();
 	}
 
 	private void AddHint() {

@@ -265,6 +265,24 @@ public class PuzzleTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
+    // Asking for the second hint on a fresh board shows the first as well, and both are paid for.
+    [Fact]
+    public void EachHintShownIsPaidFor()
+    {
+        StartGame();
+        SaveLoadManager save = SaveLoadManager.Instance;
+        LevelInfo level = StoryLevel(2);
+        Open(level, 3);
+        int credits = save.GetCredits();
+
+        _screen.GetComponent<HintManager>().HintSelected(1, HintArrivalType.Full);
+        Host.Run(2f);
+
+        Assert.Equal(credits - 2, save.GetCredits());
+        Assert.Equal(2, save.GetNumHintsForLevel(level.GUID));
+        Assert.Empty(Host.Exceptions);
+    }
+
     [Fact]
     public void WithoutCreditsNoHintIsShown()
     {
