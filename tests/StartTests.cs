@@ -67,4 +67,27 @@ public class StartTests : GameTest
         Assert.Empty(Host.Exceptions);
         Assert.Empty(_errors);
     }
+
+    // The synced save is loaded before the main menu shows its progress, so a restart shows the story
+    // puzzles already done.
+    [Fact]
+    public void AfterARestartTheMainMenuShowsTheSavedProgress()
+    {
+        Start();
+        SaveLoadManager save = AbstractSingleton<SaveLoadManager>.Instance;
+        LevelInfo first = save.GetLevels(new LevelListID(LevelType.Story), 0, 1)[0];
+        save.SetScoreFor(first.GetScoreGUID(), first.MoveCount);
+        save.SaveLevelComplete(first.Type);
+        Host.Run(1f);
+
+        Host.Quit();
+        Host.Reset();
+        Host.DataPath = DataPath;
+        NewProcess();
+        Start();
+
+        StoryProgressStats story = Object.FindObjectOfType<StoryProgressStats>();
+        Assert.Equal("1/18", story.transform.Find("_levelsText").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Empty(Host.Exceptions);
+    }
 }
