@@ -226,8 +226,9 @@ public class ServiceTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
+    // The main menu's remove-ads button offers the hint packs: any purchase turns the ads off.
     [Fact]
-    public void RemoveAdsLinkStopsInterstitials()
+    public void BuyingHintsRemovesAds()
     {
         Host.Platform = RuntimePlatform.IPhonePlayer;
         ServerSettings(false, true);
@@ -243,8 +244,10 @@ public class ServiceTests : GameTest
         Assert.Equal("_ADPOP_FIRST_T", PopupTitle());
         TapButton<KamiPopupGeneric>(0);
 
-        Branch.OpenLink(Branch.LINK_BASE + "?URLCode=noadsplease");
-        Host.Frames(2);
+        StandInStore.Pays = true;
+        Assert.Equal(true, BuyThreeHints());
+        // Spent again, so only the purchase keeps the ads off, not hints held.
+        Save.RemoveCredits(3);
         adverts.RequestInterstitial();
         Assert.False(adverts.ShowInterstitial());
         Assert.Equal(new[] { AdFormat.INTERSTITIAL }, Fyber.ShownAds);
