@@ -138,21 +138,28 @@ public class OnlineTests : GameTest
         return levels.Where(l => l != null && l.IsLoaded == LevelInfo.LoadState.Loaded).Select(l => l.GUID).ToArray();
     }
 
-    /// <summary>
-    /// Sets the showing popup out as its prefab did (no prefab is written): the overlay camera
-    /// orthographic, and the popup's fields and buttons apart in a row, so that a tap finds one.
-    /// </summary>
-    private static GameObject LayOutPopup(string name)
+    /// <summary>The game from its first scene, with the main menu up.</summary>
+    private static void StartFromMenu()
     {
-        Assert.True(Host.RunUntil(() => Host.Find(name) != null, 1f));
-        GameObject popup = Host.Find(name);
-        SingletonPrefab<OverlayManager>.Instance.OverlayCamera.orthographic = true;
-        float x = 0f;
-        foreach (Component part in popup.GetComponentsInChildren<KamiPopupTextField>().Cast<Component>().Concat(popup.GetComponentsInChildren<KamiRectButton>()))
-        {
-            part.transform.position = new Vector3(x += 200f, 0f, 0f);
-        }
-        return popup;
+        FirstScene.Load();
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<Preloader>() == null, 60f));
+        Host.Run(1f);
+    }
+
+    /// <summary>The popup of that name, once it shows.</summary>
+    private static GameObject Showing(string name)
+    {
+        Assert.True(Host.RunUntil(() => Host.Find(name) != null, 2f));
+        Host.Run(0.5f);
+        return Host.Find(name);
+    }
+
+    /// <summary>Taps the button once it shows (the settings show log-out once the account is made).</summary>
+    private static void TapOnceShown(string name)
+    {
+        Assert.True(Host.RunUntil(() => Host.Find(name) != null, 2f));
+        Host.Tap(name);
+        Host.Frames(2);
     }
 
     /// <summary>Taps the field and types into the keyboard it opens.</summary>
@@ -168,7 +175,7 @@ public class OnlineTests : GameTest
     /// is returned, null once it closed.</summary>
     private static GameObject FillSignUp(string username, string password)
     {
-        GameObject popup = LayOutPopup("KamiCreateAccountPopup");
+        GameObject popup = Showing("KamiCreateAccountPopup");
         TypeInto("_fieldUser", username);
         TypeInto("_fieldPassword", password);
         TypeInto("_fieldPasswordReentry", password);
@@ -177,7 +184,7 @@ public class OnlineTests : GameTest
 
     private static GameObject FillLogIn(string username, string password)
     {
-        GameObject popup = LayOutPopup("KamiPopupLogin");
+        GameObject popup = Showing("KamiPopupLogin");
         TypeInto("_fieldUser", username);
         TypeInto("_fieldPassword", password);
         return Done(popup);
@@ -247,29 +254,36 @@ public class OnlineTests : GameTest
         });
     }
 
+    /// <summary>The public puzzles shown on the explore screen's current page.</summary>
+    private static string[] ShownOnExplore()
+    {
+        Host.Run(1f);
+        PageView page = AbstractSingleton<MenuManager>.Instance.CurrentScreen.GetComponentInChildren<PagesLayout>().GetCurrentPageView();
+        return page.GetComponentsInChildren<LevelSelectButton>().Where(b => b.LevelInfo != null).Select(b => b.LevelInfo.GUID).ToArray();
+    }
+
     [Fact]
-    public void PublicScreenOpenedAtPopularShowsThePublishedPuzzlesMostFavouritedFirst()
+    public void ExploreOpensAtPopularAndItsTabSwitchesToNewest()
     {
         Run(() =>
         {
-            FirstScene.Load();
-            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<Preloader>() == null, 60f));
+            StartFromMenu();
             Publish(0);
             Publish(1);
             LevelInfo[] newest = Load(new LevelListID(LevelType.OnlineLatest), 2);
             Save.SetIsFavourite(newest[1], true, true);
 
-            // The main menu's explore button, once the connection is verified.
-            SObject data = new SObject();
-            data.Add<LevelSelectMode>("Mode", LevelSelectMode.OnlinePopular);
+            // The menu's fifth page marker scrolls to the explore button.
+            Host.Tap(Host.Find("Markers").transform.GetChild(4).gameObject);
+            Host.Run(2f);
+            Host.Tap("ButtonUserLevelsParent");
             MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-            menus.RequestScreen(typeof(UserLevelsScreen), TransitionType.SlideFromBottom, data);
             Assert.True(Host.RunUntil(() => menus.CurrentScreen is UserLevelsScreen && !menus.Transitioning(), 10f));
-            Host.Run(1f);
+            string[] popular = ShownOnExplore();
+            Host.Tap("OnlineNewestTab");
 
-            PageView page = menus.CurrentScreen.GetComponentInChildren<PagesLayout>().GetCurrentPageView();
-            string[] shown = page.GetComponentsInChildren<LevelSelectButton>().Where(b => b.LevelInfo != null).Select(b => b.LevelInfo.GUID).ToArray();
-            Assert.Equal(new[] { newest[1].GUID, newest[0].GUID }, shown);
+            Assert.Equal(new[] { newest[1].GUID, newest[0].GUID }, popular);
+            Assert.Equal(new[] { newest[0].GUID, newest[1].GUID }, ShownOnExplore());
             Assert.Empty(Host.Exceptions);
         });
     }
@@ -326,26 +340,25 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
-    public void SignUpLogOutAndLogInAndAWrongPasswordIsRefused()
+    public void SignUpLogOutAndLogInFromTheSettingsAndAWrongPasswordIsRefused()
     {
         Run(() =>
         {
-            StartGame();
-            SettingsMenu settings = new GameObject("SettingsMenu").AddComponent<SettingsMenu>();
-            Host.Frames(1);
+            StartFromMenu();
+            Host.Tap("_settingsButton");
+            Host.Run(1f);
 
-            settings.LogInButtonPressed();
-            Host.Tap(LayOutPopup("KamiPopupRegisterLogin").GetComponentsInChildren<KamiRectButton>().First(b => b.name == "_registerButton").gameObject);
+            Host.Tap("_registerButton");
             FillSignUp("Alice", "secret1");
             Assert.Equal("Alice", ParseUser.CurrentUser.Username);
 
-            settings.LogOutButtonPressed();
+            TapOnceShown("_logoutButton");
             Assert.Null(ParseUser.CurrentUser);
 
-            settings.LogInButtonPressed();
-            Host.Tap(LayOutPopup("KamiPopupRegisterLogin").GetComponentsInChildren<KamiRectButton>().First(b => b.name == "_loginButton").gameObject);
+            Host.Tap("LogInButton");
+            Host.Tap(Showing("KamiPopupRegisterLogin").transform.Find("_loginButton").gameObject);
             Assert.Null(FillLogIn("Alice", "wrong"));
-            GameObject again = LayOutPopup("KamiPopupLogin");
+            GameObject again = Showing("KamiPopupLogin");
             Assert.Equal(ScriptLocalization.Get("_AC_LOGINFAILED"), Shown(again, "_errorText"));
             Assert.Null(ParseUser.CurrentUser);
 
@@ -361,27 +374,29 @@ public class OnlineTests : GameTest
     {
         Run(() =>
         {
-            StartGame();
-            bool? done = null;
-            Online.ShowRegisterTempAccountPopup(ok => done = ok);
+            // Another player's account.
+            ParseUser other = new ParseUser();
+            other.Username = "Alice";
+            other.Password = "secret1";
+            Assert.True(other.SignUpAsync().IsCompletedSuccessfully);
+            ParseUser.LogOutAsync();
+            StartFromMenu();
+            Host.Tap("_settingsButton");
+            Host.Run(1f);
+            Host.Tap("_registerButton");
             GameObject popup = FillSignUp("Shithead", "secret1");
 
             Assert.Equal(ScriptLocalization.Get("_AC_SIGNUPNAMEINVALID"), Shown(popup, "_usernameErrorText"));
             Assert.Null(ParseUser.CurrentUser);
-            Assert.Null(done);
 
-            Host.Tap(popup.GetComponentsInChildren<KamiRectButton>().First(b => b.name == "_cancelButton").gameObject);
+            Host.Tap(popup.transform.Find("_cancelButton").gameObject);
             Assert.True(Host.RunUntil(() => popup == null, 1f));
-            Publish(0);
-            string taken = ParseUser.CurrentUser.Username;
-            ParseUser.LogOutAsync();
-            Online.ShowRegisterTempAccountPopup(ok => done = ok);
-            Assert.Null(FillSignUp(taken, "secret1"));
-            popup = LayOutPopup("KamiCreateAccountPopup");
+            Host.Tap("_registerButton");
+            Assert.Null(FillSignUp("Alice", "secret2"));
+            popup = Showing("KamiCreateAccountPopup");
 
             Assert.Equal(ScriptLocalization.Get("_AC_SIGNUPNAMETAKEN"), Shown(popup, "_usernameErrorText"));
             Assert.Null(ParseUser.CurrentUser);
-            Assert.False(done);
             Assert.Empty(Host.Exceptions);
         });
     }
@@ -484,7 +499,7 @@ public class OnlineTests : GameTest
             bool failedCallback = false;
             LevelInfo[] newest = Save.GetLevels(new LevelListID(LevelType.OnlineLatest), 0, 1, () => failedCallback = true);
             Assert.True(Host.RunUntil(() => newest[0].IsLoaded != LevelInfo.LoadState.Loading, 1f));
-            GameObject popup = LayOutPopup("KamiPopupGeneric");
+            GameObject popup = Showing("KamiPopupGeneric");
 
             Assert.Equal(LevelInfo.LoadState.Failed, newest[0].IsLoaded);
             Assert.True(failedCallback);
@@ -539,17 +554,21 @@ public class OnlineTests : GameTest
         File.WriteAllText(ParseStore.FilePath, "{\"server\": {\"gifts\": {\"2468024\": {\"hints\": 5, \"uses\": 1}}}}");
         Run(() =>
         {
-            StartGame();
+            StartFromMenu();
             int hints = Save.GetCredits();
+            Host.Tap("_settingsButton");
+            Host.Run(1f);
+            Host.Tap("_creditsButton");
+            Host.Run(1f);
             List<string> titles = new List<string>();
             for (int i = 0; i < 2; i++)
             {
-                // As the settings' info menu opens it: without a callback, the code goes to the code manager.
-                SingletonPrefab<OverlayManager>.Instance.QueueOverlay(new OverlayInfo("KamiPopupGift", new SObject()));
-                LayOutPopup("KamiPopupGift");
+                // The info menu's code button.
+                Host.Tap("_codeButton");
+                Showing("KamiPopupGift");
                 TypeInto("_fieldGift", "2468024");
                 Host.Tap("Button " + ScriptLocalization.Get("_POPB_DONE"));
-                GameObject answer = LayOutPopup("KamiPopupGeneric");
+                GameObject answer = Showing("KamiPopupGeneric");
                 titles.Add(Shown(answer, "_titleText"));
                 Host.Tap("Button " + ScriptLocalization.Get("_POPB_OKAY"));
                 Assert.True(Host.RunUntil(() => answer == null, 1f));

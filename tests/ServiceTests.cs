@@ -180,8 +180,7 @@ public class ServiceTests : GameTest
         Assert.False(Save.IsFullGameUnlocked());
         Host.Tap("_settingsButton");
         Host.Run(2f);
-        // The settings menu's restore button.
-        Object.FindObjectOfType<SettingsMenu>().RestorePurchasesPressed();
+        Host.Tap("_restoreButton");
         Host.Run(6f);
 
         Assert.Equal(1, StandInStore.RestoreRequests);

@@ -12,6 +12,12 @@ public static class Program
     public static int Main(string[] args)
     {
         Console.WriteLine("Data folder: " + Application.persistentDataPath);
+        // The device the game runs on, a setting: Android unless GAME_PLATFORM names another.
+        string platform = Environment.GetEnvironmentVariable("GAME_PLATFORM");
+        if (!string.IsNullOrEmpty(platform))
+        {
+            Host.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), platform, true);
+        }
         FirstScene.Load();
         Host.Run(1f);
 

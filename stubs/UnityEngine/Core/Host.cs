@@ -88,6 +88,7 @@ namespace UnityEngine
                 Invokes.Run();
                 Engine.Guard(() => BeforeLateUpdate?.Invoke(Time.deltaTime));
                 Each("LateUpdate");
+                Engine.Guard(UI.LayoutRebuilder.RebuildMarked);
                 Coroutines.Run(true);
                 Engine.RunPendingDestroys();
                 Time.Advance();

@@ -78,6 +78,7 @@ namespace UnityEngine
             bool wasLive = go.IsLive, wasActive = go.activeInHierarchy;
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
+            Transform old = m_Parent;
             if ((object)m_Parent != null) m_Parent.m_Children.Remove(this);
             m_Parent = p;
             if ((object)p != null) p.m_Children.Add(this);
@@ -96,6 +97,8 @@ namespace UnityEngine
             bool isLive = go.IsLive, isActive = go.activeInHierarchy;
             if (isLive && isActive && (!wasLive || !wasActive)) Engine.Activate(go);
             else if (wasLive && wasActive && isLive && !isActive) Engine.Deactivate(go);
+            foreach (Transform changed in new[] { old, p })
+                if ((object)changed != null && changed.gameObject.activeInHierarchy) Messages.SendToObject(changed.gameObject, "OnTransformChildrenChanged", null);
         }
 
         private static Vector3 Div(Vector3 a, Vector3 b)

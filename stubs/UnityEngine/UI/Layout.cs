@@ -109,6 +109,28 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
+        static readonly HashSet<RectTransform> s_Marked = new HashSet<RectTransform>();
+
+        internal static void MarkLayoutForRebuild(RectTransform rect)
+        {
+            s_Marked.Add(rect);
+        }
+
+        // The canvas update before each frame is drawn: every layout marked since is laid out again.
+        internal static void RebuildMarked()
+        {
+            RectTransform[] marked = new RectTransform[s_Marked.Count];
+            s_Marked.CopyTo(marked);
+            s_Marked.Clear();
+            foreach (RectTransform rect in marked)
+            {
+                if (rect != null && rect.gameObject.activeInHierarchy)
+                {
+                    ForceRebuildLayoutImmediate(rect);
+                }
+            }
+        }
+
         // Lays out the subtree under root now: sizes are gathered bottom-up, then the controllers
         // place children top-down, first horizontally, then vertically.
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
@@ -287,6 +309,17 @@ namespace UnityEngine.UI
         }
 
         public abstract void CalculateLayoutInputVertical();
+
+        // A group is laid out again once it is enabled or its children change.
+        protected override void OnEnable()
+        {
+            LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
+        }
+
+        protected virtual void OnTransformChildrenChanged()
+        {
+            LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
+        }
 
         public abstract void SetLayoutHorizontal();
 

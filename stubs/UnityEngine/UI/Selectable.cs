@@ -36,7 +36,7 @@ namespace UnityEngine.UI
             }
             for (Transform t = transform; t != null; t = t.parent)
             {
-                CanvasGroup group = t.GetComponent<CanvasGroup>();
+                CanvasGroup group = (CanvasGroup)t.gameObject.FindComponent(typeof(CanvasGroup));
                 if (group != null && group.enabled)
                 {
                     if (!group.interactable)
