@@ -123,16 +123,20 @@ public class ServiceTests : GameTest
 
     #region Purchases (job 14)
 
-    // The locked pages offer the full game as LockedLevelsOverlay does, and the buy button is tapped.
+    // The story's third page is locked without the full game: its overlay's unlock button offers it,
+    // and the popup's buy button is tapped.
     static bool BuyFullGame()
     {
-        bool unlocked = false;
-        SObject data = new SObject();
-        data.AddAction("callback", () => unlocked = true);
-        SingletonPrefab<OverlayManager>.Instance.QueueOverlay(new OverlayInfo("UnlockFullGamePopup", data));
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[2].gameObject);
+        Host.Run(2f);
+        Host.Tap("UnlockButton");
         Host.Run(1f);
         TapButton<UnlockFullGamePopup>(0);
-        return unlocked;
+        return Save.IsFullGameUnlocked() && Host.Find("UnlockButton") == null;
     }
 
     // Three hints bought as the hints popup asks the purchaser for them.
@@ -280,8 +284,9 @@ public class ServiceTests : GameTest
 
     #region Share links (job 7)
 
-    // Another player has published a puzzle (the first story puzzle's tiles) from their account.
-    static string PublishedByAnotherPlayer()
+    // Another player has published a puzzle (the first story puzzle's tiles) from their account, and
+    // it is today's daily challenge.
+    static string DailyByAnotherPlayer()
     {
         LevelInfo story = StoryLevels(0, 1)[0];
         ParseUser author = new ParseUser { Username = "author", Password = "secret1" };
@@ -291,25 +296,27 @@ public class ServiceTests : GameTest
         level["Data"] = LevelEncoder.Encode(story);
         level["createdBy"] = author;
         level["Moves"] = story.MoveCount;
+        level["DailyChallengeDay"] = SingletonPrefab<OnlineManager>.Instance.CurrentDailyDay;
         level.SaveAsync().Wait();
         ParseUser.LogOutAsync().Wait();
         return level.ObjectId;
     }
 
     [Fact]
-    public void ShareLinkMadeForAPuzzleOpensThatPuzzle()
+    public void ShareLinkMadeForTheDailyPuzzleOpensThatPuzzle()
     {
         Host.Platform = RuntimePlatform.IPhonePlayer;
         Launch();
-        string guid = PublishedByAnotherPlayer();
-        LevelInfo puzzle = new LevelInfoShared(guid).Load(SingletonPrefab<OnlineManager>.Instance);
-        Assert.True(Host.RunUntil(() => puzzle.IsLoaded == LevelInfo.LoadState.Loaded, 5f));
+        string guid = DailyByAnotherPlayer();
 
-        // The share button of the puzzle's info, in its level list.
-        bool? shared = null;
-        SingletonPrefab<OnlineManager>.Instance.GetComponentInChildren<ShareLinkManager>().ShareLink(puzzle, false, ok => shared = ok);
-        Assert.True(Host.RunUntil(() => shared.HasValue, 10f));
-        Assert.True(shared.Value);
+        // The daily challenge, on the main menu's fourth page, and its share button.
+        Host.Tap(Host.Find("Markers").transform.GetChild(3).gameObject);
+        Host.Run(2f);
+        Host.Tap("ButtonDailyChallengeParent");
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is DailyChallengeScreen && !Menus.Transitioning(), 10f));
+        Host.Run(2f);
+        Host.Tap("_shareButton");
+        Assert.True(Host.RunUntil(() => Branch.SharedLinks.Count > 0, 10f));
         // The waiting popup went once the share sheet had the link.
         Host.Run(1f);
         Assert.True(Object.FindObjectOfType<CylevoPopupWaiting>() == null);

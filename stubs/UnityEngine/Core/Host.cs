@@ -22,6 +22,8 @@ namespace UnityEngine
         // carrying one in place of unwritten content (a placeholder, a prefab, a scene's root), this sets what the
         // content holds on it, before it wakes.
         public static readonly Dictionary<Type, Action<Component>> WrittenContent = new Dictionary<Type, Action<Component>>();
+        // Prefabs the host holds written that carry no component of their own, by their Resources path.
+        public static readonly Dictionary<string, Action<GameObject>> WrittenPrefabs = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase);
 
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
@@ -162,6 +164,7 @@ namespace UnityEngine
             OpenedUrls.Clear();
             WrittenScenes.Clear();
             WrittenContent.Clear();
+            WrittenPrefabs.Clear();
             Exceptions.Clear();
             QuitRequested = false;
             PointerOverUI = false;

@@ -51,6 +51,12 @@ namespace UnityEngine
             }
             string file = FindFile(path);
             string ext = file == null ? "" : Path.GetExtension(file).ToLowerInvariant();
+            if (Host.WrittenPrefabs.TryGetValue(path, out Action<GameObject> write))
+            {
+                GameObject prefab = Assets.PrefabAsset(seg, null);
+                write(prefab);
+                return prefab;
+            }
             if (type == typeof(GameObject)) return Assets.PrefabAsset(seg, null);
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
