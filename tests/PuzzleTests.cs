@@ -26,11 +26,32 @@ public class PuzzleTests : GameTest
     // The game as the player starts it, and the level screen its level lists open puzzles on.
     void StartGame()
     {
+        Launch();
+        _screen = Object.Instantiate(Resources.Load<GameObject>("LevelScreen")).GetComponent<LevelScreen>();
+        _director = _screen.GetComponentInChildren<LevelDirector>();
+    }
+
+    static void Launch()
+    {
         FirstScene.Load();
         // The preloader warms up the screens (each with its level screen) and is gone once the menu shows.
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Preloader>() == null, 30f));
-        _screen = Object.Instantiate(Resources.Load<GameObject>("LevelScreen")).GetComponent<LevelScreen>();
+    }
+
+    // A story puzzle as the player opens it: the story pages from the main menu, then its button.
+    void OpenFromStory(LevelInfo level)
+    {
+        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is StoryScreen && !menus.Transitioning(), 5f));
+        Host.Run(1f);
+        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
+        _screen = Object.FindObjectOfType<LevelScreen>();
         _director = _screen.GetComponentInChildren<LevelDirector>();
+        Assert.True(Host.RunUntil(() => _screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Host.Run(1f);
     }
 
     static LevelInfo StoryLevel(int index)
@@ -237,15 +258,17 @@ public class PuzzleTests : GameTest
     [Fact]
     public void AHintShowsTheSolutionsFirstMoveAndIsPaidFor()
     {
-        StartGame();
+        Launch();
         SaveLoadManager save = SaveLoadManager.Instance;
         LevelInfo level = StoryLevel(2);
-        Open(level, 3);
-        HintManager hints = _screen.GetComponent<HintManager>();
+        OpenFromStory(level);
         int credits = save.GetCredits();
         TakenMove first = level.Moves[0];
 
-        hints.HintSelected(0, HintArrivalType.Full);
+        // The hints button, and the popup's first hint.
+        Host.Tap("TipsButton");
+        Host.Run(1f);
+        Host.Tap("Button 1");
         Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<HintTarget>().Length == 2, 5f));
 
         Assert.Equal(credits - 1, save.GetCredits());

@@ -139,13 +139,27 @@ public class ServiceTests : GameTest
         return Save.IsFullGameUnlocked() && Host.Find("UnlockButton") == null;
     }
 
-    // Three hints bought as the hints popup asks the purchaser for them.
-    static bool? BuyThreeHints()
+    // Three hints bought in the third story puzzle (the first two teach the moves), from the story
+    // pages: a hint taken, and the hints popup's packs.
+    static void BuyThreeHints()
     {
-        bool? answer = null;
-        Object.FindObjectOfType<Purchaser>().HandleCreditsButtonPressed(IAPConfig.THREE_HINTS, ok => answer = ok, null, HintArrivalType.Full);
-        Host.Frames(2);
-        return answer;
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[0].gameObject);
+        Host.Run(2f);
+        LevelInfo third = StoryLevels(2, 1)[0];
+        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == third.GUID).gameObject);
+        LevelScreen screen = Object.FindObjectOfType<LevelScreen>();
+        Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Host.Run(1f);
+        Host.Tap("TipsButton");
+        Host.Run(1f);
+        Host.Tap("Button 1");
+        Host.Run(2f);
+        Host.Tap("TipsButton");
+        Host.Run(1f);
+        Host.Tap(Object.FindObjectOfType<HintsPopup>().transform.Find("_creditsButton").gameObject);
+        Host.Run(1f);
+        Host.Tap(Host.Find("Tier2").transform.GetChild(0).gameObject);
+        Host.Run(1f);
     }
 
     [Fact]
@@ -155,14 +169,16 @@ public class ServiceTests : GameTest
         int credits = Save.GetCredits();
 
         Assert.False(BuyFullGame());
-        Assert.Equal(false, BuyThreeHints());
-
-        Assert.Equal(new[] { IAPConfig.UNLOCK_FULL_GAME.ID, IAPConfig.THREE_HINTS.ID }, StandInStore.PurchaseRequests);
-        Assert.False(Save.IsFullGameUnlocked());
-        Assert.Equal(credits, Save.GetCredits());
         UnlockFullGamePopup popup = Object.FindObjectOfType<UnlockFullGamePopup>();
         Assert.True(popup != null);
         Assert.Equal("_HINT_PURCHASEERROR", popup.transform.Find("_messageText").GetComponent<TextMeshProUGUI>().text);
+        TapButton<UnlockFullGamePopup>(1);
+        BuyThreeHints();
+
+        Assert.Equal(new[] { IAPConfig.UNLOCK_FULL_GAME.ID, IAPConfig.THREE_HINTS.ID }, StandInStore.PurchaseRequests);
+        Assert.False(Save.IsFullGameUnlocked());
+        // The hint taken before the packs were offered.
+        Assert.Equal(credits - 1, Save.GetCredits());
         Assert.Empty(Host.Exceptions);
     }
 
@@ -175,9 +191,9 @@ public class ServiceTests : GameTest
         int credits = Save.GetCredits();
 
         Assert.True(BuyFullGame());
-        Assert.Equal(true, BuyThreeHints());
+        BuyThreeHints();
         Assert.True(Save.IsFullGameUnlocked());
-        Assert.Equal(credits + 3, Save.GetCredits());
+        Assert.Equal(credits - 1 + 3, Save.GetCredits());
         Assert.True(Object.FindObjectOfType<UnlockFullGamePopup>() == null);
 
         Reinstall();
@@ -248,7 +264,14 @@ public class ServiceTests : GameTest
         TapButton<KamiPopupGeneric>(0);
 
         StandInStore.Pays = true;
-        Assert.Equal(true, BuyThreeHints());
+        // Once an ad was shown, the main menu offers to remove them: its button offers the hint packs.
+        Relaunch();
+        Host.Run(1f);
+        Host.Tap("_removeAdsButton");
+        Host.Run(1f);
+        Host.Tap(Host.Find("Tier2").transform.GetChild(0).gameObject);
+        Host.Run(1f);
+        Assert.Equal(new[] { IAPConfig.THREE_HINTS.ID }, StandInStore.PurchaseRequests);
         // Spent again, so only the purchase keeps the ads off, not hints held.
         Save.RemoveCredits(3);
         adverts.RequestInterstitial();
