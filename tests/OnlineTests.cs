@@ -450,6 +450,73 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void TodaysDailyOpensFromTheMenuAndItsPlayIsCounted()
+    {
+        Run(() =>
+        {
+            StartFromMenu();
+            // The first story puzzle, of one move, is today's daily.
+            Publish(0);
+            string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
+            SetOnServer(id, "DailyChallengeDay", Online.CurrentDailyDay);
+
+            // The menu's fourth page marker scrolls to the daily challenge.
+            Host.Tap(Host.Find("Markers").transform.GetChild(3).gameObject);
+            Host.Run(2f);
+            Host.Tap("ButtonDailyChallengeParent");
+            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+            Assert.True(Host.RunUntil(() => menus.CurrentScreen is DailyChallengeScreen && !menus.Transitioning(), 10f));
+            Host.Run(2f);
+            Host.Tap("Day 1");
+            LevelScreen screen = UnityEngine.Object.FindObjectOfType<LevelScreen>();
+            Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+            Host.Run(1f);
+            // Its one move, as in the README's walk-through.
+            Host.Tap("ColorSlot(Clone)");
+            Host.Run(2f);
+            Host.TouchAt(360f, 614f);
+            Host.Run(5f);
+
+            Assert.Equal(1, Save.HasPlayedDaily(id));
+            Assert.Equal(1, Save.BestScoreFor(id));
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
+    [Fact]
+    public void EndlessOpensFromTheMenuAndAPerfectPlayCompletesItsPuzzle()
+    {
+        Run(() =>
+        {
+            StartFromMenu();
+            // The first story puzzle, of one move, is in the endless stream.
+            Publish(0);
+            string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
+            SetOnServer(id, "EndlessId", "E-" + id);
+
+            // The menu's third page marker scrolls to endless.
+            Host.Tap(Host.Find("Markers").transform.GetChild(2).gameObject);
+            Host.Run(2f);
+            Host.Tap("ButtonEndlessParent");
+            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+            Assert.True(Host.RunUntil(() => menus.CurrentScreen is EndlessScreen && !menus.Transitioning(), 10f));
+            Host.Run(2f);
+            Host.Tap("EndlessPuzzle");
+            LevelScreen screen = UnityEngine.Object.FindObjectOfType<LevelScreen>();
+            Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+            Host.Run(1f);
+            Host.Tap("ColorSlot(Clone)");
+            Host.Run(2f);
+            Host.TouchAt(360f, 614f);
+            Host.Run(5f);
+
+            Assert.True(Save.EndlessSaveData().HasCompleted(id));
+            Assert.Equal(1, Save.EndlessSaveData().GetNumComplete());
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
+    [Fact]
     public void EndlessLeavesOutCompletedPuzzles()
     {
         Run(() =>

@@ -332,18 +332,41 @@ public class PuzzleTests : GameTest
     [Fact]
     public void PaintingInTheBuilderChangesTheSavedTiles()
     {
-        StartGame();
+        Launch();
         SaveLoadManager save = SaveLoadManager.Instance;
-        // The builder comes with the full game, which only the store's purchase unlocks.
+        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+        // The builder opens once two story pages are done, with the full game, which only the
+        // store's purchase unlocks: the story's third page offers it.
+        foreach (LevelInfo level in save.GetLevels(Story, 0, 12))
+        {
+            save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
+        }
         StandInStore.Pays = true;
-        bool bought = false;
-        Object.FindObjectOfType<Purchaser>().HandleDemoUnlockButtonPressed(ok => bought = ok);
-        Assert.True(Host.RunUntil(() => bought, 2f));
+        Host.Tap("Button Intro Parent");
+        Host.Run(2f);
+        Host.Tap("ButtonStoryParent");
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is StoryScreen && !menus.Transitioning(), 5f));
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[2].gameObject);
+        Host.Run(2f);
+        Host.Tap("UnlockButton");
+        Host.Run(1f);
+        Host.Tap(Object.FindObjectOfType<UnlockFullGamePopup>().GetComponentsInChildren<KamiPopupGenericButton>().First(b => b.Index == 0).gameObject);
+        Host.Run(1f);
         Assert.True(save.IsFullGameUnlocked());
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is MainMenuHorizontalScreen && !menus.Transitioning(), 5f));
+        Host.Run(1f);
+        Host.Tap(Host.Find("Markers").transform.GetChild(4).gameObject);
+        Host.Run(2f);
+        Host.Tap("ButtonWorkshopParent");
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is WorkshopScreen && !menus.Transitioning(), 5f));
+        Host.Run(1f);
 
         // The builder's list starts with the slot for a new puzzle.
-        LevelInfo blank = save.GetLevels(Workshop, 0, 1)[0];
-        Open(blank, -1, LevelPlayMode.EditOptions);
+        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.NewLevelButton).gameObject);
+        _screen = Object.FindObjectOfType<LevelScreen>();
+        _director = _screen.GetComponentInChildren<LevelDirector>();
+        Assert.True(Host.RunUntil(() => _screen.State == LevelScreen.LevelScreenState.Playing, 5f));
         TileLocation[] painted = { new TileLocation(0, 0, 0), new TileLocation(0, 0, 1), new TileLocation(1, 0, 0) };
         PickColour(2);
         Host.Run(1f);
