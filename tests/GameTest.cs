@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AuthServices;
 using KamiSaving;
@@ -40,6 +41,60 @@ public abstract class GameTest : IDisposable
         typeof(Purchaser).GetField("m_StoreExtensionProvider", statics).SetValue(null, null);
         typeof(ScreenshotUtils).GetField("_persistentDataPath", statics).SetValue(null, null);
         typeof(MainMenuHorizontalScreen).GetField("_lastPage", statics).SetValue(null, 0);
+    }
+
+    /// <summary>
+    /// The main menu's page (its scrollbar's marker scrolls there) and the mode button on it, until
+    /// the mode's screen shows.
+    /// </summary>
+    protected static void OpenFromMenu<T>(int page, string button) where T : AbstractScreen
+    {
+        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+        Host.Tap(Host.Find("Markers").transform.GetChild(page).gameObject);
+        Host.Run(2f);
+        Host.Tap(button);
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is T && !menus.Transitioning(), 10f));
+        Host.Run(1f);
+    }
+
+    /// <summary>The story's page that the story screen's marker scrolls to.</summary>
+    protected static void StoryPage(int page)
+    {
+        Host.Tap(UnityEngine.Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[page].gameObject);
+        Host.Run(2f);
+    }
+
+    /// <summary>The story's third page is locked without the full game: its unlock button offers it,
+    /// and the popup's buy button asks the store.</summary>
+    protected static void BuyOnTheLockedPage()
+    {
+        StoryPage(2);
+        Host.Tap("UnlockButton");
+        Host.Run(1f);
+        Host.Tap(UnityEngine.Object.FindObjectOfType<UnlockFullGamePopup>().GetComponentsInChildren<KamiPopupGenericButton>().First(b => b.Index == 0).gameObject);
+        Host.Run(1f);
+    }
+
+    /// <summary>The level screen once the puzzle just opened is up.</summary>
+    protected static LevelScreen Playing()
+    {
+        LevelScreen screen = UnityEngine.Object.FindObjectOfType<LevelScreen>();
+        Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Host.Run(1f);
+        return screen;
+    }
+
+    /// <summary>
+    /// The first story puzzle's one move, on it or a copy of it, as in the README's walk-through: its
+    /// colour, then its tile, and the puzzle completes.
+    /// </summary>
+    protected static void PlayTheOneMove()
+    {
+        Playing();
+        Host.Tap("ColorSlot(Clone)");
+        Host.Run(2f);
+        Host.TouchAt(360f, 614f);
+        Host.Run(5f);
     }
 
     public virtual void Dispose()

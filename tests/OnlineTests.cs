@@ -273,12 +273,7 @@ public class OnlineTests : GameTest
             LevelInfo[] newest = Load(new LevelListID(LevelType.OnlineLatest), 2);
             Save.SetIsFavourite(newest[1], true, true);
 
-            // The menu's fifth page marker scrolls to the explore button.
-            Host.Tap(Host.Find("Markers").transform.GetChild(4).gameObject);
-            Host.Run(2f);
-            Host.Tap("ButtonUserLevelsParent");
-            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-            Assert.True(Host.RunUntil(() => menus.CurrentScreen is UserLevelsScreen && !menus.Transitioning(), 10f));
+            OpenFromMenu<UserLevelsScreen>(4, "ButtonUserLevelsParent");
             string[] popular = ShownOnExplore();
             Host.Tap("OnlineNewestTab");
 
@@ -460,22 +455,10 @@ public class OnlineTests : GameTest
             string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
             SetOnServer(id, "DailyChallengeDay", Online.CurrentDailyDay);
 
-            // The menu's fourth page marker scrolls to the daily challenge.
-            Host.Tap(Host.Find("Markers").transform.GetChild(3).gameObject);
-            Host.Run(2f);
-            Host.Tap("ButtonDailyChallengeParent");
-            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-            Assert.True(Host.RunUntil(() => menus.CurrentScreen is DailyChallengeScreen && !menus.Transitioning(), 10f));
-            Host.Run(2f);
-            Host.Tap("Day 1");
-            LevelScreen screen = UnityEngine.Object.FindObjectOfType<LevelScreen>();
-            Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+            OpenFromMenu<DailyChallengeScreen>(3, "ButtonDailyChallengeParent");
             Host.Run(1f);
-            // Its one move, as in the README's walk-through.
-            Host.Tap("ColorSlot(Clone)");
-            Host.Run(2f);
-            Host.TouchAt(360f, 614f);
-            Host.Run(5f);
+            Host.Tap("Day 1");
+            PlayTheOneMove();
 
             Assert.Equal(1, Save.HasPlayedDaily(id));
             Assert.Equal(1, Save.BestScoreFor(id));
@@ -494,21 +477,10 @@ public class OnlineTests : GameTest
             string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
             SetOnServer(id, "EndlessId", "E-" + id);
 
-            // The menu's third page marker scrolls to endless.
-            Host.Tap(Host.Find("Markers").transform.GetChild(2).gameObject);
-            Host.Run(2f);
-            Host.Tap("ButtonEndlessParent");
-            MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-            Assert.True(Host.RunUntil(() => menus.CurrentScreen is EndlessScreen && !menus.Transitioning(), 10f));
-            Host.Run(2f);
-            Host.Tap("EndlessPuzzle");
-            LevelScreen screen = UnityEngine.Object.FindObjectOfType<LevelScreen>();
-            Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+            OpenFromMenu<EndlessScreen>(2, "ButtonEndlessParent");
             Host.Run(1f);
-            Host.Tap("ColorSlot(Clone)");
-            Host.Run(2f);
-            Host.TouchAt(360f, 614f);
-            Host.Run(5f);
+            Host.Tap("EndlessPuzzle");
+            PlayTheOneMove();
 
             Assert.True(Save.EndlessSaveData().HasCompleted(id));
             Assert.Equal(1, Save.EndlessSaveData().GetNumComplete());

@@ -41,17 +41,10 @@ public class PuzzleTests : GameTest
     // A story puzzle as the player opens it: the story pages from the main menu, then its button.
     void OpenFromStory(LevelInfo level)
     {
-        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is StoryScreen && !menus.Transitioning(), 5f));
-        Host.Run(1f);
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
         Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
-        _screen = Object.FindObjectOfType<LevelScreen>();
+        _screen = Playing();
         _director = _screen.GetComponentInChildren<LevelDirector>();
-        Assert.True(Host.RunUntil(() => _screen.State == LevelScreen.LevelScreenState.Playing, 5f));
-        Host.Run(1f);
     }
 
     static LevelInfo StoryLevel(int index)
@@ -342,31 +335,18 @@ public class PuzzleTests : GameTest
             save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
         }
         StandInStore.Pays = true;
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is StoryScreen && !menus.Transitioning(), 5f));
-        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[2].gameObject);
-        Host.Run(2f);
-        Host.Tap("UnlockButton");
-        Host.Run(1f);
-        Host.Tap(Object.FindObjectOfType<UnlockFullGamePopup>().GetComponentsInChildren<KamiPopupGenericButton>().First(b => b.Index == 0).gameObject);
-        Host.Run(1f);
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        BuyOnTheLockedPage();
         Assert.True(save.IsFullGameUnlocked());
         Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
         Assert.True(Host.RunUntil(() => menus.CurrentScreen is MainMenuHorizontalScreen && !menus.Transitioning(), 5f));
         Host.Run(1f);
-        Host.Tap(Host.Find("Markers").transform.GetChild(4).gameObject);
-        Host.Run(2f);
-        Host.Tap("ButtonWorkshopParent");
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is WorkshopScreen && !menus.Transitioning(), 5f));
-        Host.Run(1f);
+        OpenFromMenu<WorkshopScreen>(4, "ButtonWorkshopParent");
 
         // The builder's list starts with the slot for a new puzzle.
         Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.NewLevelButton).gameObject);
-        _screen = Object.FindObjectOfType<LevelScreen>();
+        _screen = Playing();
         _director = _screen.GetComponentInChildren<LevelDirector>();
-        Assert.True(Host.RunUntil(() => _screen.State == LevelScreen.LevelScreenState.Playing, 5f));
         TileLocation[] painted = { new TileLocation(0, 0, 0), new TileLocation(0, 0, 1), new TileLocation(1, 0, 0) };
         PickColour(2);
         Host.Run(1f);

@@ -123,19 +123,11 @@ public class ServiceTests : GameTest
 
     #region Purchases (job 14)
 
-    // The story's third page is locked without the full game: its overlay's unlock button offers it,
-    // and the popup's buy button is tapped.
+    // The story pages, and the full game bought on the locked one.
     static bool BuyFullGame()
     {
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
-        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[2].gameObject);
-        Host.Run(2f);
-        Host.Tap("UnlockButton");
-        Host.Run(1f);
-        TapButton<UnlockFullGamePopup>(0);
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        BuyOnTheLockedPage();
         return Save.IsFullGameUnlocked() && Host.Find("UnlockButton") == null;
     }
 
@@ -143,13 +135,10 @@ public class ServiceTests : GameTest
     // pages: a hint taken, and the hints popup's packs.
     static void BuyThreeHints()
     {
-        Host.Tap(Object.FindObjectOfType<StoryScreen>().GetComponentsInChildren<PageScrollbarMarker>()[0].gameObject);
-        Host.Run(2f);
+        StoryPage(0);
         LevelInfo third = StoryLevels(2, 1)[0];
         Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == third.GUID).gameObject);
-        LevelScreen screen = Object.FindObjectOfType<LevelScreen>();
-        Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
-        Host.Run(1f);
+        Playing();
         Host.Tap("TipsButton");
         Host.Run(1f);
         Host.Tap("Button 1");
@@ -332,12 +321,9 @@ public class ServiceTests : GameTest
         Launch();
         string guid = DailyByAnotherPlayer();
 
-        // The daily challenge, on the main menu's fourth page, and its share button.
-        Host.Tap(Host.Find("Markers").transform.GetChild(3).gameObject);
-        Host.Run(2f);
-        Host.Tap("ButtonDailyChallengeParent");
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is DailyChallengeScreen && !Menus.Transitioning(), 10f));
-        Host.Run(2f);
+        // The daily challenge's share button.
+        OpenFromMenu<DailyChallengeScreen>(3, "ButtonDailyChallengeParent");
+        Host.Run(1f);
         Host.Tap("_shareButton");
         Assert.True(Host.RunUntil(() => Branch.SharedLinks.Count > 0, 10f));
         // The waiting popup went once the share sheet had the link.
@@ -405,20 +391,9 @@ public class ServiceTests : GameTest
     public void ACompletedPuzzleReachesAnalytics()
     {
         Launch();
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
-        Host.Run(1f);
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
         Host.Tap("_levelPrefab(Clone)");
-        LevelScreen screen = Object.FindObjectOfType<LevelScreen>();
-        Assert.True(Host.RunUntil(() => screen.State == LevelScreen.LevelScreenState.Playing, 5f));
-        Host.Run(1f);
-        // The first puzzle's one move: its colour, then its tile.
-        Host.Tap("ColorSlot(Clone)");
-        Host.Run(2f);
-        Host.TouchAt(360f, 614f);
-        Host.Run(5f);
+        PlayTheOneMove();
 
         Analytics.RecordedEvent complete = Analytics.Events.First(e => e.Name == "6_Lvl_Complete");
         Assert.Equal("L 1", complete.Data["Level"]);

@@ -52,10 +52,7 @@ public class StartTests : GameTest
     public void HomeFromTheStoryPagesBringsTheMainMenuBack()
     {
         Start();
-        Host.Tap("Button Intro Parent");
-        Host.Run(2f);
-        Host.Tap("ButtonStoryParent");
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 5f));
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
 
         Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
         Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 5f));
