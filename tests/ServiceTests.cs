@@ -454,7 +454,10 @@ public class ServiceTests : GameTest
     {
         Launch();
         LevelInfo printed = StoryLevels(1, 1)[0];
-        ARPuzzleManager.StartAR(false);
+        // The settings' AR button.
+        Host.Tap("_settingsButton");
+        Host.Run(1f);
+        Host.Tap("_arButton");
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<ARPuzzleManager>() != null, 5f));
         Assert.Equal(ARPuzzleManager.SCENE_AR, SceneManager.GetActiveScene().name);
 
@@ -465,7 +468,8 @@ public class ServiceTests : GameTest
         Assert.Equal(printed.Tiles.Count, screen.GetComponentInChildren<LevelDirector>().GetTileInfoList().Count);
         Assert.Equal(1, PlayerPrefs.GetInt(ARPuzzleManager.FOUND_KEY + printed.GUID));
 
-        Object.FindObjectOfType<ARPuzzleManager>().Quit();
+        // The device's back key leaves AR.
+        Host.Key(KeyCode.Escape);
         Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == FirstScene.Name && Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
         Assert.True(Object.FindObjectOfType<ARPuzzleManager>() == null);
         Assert.Empty(Host.Exceptions);
