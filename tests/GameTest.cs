@@ -43,6 +43,14 @@ public abstract class GameTest : IDisposable
         typeof(MainMenuHorizontalScreen).GetField("_lastPage", statics).SetValue(null, 0);
     }
 
+    /// <summary>The game from its first scene, until the preloader has handed over to the main menu.</summary>
+    protected static void LaunchToMenu()
+    {
+        FirstScene.Load();
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<Preloader>() == null, 60f));
+        Host.Run(1f);
+    }
+
     /// <summary>
     /// The main menu's page (its scrollbar's marker scrolls there) and the mode button on it, until
     /// the mode's screen shows.

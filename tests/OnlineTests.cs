@@ -138,14 +138,6 @@ public class OnlineTests : GameTest
         return levels.Where(l => l != null && l.IsLoaded == LevelInfo.LoadState.Loaded).Select(l => l.GUID).ToArray();
     }
 
-    /// <summary>The game from its first scene, with the main menu up.</summary>
-    private static void StartFromMenu()
-    {
-        FirstScene.Load();
-        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<Preloader>() == null, 60f));
-        Host.Run(1f);
-    }
-
     /// <summary>The popup of that name, once it shows.</summary>
     private static GameObject Showing(string name)
     {
@@ -267,7 +259,7 @@ public class OnlineTests : GameTest
     {
         Run(() =>
         {
-            StartFromMenu();
+            LaunchToMenu();
             Publish(0);
             Publish(1);
             LevelInfo[] newest = Load(new LevelListID(LevelType.OnlineLatest), 2);
@@ -339,7 +331,7 @@ public class OnlineTests : GameTest
     {
         Run(() =>
         {
-            StartFromMenu();
+            LaunchToMenu();
             Host.Tap("_settingsButton");
             Host.Run(1f);
 
@@ -375,7 +367,7 @@ public class OnlineTests : GameTest
             other.Password = "secret1";
             Assert.True(other.SignUpAsync().IsCompletedSuccessfully);
             ParseUser.LogOutAsync();
-            StartFromMenu();
+            LaunchToMenu();
             Host.Tap("_settingsButton");
             Host.Run(1f);
             Host.Tap("_registerButton");
@@ -449,7 +441,7 @@ public class OnlineTests : GameTest
     {
         Run(() =>
         {
-            StartFromMenu();
+            LaunchToMenu();
             // The first story puzzle, of one move, is today's daily.
             Publish(0);
             string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
@@ -471,7 +463,7 @@ public class OnlineTests : GameTest
     {
         Run(() =>
         {
-            StartFromMenu();
+            LaunchToMenu();
             // The first story puzzle, of one move, is in the endless stream.
             Publish(0);
             string id = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
@@ -593,7 +585,7 @@ public class OnlineTests : GameTest
         File.WriteAllText(ParseStore.FilePath, "{\"server\": {\"gifts\": {\"2468024\": {\"hints\": 5, \"uses\": 1}}}}");
         Run(() =>
         {
-            StartFromMenu();
+            LaunchToMenu();
             int hints = Save.GetCredits();
             Host.Tap("_settingsButton");
             Host.Run(1f);

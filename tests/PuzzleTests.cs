@@ -26,16 +26,10 @@ public class PuzzleTests : GameTest
     // The game as the player starts it, and the level screen its level lists open puzzles on.
     void StartGame()
     {
-        Launch();
+        // The preloader warms up the screens (each with its level screen) and is gone once the menu shows.
+        LaunchToMenu();
         _screen = Object.Instantiate(Resources.Load<GameObject>("LevelScreen")).GetComponent<LevelScreen>();
         _director = _screen.GetComponentInChildren<LevelDirector>();
-    }
-
-    static void Launch()
-    {
-        FirstScene.Load();
-        // The preloader warms up the screens (each with its level screen) and is gone once the menu shows.
-        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<Preloader>() == null, 30f));
     }
 
     // A story puzzle as the player opens it: the story pages from the main menu, then its button.
@@ -251,7 +245,7 @@ public class PuzzleTests : GameTest
     [Fact]
     public void AHintShowsTheSolutionsFirstMoveAndIsPaidFor()
     {
-        Launch();
+        LaunchToMenu();
         SaveLoadManager save = SaveLoadManager.Instance;
         LevelInfo level = StoryLevel(2);
         OpenFromStory(level);
@@ -325,7 +319,7 @@ public class PuzzleTests : GameTest
     [Fact]
     public void PaintingInTheBuilderChangesTheSavedTiles()
     {
-        Launch();
+        LaunchToMenu();
         SaveLoadManager save = SaveLoadManager.Instance;
         MenuManager menus = AbstractSingleton<MenuManager>.Instance;
         // The builder opens once two story pages are done, with the full game, which only the

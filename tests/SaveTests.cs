@@ -25,6 +25,15 @@ public class SaveTests : GameTest
         return save;
     }
 
+    // The settings' achievements button signs in to the platform's services first.
+    static void SignInFromTheSettings()
+    {
+        Host.Tap("_settingsButton");
+        Host.Run(1f);
+        Host.Tap("_gcButton");
+        Host.Frames(3);
+    }
+
     // The app is closed and opened again, on this device or (with another data folder) on another one.
     void Restart(string dataPath = null)
     {
@@ -217,10 +226,10 @@ public class SaveTests : GameTest
     [Fact]
     public void CloudSaveRoundTripsAndAMergeKeepsEachVariablesRule()
     {
-        SaveLoadManager save = Start();
+        LaunchToMenu();
+        SaveLoadManager save = SaveLoadManager.Instance;
         ServiceGooglePlay.SignInAllowed = true;
-        AuthServicesManager.Instance.AchievementManager.ShowAchievementUI();
-        Host.Step();
+        SignInFromTheSettings();
         LevelInfo level = StoryLevel(save, 0);
         string guid = level.GetScoreGUID();
         save.SetScoreFor(guid, 4);
@@ -231,14 +240,14 @@ public class SaveTests : GameTest
 
         // Another device, played before signing in: a worse score, fewer hints, and un-favourited last.
         Restart(Path.Combine(DataPath, "other device"));
-        save = Start();
+        LaunchToMenu();
+        save = SaveLoadManager.Instance;
         save.SetScoreFor(guid, 6);
         save.SaveHintsForLevel(guid, 1);
         save.SetIsFavourite(level, true);
         save.SetIsFavourite(level, false);
         Host.Frames(2);
-        AuthServicesManager.Instance.AchievementManager.ShowAchievementUI();
-        Host.Frames(2);
+        SignInFromTheSettings();
 
         Assert.Equal(4, save.BestScoreFor(guid));
         Assert.Equal(3, save.GetNumHintsForLevel(guid));
