@@ -116,6 +116,8 @@ public class ServiceTests : GameTest
         ParseObject config = new ParseObject("Config");
         config["hintsAd3"] = hintVideos;
         config["otherAd"] = interstitials;
+        // A video for a hint is offered at once, not an hour after the game first asked.
+        config["hintsAdDelay"] = 0;
         config.SaveAsync().Wait();
     }
 
@@ -204,34 +206,65 @@ public class ServiceTests : GameTest
     #region Ads (job 15)
 
     [Fact]
-    public void WatchedRewardVideoGivesTheHintItPromisedAndASkippedOneDoesNot()
+    public void AResetOffersAVideoForAHint()
     {
         ServerSettings(true, false);
         Launch();
-        // The starting hints used but one: reward videos are for players short of hints.
-        Save.RemoveCredits(2);
-        AdvertManager adverts = AdvertManager.Instance;
-        adverts.RequestRewardVideo();
-
-        Fyber.VideosWatchedToEnd = false;
-        bool? skipped = null;
-        Assert.True(adverts.ShowRewardVideo(ok => skipped = ok, null, HintArrivalType.Full));
+        // The starting hints used but one, the last of them on the third puzzle: reward videos are
+        // for players short of hints who have taken one.
+        Save.RemoveCredits(1);
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        StoryPuzzle(2);
+        Host.Tap("TipsButton");
         Host.Run(1f);
-        Assert.Equal(false, skipped);
-        Assert.Equal(1, Save.GetCredits());
+        Host.Tap("Button 1");
+        Host.Run(2f);
+        LeavePuzzle();
+        StoryPuzzle(5);
+
+        // A video skipped gives no hint; on the next visit (one offer a visit), one watched shows it.
+        Fyber.VideosWatchedToEnd = false;
+        WatchOfferedVideo();
         Assert.Equal("_POPT_VIDCLOSED", PopupTitle());
         TapButton<KamiPopupGeneric>(0);
-
-        adverts.RequestRewardVideo();
+        Assert.Empty(Object.FindObjectsOfType<KamiHints.HintTarget>());
+        LeavePuzzle();
+        StoryPuzzle(5);
         Fyber.VideosWatchedToEnd = true;
-        bool? watched = null;
-        Assert.True(adverts.ShowRewardVideo(ok => watched = ok, null, HintArrivalType.Full));
-        Host.Run(1f);
-        Assert.Equal(true, watched);
-        Assert.Equal(2, Save.GetCredits());
-        Assert.Null(PopupTitle());
+        WatchOfferedVideo();
+
         Assert.Equal(new[] { AdFormat.REWARDED_VIDEO, AdFormat.REWARDED_VIDEO }, Fyber.ShownAds);
+        Assert.NotEmpty(Object.FindObjectsOfType<KamiHints.HintTarget>());
+        Assert.Equal(1, Save.GetCredits());
         Assert.Empty(Host.Exceptions);
+    }
+
+    // The puzzle reset until a video for a hint is offered (the server's setting asks for a few
+    // resets first), and the offer taken.
+    static void WatchOfferedVideo()
+    {
+        for (int i = 0; i < 10 && Object.FindObjectOfType<MiniAdPopup>() == null; i++)
+        {
+            Host.Tap("RestartButton");
+            Host.Run(2f);
+        }
+        TapButton<MiniAdPopup>(0);
+        Host.Run(1f);
+    }
+
+    // The level screen's home button, back to the level list.
+    static void LeavePuzzle()
+    {
+        Host.Tap(Object.FindObjectOfType<LevelScreen>().GetComponentInChildren<LevelScreenButtonManager>().Standard._homeButton.gameObject);
+        Host.Run(3f);
+    }
+
+    // A story puzzle of the page shown, opened by its button.
+    static void StoryPuzzle(int index)
+    {
+        LevelInfo level = StoryLevels(index, 1)[0];
+        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
+        Playing();
     }
 
     // The main menu's remove-ads button offers the hint packs: any purchase turns the ads off.
