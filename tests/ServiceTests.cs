@@ -278,16 +278,19 @@ public class ServiceTests : GameTest
         CompleteFirstStoryPage();
         AdvertManager adverts = AdvertManager.Instance;
 
-        // As a puzzle completes, and as its level list closes it.
-        adverts.RequestInterstitial();
-        Assert.True(adverts.ShowInterstitial());
-        Host.Run(1f);
+        // A puzzle played to its end: as it lands on its button, its level list shows an ad.
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        StoryPage(0);
+        StoryPuzzle(0);
+        PlayTheOneMove();
+        Assert.True(Host.RunUntil(() => PopupTitle() != null, 5f));
         Assert.Equal("_ADPOP_FIRST_T", PopupTitle());
         TapButton<KamiPopupGeneric>(0);
 
         StandInStore.Pays = true;
         // Once an ad was shown, the main menu offers to remove them: its button offers the hint packs.
-        Relaunch();
+        Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
+        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 5f));
         Host.Run(1f);
         Host.Tap("_removeAdsButton");
         Host.Run(1f);
