@@ -385,10 +385,18 @@ public class ServiceTests : GameTest
     public void RemindersAreScheduledOnceTheDailyNoteIsTakenAndEachLaunchReplacesThem()
     {
         Launch();
+        DailyByAnotherPlayer();
+        // A daily perfected before, with the rank it gave.
+        Save.SaveLevelComplete(LevelType.DailyChallenge);
+        Save.SetHasRank(Save.GetRankList(RankPage.Daily).RankEntries[0]);
         Assert.Empty(LocalNotification.Pending);
-        // The daily challenge asks once whether to remind the player; the answer is yes.
-        Notifications.AskDailyNote();
+        // Today's played to its end: as it lands with no new rank, the daily challenge asks once
+        // whether to remind the player; the answer is yes.
+        OpenFromMenu<DailyChallengeScreen>(3, "ButtonDailyChallengeParent");
         Host.Run(1f);
+        Host.Tap("Day 1");
+        PlayTheOneMove();
+        Assert.True(Host.RunUntil(() => PopupTitle() != null, 5f));
         Assert.Equal("_NOTI_DAY_ASK_TITLE", PopupTitle());
         TapButton<KamiPopupGeneric>(1);
         Assert.Equal(new long[] { 47, 119, 671 }, LocalNotification.Pending.Values.OrderBy(n => n.Id).Select(n => n.DelayMs / 3600000));
