@@ -110,6 +110,7 @@ public class LevelListOnlineUser : AbstractLevelList
 					}
 				}
 				
+				if(!_everPulled)
 				_query.FirstOrDefaultAsync().ContinueWith(t => {
 					if(t.IsFaulted || t.IsCanceled)
 					{

@@ -83,6 +83,28 @@ public abstract class GameTest : IDisposable
         Host.Run(1f);
     }
 
+    /// <summary>
+    /// The builder from the main menu: it opens once two story pages are done, with the full game,
+    /// which only the store's purchase unlocks (the test's own call makes the store pay).
+    /// </summary>
+    protected static void OpenBuilder()
+    {
+        SaveLoadManager save = AbstractSingleton<SaveLoadManager>.Instance;
+        foreach (LevelInfo level in save.GetLevels(new LevelListID(LevelType.Story), 0, 12))
+        {
+            save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
+        }
+        StandInStore.Pays = true;
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        BuyOnTheLockedPage();
+        Assert.True(save.IsFullGameUnlocked());
+        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
+        Host.Tap(UnityEngine.Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
+        Assert.True(Host.RunUntil(() => menus.CurrentScreen is MainMenuHorizontalScreen && !menus.Transitioning(), 5f));
+        Host.Run(1f);
+        OpenFromMenu<WorkshopScreen>(4, "ButtonWorkshopParent");
+    }
+
     /// <summary>The level screen once the puzzle just opened is up.</summary>
     protected static LevelScreen Playing()
     {

@@ -276,6 +276,25 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void TheBuildersPublishedTabListsThePlayersPublishedPuzzle()
+    {
+        Run(() =>
+        {
+            LaunchToMenu();
+            Publish(0);
+            string published = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 1))[0];
+            OpenBuilder();
+
+            Host.Tap("PublishedTab");
+            Host.Run(2f);
+
+            string[] shown = UnityEngine.Object.FindObjectsOfType<LevelSelectButton>().Where(b => b.LevelInfo != null).Select(b => b.LevelInfo.GUID).ToArray();
+            Assert.Equal(new[] { published }, shown);
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
+    [Fact]
     public void FavouriteAndFollowShowInTheirLists()
     {
         Run(() =>

@@ -321,21 +321,7 @@ public class PuzzleTests : GameTest
     {
         LaunchToMenu();
         SaveLoadManager save = SaveLoadManager.Instance;
-        MenuManager menus = AbstractSingleton<MenuManager>.Instance;
-        // The builder opens once two story pages are done, with the full game, which only the
-        // store's purchase unlocks: the story's third page offers it.
-        foreach (LevelInfo level in save.GetLevels(Story, 0, 12))
-        {
-            save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
-        }
-        StandInStore.Pays = true;
-        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
-        BuyOnTheLockedPage();
-        Assert.True(save.IsFullGameUnlocked());
-        Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is MainMenuHorizontalScreen && !menus.Transitioning(), 5f));
-        Host.Run(1f);
-        OpenFromMenu<WorkshopScreen>(4, "ButtonWorkshopParent");
+        OpenBuilder();
 
         // The builder's list starts with the slot for a new puzzle.
         Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.NewLevelButton).gameObject);
