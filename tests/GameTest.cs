@@ -105,6 +105,13 @@ public abstract class GameTest : IDisposable
         OpenFromMenu<WorkshopScreen>(4, "ButtonWorkshopParent");
     }
 
+    /// <summary>The puzzle opened by its button on the level list's page shown.</summary>
+    protected static LevelScreen OpenPuzzle(LevelInfo level)
+    {
+        Host.Tap(UnityEngine.Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
+        return Playing();
+    }
+
     /// <summary>The level screen once the puzzle just opened is up.</summary>
     protected static LevelScreen Playing()
     {

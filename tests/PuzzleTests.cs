@@ -36,8 +36,7 @@ public class PuzzleTests : GameTest
     void OpenFromStory(LevelInfo level)
     {
         OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
-        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
-        _screen = Playing();
+        _screen = OpenPuzzle(level);
         _director = _screen.GetComponentInChildren<LevelDirector>();
     }
 

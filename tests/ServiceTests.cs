@@ -138,9 +138,7 @@ public class ServiceTests : GameTest
     static void BuyThreeHints()
     {
         StoryPage(0);
-        LevelInfo third = StoryLevels(2, 1)[0];
-        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == third.GUID).gameObject);
-        Playing();
+        StoryPuzzle(2);
         Host.Tap("TipsButton");
         Host.Run(1f);
         Host.Tap("Button 1");
@@ -262,9 +260,7 @@ public class ServiceTests : GameTest
     // A story puzzle of the page shown, opened by its button.
     static void StoryPuzzle(int index)
     {
-        LevelInfo level = StoryLevels(index, 1)[0];
-        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.LevelInfo != null && b.LevelInfo.GUID == level.GUID).gameObject);
-        Playing();
+        OpenPuzzle(StoryLevels(index, 1)[0]);
     }
 
     // The main menu's remove-ads button offers the hint packs: any purchase turns the ads off.

@@ -97,8 +97,13 @@ namespace UnityEngine
             bool isLive = go.IsLive, isActive = go.activeInHierarchy;
             if (isLive && isActive && (!wasLive || !wasActive)) Engine.Activate(go);
             else if (wasLive && wasActive && isLive && !isActive) Engine.Deactivate(go);
-            foreach (Transform changed in new[] { old, p })
-                if ((object)changed != null && changed.gameObject.activeInHierarchy) Messages.SendToObject(changed.gameObject, "OnTransformChildrenChanged", null);
+            ChildrenChanged(old);
+            ChildrenChanged(p);
+        }
+
+        private static void ChildrenChanged(Transform parent)
+        {
+            if ((object)parent != null && parent.gameObject.activeInHierarchy) Messages.SendToObject(parent.gameObject, "OnTransformChildrenChanged", null);
         }
 
         private static Vector3 Div(Vector3 a, Vector3 b)
