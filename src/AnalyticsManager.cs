@@ -107,7 +107,7 @@ public class AnalyticsManager : SingletonBehaviour<AnalyticsManager> {
         }
 
         // This first-play check must run before the counter is incremented below, or it would
-        // never read zero. Story levels are keyed by OpenedPageIndex + 1, so page index 0 is story
+        // never read zero. Story levels are keyed by OpenedPageIndex + 1, so list index 0 is story
         // level 1.
         if (levelinfo.Type == LevelType.Story && SaveLoadManager.Instance.HasPlayedStory(levelinfo.OpenedPageIndex + 1) == 0) {
             _SendLevelBasedEvent("Lvl_Started_First", levelinfo, false);

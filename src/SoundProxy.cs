@@ -29,6 +29,13 @@ public class SoundProxy : SingletonBehaviour<SoundProxy>
 	public bool MusicPlaying { get { return _music != null && _music.isPlaying; } }
 	public float MusicVolume { get { return _music == null ? 0f : _music.volume; } }
 
+	protected override void OnSingletonMade()
+	{
+		base.OnSingletonMade();
+		// The saved volume holds from the start, not only once the settings' slider moves.
+		AudioListener.volume = AbstractSingleton<SaveLoadManager>.Instance.GetVolume();
+	}
+
 	#region effects
 
 	public AudioSource PlaySFX(string name, float volume = 1f, float delay = 0f, bool loop = false, bool randomPitch = false)

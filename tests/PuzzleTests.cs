@@ -388,6 +388,28 @@ public class PuzzleTests : GameTest
         Assert.False(LevelEncoder.Decode(code, new LevelInfo("bad", LevelType.OnlineLatest)));
     }
 
+    // A local puzzle code (job 17), typed in the settings' code popup, opens the story puzzle it names.
+    [Fact]
+    public void ALocalPuzzleCodeOpensTheStoryPuzzleItNames()
+    {
+        LaunchToMenu();
+        foreach (string button in new[] { "_settingsButton", "_creditsButton", "_codeButton", "_fieldGift" })
+        {
+            Host.Tap(button);
+            Host.Run(1f);
+        }
+        Host.Type("localpuzzle?Story1-2");
+        Host.Tap("Button " + I2.Loc.ScriptLocalization.Get("_POPB_DONE"));
+        Host.Run(2f);
+        _screen = Playing();
+        _director = _screen.GetComponentInChildren<LevelDirector>();
+
+        LevelInfo level = StoryLevel(1);
+        Assert.Equal("Story1-2", level.GUID);
+        Assert.All(level.Tiles, tile => Assert.Equal(tile.Color, ColourAt(tile.Location)));
+        Assert.Empty(Host.Exceptions);
+    }
+
     #endregion
 
     #region Tutorial (job 18)

@@ -161,6 +161,9 @@ public class ScreenTests : GameTest
         Host.Run(1f);
         Host.Tap("_colourBlindToggle");
         Host.Frames(2);
+        // A press on the volume slider's middle sets it at half.
+        Host.Tap("_volumeSlider");
+        Host.Frames(2);
         Host.Tap(UnityEngine.Object.FindObjectOfType<SettingsMenu>().transform.Find("_backButton").gameObject);
         Host.Run(1f);
 
@@ -174,6 +177,8 @@ public class ScreenTests : GameTest
         Assert.True(Host.Find("_colourBlindToggle").GetComponent<LandeTor.Toggle>().GetState());
         Assert.False(Host.Find("_lowPowerToggle").GetComponent<LandeTor.Toggle>().GetState());
         Assert.True(SaveLoadManager.Instance.GetColourBlindMode());
+        // The saved volume is in effect from the start, before the slider is touched.
+        Assert.Equal(0.5f, AudioListener.volume);
         Assert.Empty(Host.Exceptions);
     }
 

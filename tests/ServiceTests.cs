@@ -439,6 +439,15 @@ public class ServiceTests : GameTest
         Assert.Equal("L 1", complete.Data["Level"]);
         Assert.Equal("Story", complete.Data["LevelType"]);
         Assert.Contains(Analytics.Events, e => e.Name == "6_Lvl_Complete_First");
+
+        // The page's second puzzle is level 2, started for the first time by its first move.
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LevelScreen>().State == LevelScreen.LevelScreenState.Disabled, 10f));
+        StoryPuzzle(1);
+        LevelInfo second = StoryLevels(1, 1)[0];
+        Host.Tap(Object.FindObjectsOfType<ColorSlot>().First(s => s.ColorIndex == second.Moves[0].Color).gameObject);
+        Host.TouchAt(360f, 614f);
+        Host.Run(2f);
+        Assert.Equal(new object[] { "L 1", "L 2" }, Analytics.Events.Where(e => e.Name == "6_Lvl_Started_First").Select(e => e.Data["Level"]));
         Assert.Empty(Host.Exceptions);
     }
 

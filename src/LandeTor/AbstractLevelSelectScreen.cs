@@ -127,9 +127,10 @@ namespace LandeTor
 		}
 
 		/// <summary>
-		/// Reads "Mode" (the list to show), "Page" (the page to open at) and "shareCode" (a shared
-		/// puzzle to bring up once the screen is in). Without them the screen returns to where it
-		/// was last left, or starts at its scene's list and the first page.
+		/// Reads "Mode" (the list to show), "Page" (the page to open at), "shareCode" (a shared
+		/// puzzle to bring up once the screen is in) and "storyCode" (a shipped puzzle to open).
+		/// Without them the screen returns to where it was last left, or starts at its scene's list
+		/// and the first page.
 		/// </summary>
 		public override void OnScreenLoaded(SObject data = null)
 		{
@@ -160,6 +161,14 @@ namespace LandeTor
 				_shareCode = data.GetString("shareCode");
 			}
 
+			// A local puzzle code names a shipped puzzle: the screen opens at its page and opens it.
+			LevelInfo named = data != null && data.HasKeyString("storyCode") ? AbstractSingleton<SaveLoadManager>.Instance.GetNamedLevelFromApp(data.GetString("storyCode")) : null;
+			if (named != null)
+			{
+				_startPage = named.StoryPage - 1;
+				StartCoroutine(OpenNamedLevel(named.GUID));
+			}
+
 			StartCoroutine(LoadContent());
 		}
 
@@ -180,6 +189,25 @@ namespace LandeTor
 				_sharedLevel = new LevelInfoShared(_shareCode, type);
 				_shareCode = null;
 				_sharedLevel.Load(this, HandleSharedLevelLoaded);
+			}
+		}
+
+		/// <summary>
+		/// Once the screen is in, the named puzzle is pressed on its page, as a tap would; a locked
+		/// page keeps it shut.
+		/// </summary>
+		private IEnumerator OpenNamedLevel(string guid)
+		{
+			while (AbstractSingleton<MenuManager>.Instance.Transitioning())
+			{
+				yield return null;
+			}
+
+			PagesLayout layout = _activeLayout as PagesLayout;
+			PageView page = layout != null ? layout.GetCurrentPageView() : null;
+			if (page != null && !page.Locked)
+			{
+				HandleLevelButtonPressed(page.GetLastButton(guid));
 			}
 		}
 
@@ -461,7 +489,6 @@ namespace LandeTor
 			_wasBlankLevel = levelInfo.BlankLevel;
 			_openPlayMode = playMode;
 			_closeDeleted = false;
-			levelInfo.OpenedPageIndex = _activeLayout.GetCurrentPage();
 
 			// Story levels are numbered from 1 for the level screen's tutorials.
 			int index = -1;

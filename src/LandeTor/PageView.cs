@@ -211,6 +211,10 @@ namespace LandeTor{
 			_lockedOverlay.ToggleOverlay(type, locked, 1);
 		}
 
+		public bool Locked {
+			get { return _lockedOverlay != null && _lockedOverlay.Locked; }
+		}
+
 		public void HideOverlayButStillLock() {
 			_lockedOverlay.HideButStillLock();
 		}

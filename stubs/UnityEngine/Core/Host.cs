@@ -241,15 +241,18 @@ namespace UnityEngine
         private static Vector3 ScreenPoint(GameObject go)
         {
             Vector3 world = go.transform.position;
-            Camera cam = null;
-            Canvas canvas = go.GetComponentInParent<Canvas>();
-            if (canvas != null) cam = canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.rootCanvas.worldCamera;
-            else
-            {
-                foreach (Camera c in Camera.allCameras)
-                    if ((c.cullingMask & (1 << go.layer)) != 0) { cam = c; break; }
-            }
+            Camera cam = CameraFor(go);
             return cam == null ? new Vector3(world.x, world.y, 0f) : cam.WorldToScreenPoint(world);
+        }
+
+        // The camera that shows the object: its canvas's, else the first that draws its layer; none on an overlay.
+        internal static Camera CameraFor(GameObject go)
+        {
+            Canvas canvas = go.GetComponentInParent<Canvas>();
+            if (canvas != null) return canvas.rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.rootCanvas.worldCamera;
+            foreach (Camera c in Camera.allCameras)
+                if ((c.cullingMask & (1 << go.layer)) != 0) return c;
+            return null;
         }
 
         private static PointerEventData s_Tap;

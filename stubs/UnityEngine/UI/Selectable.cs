@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.Selectable, Button (onClick from a pointer click) and Slider (a clamped value).
+// Stand-in for UnityEngine.UI.Selectable, Button (onClick from a pointer click) and Slider (a clamped value, set
+// by a press along its width).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -99,6 +100,7 @@ namespace UnityEngine.UI
         }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class Slider : Selectable
     {
         public enum Direction
@@ -155,6 +157,21 @@ namespace UnityEngine.UI
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
+        }
+
+        // A press moves the value to the pointer's place along the slider's width.
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            if (!IsInteractable())
+            {
+                return;
+            }
+            Camera cam = Host.CameraFor(gameObject);
+            Vector3 world = cam == null ? (Vector3)eventData.position
+                : cam.ScreenToWorldPoint(new Vector3(eventData.position.x, eventData.position.y, cam.WorldToScreenPoint(transform.position).z));
+            Rect r = ((RectTransform)transform).rect;
+            normalizedValue = Mathf.InverseLerp(r.xMin, r.xMax, transform.InverseTransformPoint(world).x);
         }
 
         public virtual void SetValueWithoutNotify(float input)
