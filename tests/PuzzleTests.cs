@@ -255,6 +255,8 @@ public class PuzzleTests : GameTest
         Host.Tap("TipsButton");
         Host.Run(1f);
         Host.Tap("Button 1");
+        Host.Run(2f);
+        System.IO.File.WriteAllText("/tmp/dbg3.txt", string.Join("\n", Host.Exceptions) + "\n" + Object.FindObjectsOfType<HintTarget>(true).Length + " " + (Object.FindObjectOfType<HintsPopup>() != null) + " q " + string.Join(";", Object.FindObjectsOfType<AbstractOverlay>().Select(h => h.name)) + " " + _director.GetPuzzle().GetLastSeenHint());
         Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<HintTarget>().Length == 2, 5f));
 
         Assert.Equal(credits - 1, save.GetCredits());
@@ -341,6 +343,36 @@ public class PuzzleTests : GameTest
         LevelInfo saved = save.GetLevels(Workshop, 1, 1)[0];
         Host.Step();
         Assert.Equal(painted.ToDictionary(l => (l.X, l.Y, l.Side), l => 2), Board(saved.Tiles));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    // The builder's moves button shows the solver's solution as hints, in the board's colours: a
+    // board painted in three regions coloured 2 3 2 is solved by its middle taking colour 2.
+    [Fact]
+    public void TheBuildersHintsShowTheSolversMoveInTheBoardsColours()
+    {
+        LaunchToMenu();
+        OpenBuilder();
+        Host.Tap(Object.FindObjectsOfType<LevelSelectButton>().First(b => b.NewLevelButton).gameObject);
+        _screen = Playing();
+        _director = _screen.GetComponentInChildren<LevelDirector>();
+        foreach ((TileLocation location, int colour) in new[] { (new TileLocation(0, 0, 0), 2), (new TileLocation(0, 0, 1), 3), (new TileLocation(1, 0, 0), 2) })
+        {
+            PickColour(colour);
+            Host.Run(1f);
+            TouchTile(location);
+        }
+        Host.Run(2f);
+        Assert.Equal("1", Items._editModeTargetText.text);
+        Press(Items._editModeButtons, LevelButton.Moves);
+        Host.Run(1f);
+        Host.Tap("Button " + I2.Loc.ScriptLocalization.Get("_POPB_CANCEL"));
+        Host.Run(1f);
+
+        // The first hint's marker sits on the colour it asks for.
+        _screen.GetComponent<HintManager>().HintSelected(0, HintArrivalType.Full);
+        Vector2 slot = _screen.GetComponentInChildren<ColorSelection>().GetSlotPosition(2);
+        Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<HintTarget>().Any(t => (Vector2)t.transform.position == slot), 2f));
         Assert.Empty(Host.Exceptions);
     }
 

@@ -1960,7 +1960,7 @@ namespace LandeTor
 					List<TakenMove> takenMoves = new List<TakenMove>();
 					for (int i = 0; i < moves.Length; i++)
 					{
-						takenMoves.Add(new TakenMove(moves[i].TheNode.Location, moves[i].TheColor));
+						takenMoves.Add(new TakenMove(moves[i].TheNode.Location, moves[i].TheColor + 1));
 					}
 
 					_hintManager.SetMoves(takenMoves);
