@@ -444,6 +444,47 @@ public class PuzzleTests : GameTest
 
     #endregion
 
+    #region Rating popup (job 22)
+
+    // Page 3 gives no rank: its last puzzle played to its end asks for a rating, and five stars
+    // then rate-now open the store's page once.
+    [Fact]
+    public void FinishingTheThirdStoryPageAsksForARating()
+    {
+        LaunchToMenu();
+        SaveLoadManager save = SaveLoadManager.Instance;
+        LevelInfo[] levels = save.GetLevels(Story, 0, 18);
+        Host.Step();
+        foreach (LevelInfo level in levels.Take(17))
+        {
+            save.SetScoreFor(level.GetScoreGUID(), level.MoveCount);
+        }
+        StandInStore.Pays = true;
+        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+        BuyOnTheLockedPage();
+        _screen = OpenPuzzle(levels[17]);
+        _director = _screen.GetComponentInChildren<LevelDirector>();
+        foreach (TakenMove move in levels[17].Moves)
+        {
+            Play(move);
+        }
+
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<RatingPopup>() != null, 15f));
+        Host.Run(1f);
+        Host.Tap("Star5");
+        Host.Frames(2);
+        Host.Tap("_doneButton");
+        Host.Run(1f);
+        Host.Tap(Object.FindObjectOfType<KamiPopupGeneric>().GetComponentsInChildren<KamiPopupGenericButton>().First(b => b.Index == 1).gameObject);
+        Host.Run(1f);
+
+        Assert.Equal(new[] { URLs.KAMI_2_WEB_LINK }, Host.OpenedUrls);
+        Assert.True(save.HasReviewed());
+        Assert.Empty(Host.Exceptions);
+    }
+
+    #endregion
+
     #region Tutorial (job 18)
 
     [Fact]
