@@ -563,6 +563,11 @@ public class LevelSaveData
 			case LevelType.AdminEdit:
 				return new LevelListLocal(LevelType.AdminEdit, Application.persistentDataPath + "/", AbstractLevelList.LevelListSort.Alphabetical);
 			case LevelType.OnlineLatest:
+				// A competition's list holds the puzzles published in it.
+				if (listID.Data != null && listID.Data.HasKeyString("competition"))
+				{
+					levels = levels.WhereEqualTo("Competition", listID.Data.GetString("competition"));
+				}
 				return new LevelListOnline(LevelType.OnlineLatest, levels.OrderByDescending("createdAt"), false, ONLINE_LIST_MAX, GetHideEndless());
 			case LevelType.OnlinePopular:
 				return new LevelListOnlinePopular(LevelType.OnlinePopular, false, ONLINE_LIST_MAX);

@@ -224,6 +224,25 @@ public class OnlineTests : GameTest
         });
     }
 
+    // A competition's screen lists the puzzles published in that competition only (job 26).
+    [Fact]
+    public void ACompetitionsListHoldsItsOwnPuzzles()
+    {
+        Run(() =>
+        {
+            StartGame();
+            Publish(0);
+            Publish(1);
+            string[] ids = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 2));
+            SetOnServer(ids[1], "Competition", "spring");
+            SObject competition = new SObject();
+            competition.AddString("competition", "spring");
+
+            Assert.Equal(new[] { ids[1] }, Loaded(Load(new LevelListID(LevelType.OnlineLatest, competition), 2)));
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
     [Fact]
     public void PopularOrdersPuzzlesByFavourites()
     {
