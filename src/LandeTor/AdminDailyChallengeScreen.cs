@@ -5,8 +5,8 @@ namespace LandeTor
 	/// <summary>
 	/// Admin screen for the daily challenge queue: the scheduled daily puzzles, latest day first,
 	/// on editable pages. Moving a puzzle swaps its day with its neighbour's and deleting takes it
-	/// out of the queue; both are saved through the level list. Queued puzzles can be opened and
-	/// played.
+	/// out of the queue; both are saved through the level list, which sends the new days once
+	/// editing ends. Queued puzzles can be opened and played.
 	/// </summary>
 	public class AdminDailyChallengeScreen : AbstractLevelSelectScreen
 	{
@@ -57,6 +57,13 @@ namespace LandeTor
 		{
 			_editMode = editMode;
 			(_activeLayout as PagesLayout).ToggleEditMode(_editMode);
+
+			// The days moved while editing are sent once editing ends.
+			AdminDailyLevelList list = AbstractSingleton<SaveLoadManager>.Instance.GetLevelList(GetLevelListID()) as AdminDailyLevelList;
+			if (!editMode && list != null)
+			{
+				list.SavePositions();
+			}
 		}
 
 		protected override void RegisterEvents()
