@@ -31,11 +31,6 @@ public abstract class ASyncJob
 		get { lock (_lock) { return _isAborted; } }
 	}
 
-	public bool IsRunning
-	{
-		get { return _thread != null && !IsDone && !IsAborted; }
-	}
-
 	/// <summary>
 	/// Starts the thread. The finish is only reported through Update or WaitFor.
 	/// </summary>

@@ -46,11 +46,6 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 	private Request _waiting;
 	private bool _transitioning;
 
-	public AbstractScreen CurrentScreen
-	{
-		get { return _currentScreen; }
-	}
-
 	public void RequestScreen(Type screenType, TransitionType transition, SObject data = null, Action onTransitionComplete = null, Action<AbstractScreen> onScreenLoaded = null, float duration = DEFAULT_TRANSITION_TIME)
 	{
 		if (screenType == null)

@@ -4,7 +4,6 @@ using UnityEngine;
 /// A set of tile colours (or textures) that a puzzle is painted with, stored as an asset under
 /// Resources/Palettes. Puzzles refer to a palette by Name.
 /// </summary>
-[CreateAssetMenu(fileName = "Palette", menuName = "Kami/Palette")]
 public class Palette : ScriptableObject
 {
 	public string Name;

@@ -104,11 +104,6 @@ public class RankDisplayButton : MonoBehaviour
 		_frontMaterial = new Material(Resources.Load<Material>("Materials/Sticker_BlendCurlFrontRGB"));
 		_backMaterial = new Material(Resources.Load<Material>("Materials/Sticker_BlendCurlBackRGB"));
 
-		if (_renderer != null && !_renderer.transform.IsChildOf(transform))
-		{
-			_renderer = null;
-		}
-
 		if (_renderer == null)
 		{
 			GameObject quad = new GameObject("Sticker");

@@ -108,5 +108,4 @@ public class SObject
 
 	public void AddAction(string key, Action value) { Add<Action>(key, value); }
 	public Action GetAction(string key) { return Get<Action>(key); }
-	public bool HasKeyAction(string key) { return HasKey<Action>(key); }
 }

@@ -85,14 +85,6 @@ public class SoundManager : SingletonBehaviour<SoundManager>
 		}
 	}
 
-	public void StopAll()
-	{
-		for (int i = 0; i < _channels.Count; i++)
-		{
-			_channels[i].Source.Stop();
-		}
-	}
-
 	private Channel GetFreeChannel()
 	{
 		for (int i = 0; i < _channels.Count; i++)

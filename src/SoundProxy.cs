@@ -23,12 +23,6 @@ public class SoundProxy : SingletonBehaviour<SoundProxy>
 	private bool _waitingForRank;
 	private int _foldSoundFrame = -1;
 
-	public bool MusicMuted { get { return _muted; } }
-	public bool InGame { get { return _inGame; } }
-	public bool WaitingForRank { get { return _waitingForRank; } }
-	public bool MusicPlaying { get { return _music != null && _music.isPlaying; } }
-	public float MusicVolume { get { return _music == null ? 0f : _music.volume; } }
-
 	protected override void OnSingletonMade()
 	{
 		base.OnSingletonMade();

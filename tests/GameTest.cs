@@ -61,7 +61,7 @@ public abstract class GameTest : IDisposable
         Host.Tap(Host.Find("Markers").transform.GetChild(page).gameObject);
         Host.Run(2f);
         Host.Tap(button);
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is T && !menus.Transitioning(), 10f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() != null && !menus.Transitioning(), 10f));
         Host.Run(1f);
     }
 
@@ -100,7 +100,7 @@ public abstract class GameTest : IDisposable
         Assert.True(save.IsFullGameUnlocked());
         MenuManager menus = AbstractSingleton<MenuManager>.Instance;
         Host.Tap(UnityEngine.Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
-        Assert.True(Host.RunUntil(() => menus.CurrentScreen is MainMenuHorizontalScreen && !menus.Transitioning(), 5f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !menus.Transitioning(), 5f));
         Host.Run(1f);
         OpenFromMenu<WorkshopScreen>(4, "ButtonWorkshopParent");
     }

@@ -269,7 +269,7 @@ public class OnlineTests : GameTest
     private static string[] ShownOnExplore()
     {
         Host.Run(1f);
-        PageView page = AbstractSingleton<MenuManager>.Instance.CurrentScreen.GetComponentInChildren<PagesLayout>().GetCurrentPageView();
+        PageView page = UnityEngine.Object.FindObjectOfType<UserLevelsScreen>().GetComponentInChildren<PagesLayout>().GetCurrentPageView();
         return page.GetComponentsInChildren<LevelSelectButton>().Where(b => b.LevelInfo != null).Select(b => b.LevelInfo.GUID).ToArray();
     }
 

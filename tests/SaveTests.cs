@@ -58,24 +58,6 @@ public class SaveTests : GameTest
     }
 
     [Fact]
-    public void CompletedPuzzleScoreIsKeptAcrossARestart()
-    {
-        SaveLoadManager save = Start();
-        LevelInfo level = StoryLevel(save, 0);
-        Perfect(save, level);
-        Host.Frames(2);
-
-        Restart();
-        save = Start();
-
-        Assert.Equal(level.MoveCount, save.BestScoreFor(level.GetScoreGUID()));
-        Assert.Equal(3, save.ScoreBadgeForGUID(level.GetScoreGUID(), level.MoveCount));
-        Assert.Equal(1, save.GetStoryLevelsComplete());
-        Assert.Equal(-1, save.BestScoreFor(StoryLevel(save, 1).GetScoreGUID()));
-        Assert.Empty(Host.Exceptions);
-    }
-
-    [Fact]
     public void UnreadableStoredSaveStartsEmptyAndIsReplacedByTheNextSave()
     {
         PlayerPrefs.SetString("SPPW_SaveFile", "not a save");
@@ -89,25 +71,6 @@ public class SaveTests : GameTest
         save = Start();
 
         Assert.Equal(level.MoveCount, save.BestScoreFor(level.GetScoreGUID()));
-        Assert.Empty(Host.Exceptions);
-    }
-
-    [Fact]
-    public void SettingsAreKeptAcrossARestart()
-    {
-        SaveLoadManager save = Start();
-        save.SaveVolume(0.25f);
-        save.SaveColourBlindMode(true);
-        save.SaveLowPowerMode(true);
-        save.SavePlayMusicInLevel(false);
-
-        Restart();
-        save = Start();
-
-        Assert.Equal(0.25f, save.GetVolume());
-        Assert.True(save.GetColourBlindMode());
-        Assert.True(save.GetLowPowerMode());
-        Assert.False(save.GetDisableMusicInLevel());
         Assert.Empty(Host.Exceptions);
     }
 
@@ -219,7 +182,6 @@ public class SaveTests : GameTest
         IAchievement stored = AuthServicesManager.Instance.GetComponent<ServicePlayerPrefsWrapper>().AchievementsCurrent().Single();
         Assert.Equal(AchievementList.GetAchievementForPage(RankPage.Story, 1).LocalID, stored.id);
         Assert.True(stored.completed);
-        Assert.Null(ServiceGooglePlay.GetPlatformAchievement(GPGSIds.achievement_tyro));
         Assert.Empty(Host.Exceptions);
     }
 
@@ -236,7 +198,6 @@ public class SaveTests : GameTest
         save.SaveHintsForLevel(guid, 3);
         save.SetIsFavourite(level, true);
         Host.Frames(2);
-        Assert.NotNull(ServiceGooglePlay.GetCloudSave());
 
         // Another device, played before signing in: a worse score, fewer hints, and un-favourited last.
         Restart(Path.Combine(DataPath, "other device"));

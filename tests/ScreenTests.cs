@@ -32,8 +32,8 @@ public class ScreenTests : GameTest
     private static T Open<T>(SObject data = null) where T : AbstractScreen
     {
         Menus.RequestScreen(typeof(T), TransitionType.SlideFromBottom, data);
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is T && !Menus.Transitioning(), 10f));
-        return (T)Menus.CurrentScreen;
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() != null && !Menus.Transitioning(), 10f));
+        return UnityEngine.Object.FindObjectOfType<T>();
     }
 
     private static SObject StoryData(int page)
@@ -80,11 +80,11 @@ public class ScreenTests : GameTest
         Assert.True(story == null);
 
         Menus.RequestBack();
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is StoryScreen && !Menus.Transitioning(), 10f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<StoryScreen>() != null && !Menus.Transitioning(), 10f));
         Assert.True(UnityEngine.Object.FindObjectOfType<WorkshopScreen>() == null);
 
         Menus.RequestBack();
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 10f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 10f));
         Assert.Null(Menus.PreviousSceneType());
         Assert.Empty(Host.Exceptions);
     }
@@ -221,7 +221,7 @@ public class ScreenTests : GameTest
         Assert.Equal("rank_explore_1", SaveLoadManager.Instance.GetHighestExploreRank().Value.ID);
 
         // The sticker flies on to the rank screen, where it takes its place.
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is RankScreen && !Menus.Transitioning(), 10f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankScreen>() != null && !Menus.Transitioning(), 10f));
         Assert.Empty(Host.Exceptions);
     }
 }

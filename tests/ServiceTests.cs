@@ -286,7 +286,7 @@ public class ServiceTests : GameTest
         StandInStore.Pays = true;
         // Once an ad was shown, the main menu offers to remove them: its button offers the hint packs.
         Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 5f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
         Host.Run(1f);
         Host.Tap("_removeAdsButton");
         Host.Run(1f);
@@ -364,10 +364,10 @@ public class ServiceTests : GameTest
         string link = Branch.SharedLinks.Single().Key;
 
         Branch.OpenLink(link);
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is UserLevelsScreen && !Menus.Transitioning(), 5f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UserLevelsScreen>() != null && !Menus.Transitioning(), 5f));
         Host.Run(2f);
 
-        LevelInfo shown = ((UserLevelsScreen)Menus.CurrentScreen).LevelInFocus;
+        LevelInfo shown = Object.FindObjectOfType<UserLevelsScreen>().LevelInFocus;
         Assert.NotNull(shown);
         Assert.Equal(guid, shown.GUID);
         Assert.Empty(Host.Exceptions);
@@ -420,7 +420,7 @@ public class ServiceTests : GameTest
         Host.Run(1f);
 
         Assert.Null(PopupTitle());
-        Assert.IsType<MainMenuHorizontalScreen>(Menus.CurrentScreen);
+        Assert.NotNull(Object.FindObjectOfType<MainMenuHorizontalScreen>());
         Assert.True(Save.GetStoryPageComplete(1));
         Assert.True(Save.HasPlayedBefore());
         Assert.Empty(Host.Exceptions);

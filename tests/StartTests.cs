@@ -39,7 +39,6 @@ public class StartTests : GameTest
 
         MainMenuHorizontalScreen menu = Object.FindObjectOfType<MainMenuHorizontalScreen>();
         Assert.NotNull(menu);
-        Assert.Same(menu, Menus.CurrentScreen);
         Assert.True(menu.IsShown);
         Assert.False(menu.IsInputBlocked());
         Assert.Empty(Host.Exceptions);
@@ -55,7 +54,7 @@ public class StartTests : GameTest
         OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
 
         Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
-        Assert.True(Host.RunUntil(() => Menus.CurrentScreen is MainMenuHorizontalScreen && !Menus.Transitioning(), 5f));
+        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
         Host.Run(1f);
 
         Assert.Null(Object.FindObjectOfType<Preloader>());

@@ -17,10 +17,6 @@ namespace AuthServices
         /// Whether the platform accepts a sign-in; only a test sets it.
         /// </summary>
         public static bool SignInAllowed = false;
-        /// <summary>
-        /// How often the platform's achievement screen was asked for.
-        /// </summary>
-        public static int AchievementUIRequests = 0;
 
         private static readonly Dictionary<string, ManagerAchievement> _platformAchievements = new Dictionary<string, ManagerAchievement>();
         private static byte[] _cloudSave = null;
@@ -42,25 +38,6 @@ namespace AuthServices
             { "endless4", GPGSIds.achievement_ranger }, { "endless5", GPGSIds.achievement_custodian }, { "endless6", GPGSIds.achievement_defender },
             { "endless7", GPGSIds.achievement_protector }, { "endless8", GPGSIds.achievement_preserver }, { "endless9", GPGSIds.achievement_guardian }
         };
-
-        /// <summary>
-        /// The platform's stored achievement, or null when it was never reported.
-        /// </summary>
-        public static IAchievement GetPlatformAchievement(string platformID)
-        {
-            ManagerAchievement achievement;
-            return _platformAchievements.TryGetValue(platformID, out achievement) ? achievement : null;
-        }
-
-        public static byte[] GetCloudSave()
-        {
-            return _cloudSave;
-        }
-
-        public void SignOut()
-        {
-            _signedIn = false;
-        }
 
         protected override bool Srv_AuthAutoLoginIfLastSuccess()
         {
@@ -146,7 +123,6 @@ namespace AuthServices
 
         protected override void Srv_ShowAchievementUI()
         {
-            AchievementUIRequests++;
             Debug.Log("Google Play achievements screen requested");
         }
 

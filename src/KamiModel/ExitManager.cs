@@ -35,8 +35,6 @@ namespace KamiModel
 		/// Local tile-space position of the hexagon centre the puzzle wraps into.
 		/// </summary>
 		public Vector3 TileFinalZoom { get; private set; }
-		public HexEndState EndState { get { return _hex; } }
-		public bool IsPlaying { get { return _playing; } }
 		public bool IsDone { get; private set; }
 
 		public ExitManager()

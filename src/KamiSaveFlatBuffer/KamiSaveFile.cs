@@ -20,25 +20,9 @@ public sealed class KamiSaveFile : Table {
   public sbyte TutorialSeen1 { get { int o = __offset(10); return o != 0 ? bb.GetSbyte(o + bb_pos) : (sbyte)0; } }
   public sbyte TutorialSeen2 { get { int o = __offset(12); return o != 0 ? bb.GetSbyte(o + bb_pos) : (sbyte)0; } }
 
-  public static Offset<KamiSaveFile> CreateKamiSaveFile(FlatBufferBuilder builder,
-      VectorOffset puzzlesPlayedOffset = default(VectorOffset),
-      int hintsUsed = 0,
-      int hintsBought = 0,
-      sbyte tutorialSeen1 = 0,
-      sbyte tutorialSeen2 = 0) {
-    builder.StartObject(5);
-    KamiSaveFile.AddHintsBought(builder, hintsBought);
-    KamiSaveFile.AddHintsUsed(builder, hintsUsed);
-    KamiSaveFile.AddPuzzlesPlayed(builder, puzzlesPlayedOffset);
-    KamiSaveFile.AddTutorialSeen2(builder, tutorialSeen2);
-    KamiSaveFile.AddTutorialSeen1(builder, tutorialSeen1);
-    return KamiSaveFile.EndKamiSaveFile(builder);
-  }
-
   public static void StartKamiSaveFile(FlatBufferBuilder builder) { builder.StartObject(5); }
   public static void AddPuzzlesPlayed(FlatBufferBuilder builder, VectorOffset puzzlesPlayedOffset) { builder.AddOffset(0, puzzlesPlayedOffset.Value, 0); }
   public static VectorOffset CreatePuzzlesPlayedVector(FlatBufferBuilder builder, Offset<PlayedPuzzleFile>[] data) { builder.StartVector(4, data.Length, 4); for (int i = data.Length - 1; i >= 0; i--) builder.AddOffset(data[i].Value); return builder.EndVector(); }
-  public static void StartPuzzlesPlayedVector(FlatBufferBuilder builder, int numElems) { builder.StartVector(4, numElems, 4); }
   public static void AddHintsUsed(FlatBufferBuilder builder, int hintsUsed) { builder.AddInt(1, hintsUsed, 0); }
   public static void AddHintsBought(FlatBufferBuilder builder, int hintsBought) { builder.AddInt(2, hintsBought, 0); }
   public static void AddTutorialSeen1(FlatBufferBuilder builder, sbyte tutorialSeen1) { builder.AddSbyte(3, tutorialSeen1, 0); }

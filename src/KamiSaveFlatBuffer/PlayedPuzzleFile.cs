@@ -19,25 +19,6 @@ public sealed class PlayedPuzzleFile : Table {
   public sbyte IsFavourite { get { int o = __offset(14); return o != 0 ? bb.GetSbyte(o + bb_pos) : (sbyte)0; } }
   public long IsFavouriteDate { get { int o = __offset(16); return o != 0 ? bb.GetLong(o + bb_pos) : (long)0; } }
 
-  public static Offset<PlayedPuzzleFile> CreatePlayedPuzzleFile(FlatBufferBuilder builder,
-      StringOffset idOffset = default(StringOffset),
-      short hintsUsed = 0,
-      short complete = 0,
-      short completeAsDaily = 0,
-      int playcount = 0,
-      sbyte isFavourite = 0,
-      long isFavouriteDate = 0) {
-    builder.StartObject(7);
-    PlayedPuzzleFile.AddIsFavouriteDate(builder, isFavouriteDate);
-    PlayedPuzzleFile.AddPlaycount(builder, playcount);
-    PlayedPuzzleFile.AddId(builder, idOffset);
-    PlayedPuzzleFile.AddCompleteAsDaily(builder, completeAsDaily);
-    PlayedPuzzleFile.AddComplete(builder, complete);
-    PlayedPuzzleFile.AddHintsUsed(builder, hintsUsed);
-    PlayedPuzzleFile.AddIsFavourite(builder, isFavourite);
-    return PlayedPuzzleFile.EndPlayedPuzzleFile(builder);
-  }
-
   public static void StartPlayedPuzzleFile(FlatBufferBuilder builder) { builder.StartObject(7); }
   public static void AddId(FlatBufferBuilder builder, StringOffset idOffset) { builder.AddOffset(0, idOffset.Value, 0); }
   public static void AddHintsUsed(FlatBufferBuilder builder, short hintsUsed) { builder.AddShort(1, hintsUsed, 0); }

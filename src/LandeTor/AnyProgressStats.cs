@@ -19,13 +19,6 @@ namespace LandeTor
 
 		public float Value { get { return _value; } }
 
-		private void Awake()
-		{
-			// The bar's parts must be its own; a reference outside it is dropped.
-			if (_fill != null && !_fill.transform.IsChildOf(transform)) _fill = null;
-			if (_percentText != null && !_percentText.transform.IsChildOf(transform)) _percentText = null;
-		}
-
 		/// <summary>
 		/// Moves the bar to value (0 to 1), over duration seconds when animated.
 		/// </summary>

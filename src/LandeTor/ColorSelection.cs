@@ -27,7 +27,6 @@ namespace LandeTor
 
 		private ExtraPalette _row;
 		private readonly List<ColorSlot> _slots = new List<ColorSlot>();
-		private Palette _palette;
 		private LevelPlayMode _playMode;
 
 		private bool _inputsBlocked;
@@ -40,16 +39,6 @@ namespace LandeTor
 		/// The row last built for a builder palette, for the palette chooser to take over.
 		/// </summary>
 		public ExtraPalette LastParent { get; set; }
-
-		public int SelectedColor
-		{
-			get { return _selectedColor; }
-		}
-
-		public Palette CurrentPalette
-		{
-			get { return _palette; }
-		}
 
 		/// <summary>
 		/// The materials of the slots, for tutorials to dim.
@@ -168,7 +157,6 @@ namespace LandeTor
 				Destroy(_row.gameObject);
 			}
 
-			_palette = palette;
 			_playMode = playMode;
 			if (palette == null)
 			{

@@ -13,16 +13,6 @@ namespace LandeTor
 		[SerializeField] private GameObject _newMarker;
 		[SerializeField] private TextMeshProUGUI _dayText;
 
-		private bool _focused;
-
-		public bool Focused { get { return _focused; } }
-
-		protected override void Awake()
-		{
-			base.Awake();
-			if (_dayText != null && !_dayText.transform.IsChildOf(transform)) _dayText = null;
-		}
-
 		protected override void Start()
 		{
 			_rankPage = RankPage.Daily;
@@ -50,8 +40,6 @@ namespace LandeTor
 		/// </summary>
 		public override void Refresh()
 		{
-			_focused = true;
-
 			int day = CurrentDay();
 			if (day > 0)
 			{
@@ -59,11 +47,6 @@ namespace LandeTor
 			}
 
 			SetValues();
-		}
-
-		public override void FocusLost()
-		{
-			_focused = false;
 		}
 
 		private static int CurrentDay()

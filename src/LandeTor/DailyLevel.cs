@@ -44,12 +44,6 @@ namespace LandeTor
 
 		private void Awake()
 		{
-			// The tile's parts must be its own; a reference outside it is dropped.
-			if (_image != null && !_image.transform.IsChildOf(transform)) _image = null;
-			if (_scoreIcon != null && !_scoreIcon.transform.IsChildOf(transform)) _scoreIcon = null;
-			if (_heart != null && !_heart.transform.IsChildOf(transform)) _heart = null;
-			if (_starsText != null && !_starsText.transform.IsChildOf(transform)) _starsText = null;
-
 			// The score icon fades with the two canvas groups above it: its own and the tile's.
 			if (GetComponent<CanvasGroup>() == null)
 			{

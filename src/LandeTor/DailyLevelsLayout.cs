@@ -14,17 +14,13 @@ namespace LandeTor
 	{
 		public const float DAILY_WIDTH = 700f;
 
-		private AbstractLevelList _levelList;
 		private GameObject _prefab;
 		private Transform _parent;
 		private Photobooth _photobooth;
 		private Camera _camera;
 
-		public AbstractLevelList LevelList { get { return _levelList; } }
-
 		public void Init(AbstractLevelList levelList, GameObject prefab, Transform parent, Photobooth photobooth)
 		{
-			_levelList = levelList;
 			_prefab = prefab;
 			_parent = parent;
 			_photobooth = photobooth;

@@ -35,7 +35,6 @@ namespace LandeTor
 		private bool _loading;
 
 		public bool IsLevelUp { get { return _isLevelUp; } }
-		public LevelInfo CurrentLevel { get { return _tile != null ? _tile.LevelInfo : null; } }
 
 		protected override void Awake()
 		{

@@ -12,8 +12,6 @@ namespace LandeTor
 		private PageScrollbar _scrollbar;
 		private ScrollbarType _scrollbarType;
 
-		public PageScrollbar Scrollbar { get { return _scrollbar; } }
-
 		public void Init(Transform scrollable, float gap, PageScrollbar scrollbar, ScrollbarType type, bool elastic = false)
 		{
 			Init(scrollable, gap, 0, elastic);

@@ -24,14 +24,6 @@ namespace LandeTor
 		public int Value { get; protected set; }
 		public int Target { get; protected set; }
 
-		protected virtual void Awake()
-		{
-			// The panel's parts must be its own; a reference outside it is dropped.
-			if (_progressText != null && !_progressText.transform.IsChildOf(transform)) _progressText = null;
-			if (_progressFill != null && !_progressFill.transform.IsChildOf(transform)) _progressFill = null;
-			if (_rankButton != null && !_rankButton.transform.IsChildOf(transform)) _rankButton = null;
-		}
-
 		protected virtual void Start()
 		{
 			SetValues();

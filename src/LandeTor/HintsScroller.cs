@@ -29,8 +29,6 @@ namespace LandeTor
 		private int _hintsUsed;
 		private bool _activating;
 
-		public int HintCount { get { return _buttons.Count; } }
-		public int HintsUsed { get { return _hintsUsed; } }
 
 		/// <summary>
 		/// Builds one button per possible hint; the first hintsUsed are open.

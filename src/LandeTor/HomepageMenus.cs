@@ -19,11 +19,6 @@ namespace LandeTor
 		private HomepageMenu _openMenu;
 		private ColliderButton.ButtonEvent[] _openHandlers;
 
-		public bool MenuOpen
-		{
-			get { return _openMenu != null; }
-		}
-
 		public void OpenMenu(int index)
 		{
 			if (_openMenu != null || index < 0 || index >= _menus.Length)

@@ -20,16 +20,6 @@ namespace LandeTor
 
 		public bool Favourited { get; private set; }
 
-		protected override void Awake()
-		{
-			base.Awake();
-
-			// The heart's parts must be its own; a reference outside it is dropped.
-			if (_fullHeart != null && !_fullHeart.transform.IsChildOf(transform)) _fullHeart = null;
-			if (_emptyHeart != null && !_emptyHeart.transform.IsChildOf(transform)) _emptyHeart = null;
-			if (_burst != null && !_burst.IsChildOf(transform)) _burst = null;
-		}
-
 		public void Init(Camera camera)
 		{
 			Init(0, camera);

@@ -24,11 +24,6 @@ namespace LandeTor
 
 		private void Awake()
 		{
-			if (_selectedGraphic != null && !_selectedGraphic.transform.IsChildOf(transform))
-			{
-				_selectedGraphic = null;
-			}
-
 			_canvasGroup = GetComponent<CanvasGroup>();
 			if (_canvasGroup == null)
 			{

@@ -10,8 +10,6 @@ namespace LandeTor
 	{
 		private Vector2 _boundsScale = Vector2.one;
 
-		public Vector2 BoundsScale { get { return _boundsScale; } }
-
 		/// <summary>
 		/// Scales the hit area about the rect's centre, e.g. (2, 4) makes it twice as wide and four
 		/// times as tall.

@@ -20,10 +20,6 @@ namespace LandeTor
 		{
 			base.Awake();
 
-			if (_starImage != null && !_starImage.transform.IsChildOf(transform))
-			{
-				_starImage = null;
-			}
 			if (_starImage == null)
 			{
 				_starImage = GetComponentInChildren<Image>();

@@ -12,12 +12,6 @@ namespace LandeTor
 		[SerializeField] private TextMeshProUGUI _levelsText;
 		[SerializeField] private GameObject _unlockButton;
 
-		protected override void Awake()
-		{
-			base.Awake();
-			if (_levelsText != null && !_levelsText.transform.IsChildOf(transform)) _levelsText = null;
-		}
-
 		protected override void Start()
 		{
 			_rankPage = RankPage.Story;

@@ -17,20 +17,8 @@ namespace LandeTor
 		[SerializeField] private GameObject _loggedInItems;
 		[SerializeField] private Transform _content;
 
-		private bool _focused;
-		private bool _competition;
 		private float _contentY;
 		private bool _contentYRead;
-
-		public bool Focused { get { return _focused; } }
-		public bool CompetitionOn { get { return _competition; } }
-
-		protected override void Awake()
-		{
-			base.Awake();
-			if (_favouritesText != null && !_favouritesText.transform.IsChildOf(transform)) _favouritesText = null;
-			if (_content != null && !_content.IsChildOf(transform)) _content = null;
-		}
 
 		protected override void Start()
 		{
@@ -60,7 +48,6 @@ namespace LandeTor
 		/// </summary>
 		public override void Refresh()
 		{
-			_focused = true;
 			SetValues();
 
 			RankEntry? rank;
@@ -71,20 +58,13 @@ namespace LandeTor
 			}
 		}
 
-		public override void FocusLost()
-		{
-			_focused = false;
-		}
-
 		public void ToggleCompetitionOn()
 		{
-			_competition = true;
 			MoveContent(COMPETITION_OFFSET);
 		}
 
 		public void ToggleCompetitionOff()
 		{
-			_competition = false;
 			MoveContent(0f);
 		}
 

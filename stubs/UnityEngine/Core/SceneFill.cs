@@ -62,12 +62,12 @@ namespace UnityEngine
                     continue;
                 }
                 if (v != null) continue;
-                object nv = Placeholder(ft, f.Name, owner, depth, objects, target);
+                object nv = Placeholder(ft, f.Name, owner, depth, objects);
                 if (nv != null) f.SetValue(target, nv);
             }
         }
 
-        private static object Placeholder(Type ft, string name, GameObject owner, int depth, bool objects, object self)
+        private static object Placeholder(Type ft, string name, GameObject owner, int depth, bool objects)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
@@ -76,7 +76,7 @@ namespace UnityEngine
             {
                 if (!objects || depth >= MaxDepth) return null;
                 if (ft == typeof(GameObject)) return Assets.Prefab(owner != null ? Child(owner, name) : Assets.PrefabAsset(name, null));
-                if (typeof(Component).IsAssignableFrom(ft)) return ComponentPlaceholder(ft, name, owner, depth, self);
+                if (typeof(Component).IsAssignableFrom(ft)) return ComponentPlaceholder(ft, name, owner, depth);
                 if (ft.IsAbstract) return null;
                 if (typeof(ScriptableObject).IsAssignableFrom(ft))
                 {
@@ -94,16 +94,9 @@ namespace UnityEngine
             return inst;
         }
 
-        // A component's field of its own base type names another part (a menu's sub-menu), never the component itself.
-        private static Component ComponentPlaceholder(Type ft, string name, GameObject owner, int depth, object self)
+        // A component's field names a part of its own: a new child object, never the component itself or an ancestor's.
+        private static Component ComponentPlaceholder(Type ft, string name, GameObject owner, int depth)
         {
-            // Every object carries a Transform: a Transform field names an object of its own (a panel, a bar), not an ancestor.
-            if (owner != null && !typeof(Transform).IsAssignableFrom(ft))
-                for (Transform t = owner.transform; (object)t != null; t = t.m_Parent)
-                {
-                    Component c = t.gameObject.FindComponent(ft);
-                    if (c != null && !ReferenceEquals(c, self)) return c;
-                }
             if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(Behaviour) || ft == typeof(MonoBehaviour) || ft.ContainsGenericParameters) return null;
             GameObject go = owner != null ? Child(owner, name) : Assets.PrefabAsset(name, null);
             if (ft == typeof(Transform)) return go.transform;
