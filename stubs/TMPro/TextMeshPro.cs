@@ -71,7 +71,7 @@ namespace TMPro
         }
     }
 
-    public abstract class TMP_Text : MaskableGraphic, ILayoutElement
+    public abstract class TMP_Text : MaskableGraphic
     {
         string m_text = "";
         TMP_FontAsset m_fontAsset;

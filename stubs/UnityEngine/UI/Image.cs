@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.Image and RawImage: holders of sprite/texture and fill settings, with SetNativeSize.
 namespace UnityEngine.UI
 {
-    public class Image : MaskableGraphic, ILayoutElement
+    public class Image : MaskableGraphic
     {
         public enum Type
         {
@@ -132,34 +132,6 @@ namespace UnityEngine.UI
             }
             rt.anchorMax = rt.anchorMin;
             rt.sizeDelta = new Vector2(s.rect.width / pixelsPerUnit, s.rect.height / pixelsPerUnit);
-        }
-
-        public virtual float preferredWidth
-        {
-            get { return activeSprite != null ? activeSprite.rect.width / pixelsPerUnit : 0f; }
-        }
-
-        public virtual float preferredHeight
-        {
-            get { return activeSprite != null ? activeSprite.rect.height / pixelsPerUnit : 0f; }
-        }
-
-        public virtual float minWidth { get { return 0f; } }
-
-        public virtual float minHeight { get { return 0f; } }
-
-        public virtual float flexibleWidth { get { return -1f; } }
-
-        public virtual float flexibleHeight { get { return -1f; } }
-
-        public virtual int layoutPriority { get { return 0; } }
-
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI.Text: a holder of the string and font settings, sized by a fixed-width layout.
 namespace UnityEngine.UI
 {
-    public class Text : MaskableGraphic, ILayoutElement
+    public class Text : MaskableGraphic
     {
         string m_Text = "";
         Font m_Font;
@@ -48,33 +48,6 @@ namespace UnityEngine.UI
                 }
                 return longest * m_FontSize * 0.5f;
             }
-        }
-
-        public virtual float preferredHeight
-        {
-            get
-            {
-                string visible = VisibleText();
-                return visible.Length == 0 ? 0f : visible.Split('\n').Length * m_FontSize * lineSpacing;
-            }
-        }
-
-        public virtual float minWidth { get { return 0f; } }
-
-        public virtual float minHeight { get { return 0f; } }
-
-        public virtual float flexibleWidth { get { return -1f; } }
-
-        public virtual float flexibleHeight { get { return -1f; } }
-
-        public virtual int layoutPriority { get { return 0; } }
-
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
         }
 
         // The text without rich-text tags (b, i, size, color, material, quad) when rich text is on.
