@@ -91,10 +91,6 @@ namespace Crosstales.BWF.Manager
     [RequireComponent(typeof(BadWordManager))]
     public class BWF : MonoBehaviour
     {
-        public BadWordManager BadWordManager
-        {
-            get { return GetComponent<BadWordManager>(); }
-        }
     }
 }
 

@@ -13,12 +13,10 @@ public delegate void BranchCallbackWithParams(Dictionary<string, object> paramet
 public class BranchUniversalObject
 {
     public string canonicalIdentifier = "";
-    public string canonicalUrl = "";
     public string title = "";
     public string contentDescription = "";
     public string imageUrl = "";
     public Dictionary<string, string> metadata = new Dictionary<string, string>();
-    public List<string> keywords = new List<string>();
 
     public string ToJsonString()
     {
@@ -32,13 +30,10 @@ public class BranchUniversalObject
 
 public class BranchLinkProperties
 {
-    public List<string> tags = new List<string>();
     public string feature = "";
     public string alias = "";
     public string channel = "";
     public string stage = "";
-    public int matchDuration = 0;
-    public Dictionary<string, string> controlParams = new Dictionary<string, string>();
 
     public string ToJsonString()
     {
@@ -58,11 +53,6 @@ public static class Branch
 
     private static BranchCallbackWithBranchUniversalObject _sessionCallback;
     private static string _pendingLink;
-
-    public static bool SessionStarted
-    {
-        get { return _sessionCallback != null; }
-    }
 
     /// <summary>
     /// Starts the session. A link the app was opened with (OpenLink before this) is handed over now.

@@ -8,20 +8,10 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public interface IDOTweenInit
-    {
-        IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity);
-    }
-
     public static class DOTween
     {
-        public static readonly string Version = "1.2.000";
-        public static bool useSafeMode = true;
         public static float timeScale = 1f;
         public static float unscaledTimeScale = 1f;
-        public static bool useSmoothDeltaTime;
-        public static LogBehaviour logBehaviour = LogBehaviour.ErrorsOnly;
-        public static bool showUnityEditorReport;
         public static bool defaultRecyclable;
         public static AutoPlay defaultAutoPlay = AutoPlay.All;
         public static UpdateType defaultUpdateType = UpdateType.Normal;
@@ -36,35 +26,14 @@ namespace DG.Tweening
         static readonly FloatPlugin _floatPlugin = new FloatPlugin();
         static readonly Vector2Plugin _vector2Plugin = new Vector2Plugin();
         static readonly Vector3Plugin _vector3Plugin = new Vector3Plugin();
-        static readonly Vector4Plugin _vector4Plugin = new Vector4Plugin();
         static readonly ColorPlugin _colorPlugin = new ColorPlugin();
-        static readonly QuaternionPlugin _quaternionPlugin = new QuaternionPlugin();
-        static readonly PureQuaternionPlugin _pureQuaternionPlugin = new PureQuaternionPlugin();
         static readonly Vector3ArrayPlugin _vector3ArrayPlugin = new Vector3ArrayPlugin();
-
-        sealed class Initializer : IDOTweenInit
-        {
-            public IDOTweenInit SetCapacity(int tweenersCapacity, int sequencesCapacity) { return this; }
-        }
 
         static DOTween()
         {
             Host.BeforeLateUpdate += deltaTime => Update(UpdateType.Normal, deltaTime * timeScale,
                 Time.unscaledDeltaTime * unscaledTimeScale);
             Host.Resetting += () => Clear(true);
-        }
-
-        public static IDOTweenInit Init(bool? recycleAllByDefault = null, bool? useSafeMode = null,
-            LogBehaviour? logBehaviour = null)
-        {
-            if (recycleAllByDefault.HasValue) defaultRecyclable = recycleAllByDefault.Value;
-            if (useSafeMode.HasValue) DOTween.useSafeMode = useSafeMode.Value;
-            if (logBehaviour.HasValue) DOTween.logBehaviour = logBehaviour.Value;
-            return new Initializer();
-        }
-
-        public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity)
-        {
         }
 
         // Advances the tweens of one update type; Normal, Late and Fixed all run with the frame.
@@ -79,11 +48,6 @@ namespace DG.Tweening
                 }
             }
             _tweens.RemoveAll(t => !t.active || t.isSequenced);
-        }
-
-        public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
-        {
-            Update(UpdateType.Manual, deltaTime * timeScale, unscaledDeltaTime * unscaledTimeScale);
         }
 
         internal static T Register<T>(T t) where T : Tween
@@ -120,16 +84,6 @@ namespace DG.Tweening
             return To(_vector3Plugin, getter, setter, endValue, duration);
         }
 
-        public static TweenerCore<Vector4, Vector4, VectorOptions> To(DOGetter<Vector4> getter, DOSetter<Vector4> setter, Vector4 endValue, float duration)
-        {
-            return To(_vector4Plugin, getter, setter, endValue, duration);
-        }
-
-        public static TweenerCore<Quaternion, Vector3, QuaternionOptions> To(DOGetter<Quaternion> getter, DOSetter<Quaternion> setter, Vector3 endValue, float duration)
-        {
-            return To(_quaternionPlugin, getter, setter, endValue, duration);
-        }
-
         public static TweenerCore<Color, Color, ColorOptions> To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
         {
             return To(_colorPlugin, getter, setter, endValue, duration);
@@ -140,11 +94,6 @@ namespace DG.Tweening
             TweenerCore<Color, Color, ColorOptions> t = To(_colorPlugin, getter, setter, new Color(0f, 0f, 0f, endValue), duration);
             t.plugOptions.alphaOnly = true;
             return t;
-        }
-
-        internal static TweenerCore<Quaternion, Quaternion, NoOptions> ToQuaternion(DOGetter<Quaternion> getter, DOSetter<Quaternion> setter, Quaternion endValue, float duration)
-        {
-            return To(_pureQuaternionPlugin, getter, setter, endValue, duration);
         }
 
         public static TweenerCore<Vector3, Vector3[], Vector3ArrayOptions> ToArray(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3[] endValues, float[] durations)
@@ -221,143 +170,6 @@ namespace DG.Tweening
                 t.Kill(complete);
             }
             return found.Count;
-        }
-
-        public static int Kill(object target, object id, bool complete = false)
-        {
-            int count = 0;
-            foreach (Tween t in Find(target))
-            {
-                if (Equals(t.id, id))
-                {
-                    t.Kill(complete);
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            List<Tween> found = Find(null);
-            foreach (Tween t in found)
-            {
-                t.Kill(complete);
-            }
-            return found.Count;
-        }
-
-        public static int Complete(object targetOrId, bool withCallbacks = false)
-        {
-            int count = 0;
-            foreach (Tween t in Find(targetOrId ?? new object()))
-            {
-                if (!t.isComplete && t.loops != -1)
-                {
-                    t.Complete(withCallbacks);
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int CompleteAll(bool withCallbacks = false)
-        {
-            int count = 0;
-            foreach (Tween t in Find(null))
-            {
-                if (!t.isComplete && t.loops != -1)
-                {
-                    t.Complete(withCallbacks);
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int Play(object targetOrId)
-        {
-            int count = 0;
-            foreach (Tween t in Find(targetOrId ?? new object()))
-            {
-                if (!t.isPlaying && !t.isComplete)
-                {
-                    t.Play();
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int Pause(object targetOrId)
-        {
-            int count = 0;
-            foreach (Tween t in Find(targetOrId ?? new object()))
-            {
-                if (t.isPlaying)
-                {
-                    t.Pause();
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int Restart(object targetOrId, bool includeDelay = true)
-        {
-            List<Tween> found = Find(targetOrId ?? new object());
-            foreach (Tween t in found)
-            {
-                t.Restart(includeDelay);
-            }
-            return found.Count;
-        }
-
-        public static int Rewind(object targetOrId, bool includeDelay = true)
-        {
-            List<Tween> found = Find(targetOrId ?? new object());
-            foreach (Tween t in found)
-            {
-                t.Rewind(includeDelay);
-            }
-            return found.Count;
-        }
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            foreach (Tween t in Find(targetOrId ?? new object()))
-            {
-                if (!alsoCheckIfIsPlaying || t.isPlaying)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            return PlayingTweens().Count;
-        }
-
-        public static List<Tween> PlayingTweens()
-        {
-            return Find(null).FindAll(t => t.isPlaying);
-        }
-
-        public static List<Tween> PausedTweens()
-        {
-            return Find(null).FindAll(t => !t.isPlaying);
-        }
-
-        public static List<Tween> TweensById(object id, bool playingOnly = false)
-        {
-            return Find(id ?? new object()).FindAll(t => Equals(t.id, id) && (!playingOnly || t.isPlaying));
-        }
-
-        public static List<Tween> TweensByTarget(object target, bool playingOnly = false)
-        {
-            return Find(target ?? new object()).FindAll(t => Equals(t.target, target) && (!playingOnly || t.isPlaying));
         }
 
         // Drops every tween without callbacks and restores the default settings.

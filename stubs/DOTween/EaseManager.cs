@@ -145,14 +145,5 @@ namespace DG.Tweening
             if (time < 2.5f / 2.75f) return 7.5625f * (time -= 2.25f / 2.75f) * time + 0.9375f;
             return 7.5625f * (time -= 2.625f / 2.75f) * time + 0.984375f;
         }
-
-        internal static EaseFunction FromCurve(AnimationCurve curve)
-        {
-            return (time, duration, overshoot, period) =>
-            {
-                float curveLength = curve.length > 0 ? curve[curve.length - 1].time : 0f;
-                return curve.Evaluate(time / duration * curveLength);
-            };
-        }
     }
 }

@@ -1,9 +1,7 @@
-// Stand-in for DOTween's enums and delegates (Ease, LoopType, RotateMode, UpdateType, TweenCallback...).
+// Stand-in for DOTween's enums and delegates (Ease, LoopType, UpdateType, TweenCallback...).
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-
-    public delegate void TweenCallback<in T>(T value);
 
     public delegate float EaseFunction(float time, float duration, float overshootOrAmplitude, float period);
 
@@ -33,14 +31,6 @@ namespace DG.Tweening
         Incremental
     }
 
-    public enum RotateMode
-    {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
-    }
-
     public enum UpdateType
     {
         Normal,
@@ -64,13 +54,6 @@ namespace DG.Tweening
         AutoPlaySequences,
         AutoPlayTweeners,
         All
-    }
-
-    public enum LogBehaviour
-    {
-        Default,
-        Verbose,
-        ErrorsOnly
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for DOTween's plugins and options: interpolation of floats, vectors, colours, rotations and punches.
+// Stand-in for DOTween's plugins and options: interpolation of floats, vectors, colours and punches.
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Core;
 using DG.Tweening.Plugins.Options;
@@ -6,10 +6,6 @@ using UnityEngine;
 
 namespace DG.Tweening.Plugins.Options
 {
-    public struct NoOptions
-    {
-    }
-
     public struct FloatOptions
     {
         public bool snapping;
@@ -24,13 +20,6 @@ namespace DG.Tweening.Plugins.Options
     public struct ColorOptions
     {
         public bool alphaOnly;
-    }
-
-    public struct QuaternionOptions
-    {
-        public RotateMode rotateMode;
-        public AxisConstraint axisConstraint;
-        public Vector3 up;
     }
 
     public struct Vector3ArrayOptions
@@ -117,25 +106,6 @@ namespace DG.Tweening.Plugins
         }
     }
 
-    public class Vector4Plugin : ABSTweenPlugin<Vector4, Vector4, VectorOptions>
-    {
-        public override Vector4 ConvertToStartValue(TweenerCore<Vector4, Vector4, VectorOptions> t, Vector4 value) { return value; }
-
-        public override void SetRelativeEndValue(TweenerCore<Vector4, Vector4, VectorOptions> t) { t.endValue += t.startValue; }
-
-        public override void SetChangeValue(TweenerCore<Vector4, Vector4, VectorOptions> t) { t.changeValue = t.endValue - t.startValue; }
-
-        public override void EvaluateAndApply(TweenerCore<Vector4, Vector4, VectorOptions> t, float elapsed, int loopOffset)
-        {
-            Vector4 value = t.startValue + t.changeValue * (loopOffset + EaseManager.Evaluate(t, elapsed, t.duration));
-            if (t.plugOptions.snapping)
-            {
-                value = new Vector4(Mathf.Round(value.x), Mathf.Round(value.y), Mathf.Round(value.z), Mathf.Round(value.w));
-            }
-            t.setter(value);
-        }
-    }
-
     public class ColorPlugin : ABSTweenPlugin<Color, Color, ColorOptions>
     {
         public override Color ConvertToStartValue(TweenerCore<Color, Color, ColorOptions> t, Color value) { return value; }
@@ -154,65 +124,6 @@ namespace DG.Tweening.Plugins
                 value = current;
             }
             t.setter(value);
-        }
-    }
-
-    // Rotations given as euler angles; Fast takes the shortest way round.
-    public class QuaternionPlugin : ABSTweenPlugin<Quaternion, Vector3, QuaternionOptions>
-    {
-        public override Vector3 ConvertToStartValue(TweenerCore<Quaternion, Vector3, QuaternionOptions> t, Quaternion value)
-        {
-            return value.eulerAngles;
-        }
-
-        public override void SetRelativeEndValue(TweenerCore<Quaternion, Vector3, QuaternionOptions> t) { t.endValue += t.startValue; }
-
-        public override void SetChangeValue(TweenerCore<Quaternion, Vector3, QuaternionOptions> t)
-        {
-            if (t.plugOptions.rotateMode != RotateMode.Fast || t.isRelative)
-            {
-                t.changeValue = t.plugOptions.rotateMode >= RotateMode.WorldAxisAdd ? t.endValue : t.endValue - t.startValue;
-                return;
-            }
-            Vector3 change = t.endValue - t.startValue;
-            for (int i = 0; i < 3; i++)
-            {
-                float angle = Mathf.Repeat(change[i], 360f);
-                change[i] = angle > 180f ? angle - 360f : angle;
-            }
-            t.changeValue = change;
-        }
-
-        public override void EvaluateAndApply(TweenerCore<Quaternion, Vector3, QuaternionOptions> t, float elapsed, int loopOffset)
-        {
-            float eased = loopOffset + EaseManager.Evaluate(t, elapsed, t.duration);
-            Quaternion start = Quaternion.Euler(t.startValue);
-            switch (t.plugOptions.rotateMode)
-            {
-                case RotateMode.WorldAxisAdd:
-                    t.setter(Quaternion.Euler(t.changeValue * eased) * start);
-                    break;
-                case RotateMode.LocalAxisAdd:
-                    t.setter(start * Quaternion.Euler(t.changeValue * eased));
-                    break;
-                default:
-                    t.setter(Quaternion.Euler(t.startValue + t.changeValue * eased));
-                    break;
-            }
-        }
-    }
-
-    public class PureQuaternionPlugin : ABSTweenPlugin<Quaternion, Quaternion, NoOptions>
-    {
-        public override Quaternion ConvertToStartValue(TweenerCore<Quaternion, Quaternion, NoOptions> t, Quaternion value) { return value; }
-
-        public override void SetRelativeEndValue(TweenerCore<Quaternion, Quaternion, NoOptions> t) { t.endValue = t.startValue * t.endValue; }
-
-        public override void SetChangeValue(TweenerCore<Quaternion, Quaternion, NoOptions> t) { t.changeValue = t.endValue; }
-
-        public override void EvaluateAndApply(TweenerCore<Quaternion, Quaternion, NoOptions> t, float elapsed, int loopOffset)
-        {
-            t.setter(Quaternion.SlerpUnclamped(t.startValue, t.changeValue, EaseManager.Evaluate(t, elapsed, t.duration)));
         }
     }
 

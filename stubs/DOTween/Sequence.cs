@@ -57,44 +57,16 @@ namespace DG.Tweening
             Insert(duration, t);
         }
 
-        internal void Join(Tween t)
-        {
-            Insert(_lastTweenInsertTime, t);
-        }
-
-        internal void Prepend(Tween t)
-        {
-            float length = t.delay + t.duration * (t.loops == -1 ? 1 : t.loops);
-            Shift(length);
-            Insert(0f, t);
-        }
-
         internal void AddInterval(float interval)
         {
             _lastTweenInsertTime = duration;
             duration += interval;
         }
 
-        internal void PrependInterval(float interval)
-        {
-            Shift(interval);
-        }
-
         internal void InsertCallback(float atPosition, TweenCallback callback)
         {
             _items.Add(new Item { start = atPosition, end = atPosition, callback = callback });
             duration = Mathf.Max(duration, atPosition);
-        }
-
-        void Shift(float by)
-        {
-            foreach (Item item in _items)
-            {
-                item.start += by;
-                item.end += by;
-            }
-            duration += by;
-            _lastTweenInsertTime += by;
         }
 
         internal override void Startup()

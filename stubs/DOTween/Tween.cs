@@ -20,8 +20,6 @@ namespace DG.Tweening
         public UpdateType updateType;
         public bool isIndependentUpdate;
         public TweenCallback onPlay;
-        public TweenCallback onPause;
-        public TweenCallback onRewind;
         public TweenCallback onUpdate;
         public TweenCallback onStepComplete;
         public TweenCallback onComplete;
@@ -52,13 +50,6 @@ namespace DG.Tweening
         public bool active { get; internal set; }
         public bool playedOnce { get; private set; }
         public float position { get; internal set; }
-        public bool hasLoops { get { return loops == -1 || loops > 1; } }
-
-        public float fullPosition
-        {
-            get { return ElapsedTotal(); }
-            set { this.Goto(value, isPlaying); }
-        }
 
         protected Tween()
         {
@@ -202,19 +193,6 @@ namespace DG.Tweening
             }
         }
 
-        internal void DoRewind()
-        {
-            if (startupDone)
-            {
-                DoGoto(0f, UpdateMode.Goto);
-            }
-            isComplete = false;
-            completedLoops = 0;
-            position = 0f;
-            elapsedDelay = 0f;
-            delayComplete = delay <= 0f;
-        }
-
         internal static void Fire(TweenCallback callback)
         {
             if (callback == null)
@@ -235,6 +213,5 @@ namespace DG.Tweening
 
     public abstract class Tweener : Tween
     {
-        internal abstract void SetFrom(bool relative);
     }
 }

@@ -26,20 +26,6 @@ namespace DG.Tweening.Core
             this.duration = Mathf.Max(0f, duration);
         }
 
-        public TweenerCore<T1, T2, TPlugOptions> ChangeEndValue(T2 newEndValue, bool snapStartValue = false)
-        {
-            endValue = newEndValue;
-            if (startupDone)
-            {
-                if (snapStartValue)
-                {
-                    startValue = tweenPlugin.ConvertToStartValue(this, getter());
-                }
-                tweenPlugin.SetChangeValue(this);
-            }
-            return this;
-        }
-
         internal override void Startup()
         {
             if (!isFrom)
@@ -51,25 +37,6 @@ namespace DG.Tweening.Core
                 }
             }
             tweenPlugin.SetChangeValue(this);
-        }
-
-        internal override void SetFrom(bool relative)
-        {
-            T2 current = tweenPlugin.ConvertToStartValue(this, getter());
-            if (relative)
-            {
-                startValue = current;
-                tweenPlugin.SetRelativeEndValue(this);
-                startValue = endValue;
-            }
-            else
-            {
-                startValue = endValue;
-            }
-            endValue = current;
-            isFrom = true;
-            tweenPlugin.SetChangeValue(this);
-            tweenPlugin.EvaluateAndApply(this, 0f, 0);
         }
 
         internal override void ApplyTween(int prevLoops, float prevPosition, UpdateMode mode)

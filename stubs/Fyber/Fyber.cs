@@ -46,9 +46,6 @@ namespace FyberPlugin
 
     public class VirtualCurrencyErrorResponse
     {
-        public string Error { get; set; }
-        public string ErrorCode { get; set; }
-        public string Message { get; set; }
     }
 
     public class AdResult
@@ -196,11 +193,6 @@ namespace FyberPlugin
         }
 
         public Fyber WithManualPrecaching()
-        {
-            return this;
-        }
-
-        public Fyber WithUserId(string userId)
         {
             return this;
         }

@@ -1,7 +1,5 @@
 // Stand-in for the Parse SDK's ParseFile: named bytes kept in the in-process store, with a URL once saved.
 using System;
-using System.Threading.Tasks;
-using Parse.Internal;
 
 namespace Parse
 {
@@ -28,15 +26,5 @@ namespace Parse
         public string MimeType { get; private set; }
 
         public Uri Url { get; internal set; }
-
-        public bool IsDirty
-        {
-            get { return Url == null; }
-        }
-
-        public Task SaveAsync()
-        {
-            return ParseStore.Run(() => ParseStore.SaveFile(this));
-        }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Parse.Internal;
 
@@ -30,16 +29,6 @@ namespace Parse
         public DateTime? CreatedAt { get; internal set; }
 
         public DateTime? UpdatedAt { get; internal set; }
-
-        public bool IsDirty
-        {
-            get { lock (Sync) { return ObjectId == null || Operations.Count > 0; } }
-        }
-
-        public ICollection<string> Keys
-        {
-            get { lock (Sync) { return Data.Keys.ToList(); } }
-        }
 
         public object this[string key]
         {
@@ -87,11 +76,6 @@ namespace Parse
             }
         }
 
-        public void Remove(string key)
-        {
-            PerformOperation(key, new DeleteOperation());
-        }
-
         public T Get<T>(string key)
         {
             return ParseConvert.To<T>(this[key]);
@@ -128,26 +112,6 @@ namespace Parse
             PerformOperation(key, new IncrementOperation(amount, true));
         }
 
-        public void Increment(string key, double amount)
-        {
-            PerformOperation(key, new IncrementOperation(amount, false));
-        }
-
-        public void AddToList(string key, object value)
-        {
-            PerformOperation(key, new ListOperation(ListOperation.Kind.Add, new[] { value }));
-        }
-
-        public void AddUniqueToList(string key, object value)
-        {
-            PerformOperation(key, new ListOperation(ListOperation.Kind.AddUnique, new[] { value }));
-        }
-
-        public void RemoveAllFromList<T>(string key, IEnumerable<T> values)
-        {
-            PerformOperation(key, new ListOperation(ListOperation.Kind.Remove, values));
-        }
-
         public ParseRelation<T> GetRelation<T>(string key) where T : ParseObject
         {
             string targetClass = null;
@@ -165,11 +129,6 @@ namespace Parse
         public Task SaveAsync()
         {
             return ParseStore.Run(() => ParseStore.Save(this));
-        }
-
-        public Task DeleteAsync()
-        {
-            return ParseStore.Run(() => ParseStore.Delete(this));
         }
 
         internal void PerformOperation(string key, FieldOperation operation)

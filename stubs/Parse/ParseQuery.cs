@@ -46,10 +46,8 @@ namespace Parse
         public ParseQuery<T> WhereNotEqualTo(string key, object value) { return Where(key, "ne", value); }
         public ParseQuery<T> WhereGreaterThan(string key, object value) { return Where(key, "gt", value); }
         public ParseQuery<T> WhereGreaterThanOrEqualTo(string key, object value) { return Where(key, "gte", value); }
-        public ParseQuery<T> WhereLessThan(string key, object value) { return Where(key, "lt", value); }
         public ParseQuery<T> WhereLessThanOrEqualTo(string key, object value) { return Where(key, "lte", value); }
         public ParseQuery<T> WhereExists(string key) { return Where(key, "exists", true); }
-        public ParseQuery<T> WhereDoesNotExist(string key) { return Where(key, "exists", false); }
         public ParseQuery<T> WhereStartsWith(string key, string prefix) { return Where(key, "starts", prefix); }
 
         public ParseQuery<T> WhereContainedIn<TIn>(string key, IEnumerable<TIn> values)
@@ -57,15 +55,8 @@ namespace Parse
             return Where(key, "in", values.Cast<object>().ToList());
         }
 
-        public ParseQuery<T> WhereNotContainedIn<TIn>(string key, IEnumerable<TIn> values)
-        {
-            return Where(key, "nin", values.Cast<object>().ToList());
-        }
-
         public ParseQuery<T> OrderBy(string key) { return Ordered(key, false, true); }
         public ParseQuery<T> OrderByDescending(string key) { return Ordered(key, true, true); }
-        public ParseQuery<T> ThenBy(string key) { return Ordered(key, false, false); }
-        public ParseQuery<T> ThenByDescending(string key) { return Ordered(key, true, false); }
 
         public ParseQuery<T> Skip(int count)
         {
@@ -99,11 +90,6 @@ namespace Parse
         public Task<T> FirstOrDefaultAsync()
         {
             return ParseStore.Run(() => ParseStore.Find(Limit(1)).Cast<T>().FirstOrDefault());
-        }
-
-        public Task<T> GetAsync(string objectId)
-        {
-            return WhereEqualTo("objectId", objectId).FirstAsync();
         }
 
         public Task<int> CountAsync()

@@ -21,11 +21,6 @@ namespace Parse
             Edit(obj, true);
         }
 
-        public void Remove(T obj)
-        {
-            Edit(obj, false);
-        }
-
         public ParseQuery<T> Query
         {
             get { return new ParseQuery<T>(_targetClass ?? string.Empty).RelatedTo(_parent, _key); }

@@ -33,16 +33,6 @@ namespace Parse
             set { this["username"] = value; }
         }
 
-        public string Email
-        {
-            get
-            {
-                string email;
-                return TryGetValue("email", out email) ? email : null;
-            }
-            set { this["email"] = value; }
-        }
-
         /// <summary>Write-only, as in the SDK: it is sent with the next sign-up or save.</summary>
         public string Password
         {
@@ -56,15 +46,6 @@ namespace Parse
         }
 
         public string SessionToken { get; internal set; }
-
-        public bool IsAuthenticated
-        {
-            get
-            {
-                ParseUser current = CurrentUser;
-                return current != null && current.ObjectId == ObjectId && SessionToken != null;
-            }
-        }
 
         public Task SignUpAsync()
         {

@@ -38,18 +38,12 @@ public class RageSpline : MonoBehaviour
     private float _outlineWidth = 1f;
 
     public void SetFill(Fill fill) { _fill = fill; }
-    public Fill GetFill() { return _fill; }
     public void SetTexturing1(UVMapping mapping) { _texturing1 = mapping; }
-    public UVMapping GetTexturing1() { return _texturing1; }
     public void SetOutlineColor1(Color color) { _outlineColor1 = color; }
-    public Color GetOutlineColor1() { return _outlineColor1; }
     public void SetOutlineWidth(float width) { _outlineWidth = Mathf.Max(0f, width); }
-    public float GetOutlineWidth() { return _outlineWidth; }
 
     public void ClearPoints() { _points.Clear(); }
     public void AddPoint(Vector3 position) { _points.Add(FlattenZ ? new Vector3(position.x, position.y, 0f) : position); }
-    public int GetPointCount() { return _points.Count; }
-    public Vector3 GetPosition(int index) { return _points[index]; }
 
     /// <summary>
     /// Builds the outline of the closed point loop as a strip of quads centred on the line. Beak

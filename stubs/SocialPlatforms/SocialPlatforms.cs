@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.SocialPlatforms (Game Center / Google Play achievements): the achievement interface.
-using System;
-
 namespace UnityEngine.SocialPlatforms
 {
     public interface IAchievement
@@ -8,8 +6,5 @@ namespace UnityEngine.SocialPlatforms
         string id { get; set; }
         double percentCompleted { get; set; }
         bool completed { get; }
-        bool hidden { get; }
-        DateTime lastReportedDate { get; }
-        void ReportProgress(Action<bool> callback);
     }
 }

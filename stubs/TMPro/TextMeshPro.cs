@@ -61,10 +61,6 @@ namespace TMPro
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
 
-        public TMP_TextInfo()
-        {
-        }
-
         public TMP_TextInfo(TMP_Text textComponent)
         {
             this.textComponent = textComponent;
@@ -74,11 +70,9 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         string m_text = "";
-        TMP_FontAsset m_fontAsset;
         readonly TMP_TextInfo m_textInfo;
 
         public float fontSize = 36f;
-        public float fontSizeMin = 18f;
         public float fontSizeMax = 72f;
         public bool enableAutoSizing;
         public float characterSpacing;
@@ -97,18 +91,6 @@ namespace TMPro
         {
             get { return m_text; }
             set { m_text = value ?? ""; }
-        }
-
-        public TMP_FontAsset font
-        {
-            get { return m_fontAsset; }
-            set { m_fontAsset = value; }
-        }
-
-        public float alpha
-        {
-            get { return color.a; }
-            set { Color c = color; c.a = value; color = c; }
         }
 
         public TMP_TextInfo textInfo
@@ -140,43 +122,6 @@ namespace TMPro
 
         public void CalculateLayoutInputVertical()
         {
-        }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, bool syncTextInputBox)
-        {
-            text = sourceText;
-        }
-
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
-            Layout(m_text, m_textInfo);
-        }
-
-        public TMP_TextInfo GetTextInfo(string text)
-        {
-            TMP_TextInfo info = new TMP_TextInfo(this);
-            Layout(text, info);
-            return info;
-        }
-
-        public Vector2 GetPreferredValues()
-        {
-            return GetPreferredValues(m_text);
-        }
-
-        public Vector2 GetPreferredValues(float width, float height)
-        {
-            return GetPreferredValues(m_text);
-        }
-
-        public Vector2 GetPreferredValues(string text, float width, float height)
-        {
-            return GetPreferredValues(text);
         }
 
         public Vector2 GetPreferredValues(string text)
@@ -359,10 +304,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 }

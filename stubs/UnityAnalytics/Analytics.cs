@@ -34,11 +34,6 @@ namespace UnityEngine.Analytics
 
         public static bool enabled = true;
 
-        public static AnalyticsResult CustomEvent(string customEventName)
-        {
-            return CustomEvent(customEventName, null);
-        }
-
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             if (!enabled)

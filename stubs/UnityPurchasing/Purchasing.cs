@@ -63,8 +63,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IStoreListener
@@ -157,11 +155,6 @@ namespace UnityEngine.Purchasing
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
 
-        public bool hasReceipt
-        {
-            get { return !string.IsNullOrEmpty(receipt); }
-        }
-
         internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
             this.definition = definition;
@@ -187,11 +180,6 @@ namespace UnityEngine.Purchasing
         public Product WithID(string id)
         {
             return _products.FirstOrDefault(p => p.definition.id == id);
-        }
-
-        public Product WithStoreSpecificID(string id)
-        {
-            return _products.FirstOrDefault(p => p.definition.storeSpecificId == id);
         }
     }
 
@@ -228,11 +216,6 @@ namespace UnityEngine.Purchasing
             return new ConfigurationBuilder();
         }
 
-        public ConfigurationBuilder AddProduct(string id, ProductType type)
-        {
-            return AddProduct(id, type, null);
-        }
-
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
         {
             string storeId = storeIDs != null ? storeIDs.ForStore(StandInStore.StoreName) : null;
@@ -264,7 +247,6 @@ namespace UnityEngine.Purchasing
         /// <summary>How often a restore was asked for.</summary>
         public static int RestoreRequests = 0;
 
-        private static readonly Dictionary<string, decimal> _prices = new Dictionary<string, decimal>();
         private static readonly HashSet<string> _owned = new HashSet<string>();
         private static int _transactions = 0;
 
@@ -273,23 +255,12 @@ namespace UnityEngine.Purchasing
             get { return Application.platform == RuntimePlatform.Android ? GooglePlay.Name : AppleAppStore.Name; }
         }
 
-        public static void SetPrice(string productId, decimal price)
-        {
-            _prices[productId] = price;
-        }
-
-        public static bool Owns(string productId)
-        {
-            return _owned.Contains(productId);
-        }
-
         /// <summary>Back to the unpaid store with nothing owned and nothing recorded.</summary>
         public static void Reset()
         {
             Pays = false;
             PurchaseRequests.Clear();
             RestoreRequests = 0;
-            _prices.Clear();
             _owned.Clear();
         }
 
@@ -335,11 +306,7 @@ namespace UnityEngine.Purchasing
 
         private static ProductMetadata MetadataFor(string id)
         {
-            decimal price;
-            if (!_prices.TryGetValue(id, out price))
-            {
-                price = 0.99m;
-            }
+            decimal price = 0.99m;
             string priceString = "$" + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
             return new ProductMetadata(priceString, id, id, "USD", price);
         }
@@ -359,18 +326,6 @@ namespace UnityEngine.Purchasing
             {
                 _listener = listener;
                 this.products = products;
-            }
-
-            public void InitiatePurchase(string productId)
-            {
-                Product product = products.WithID(productId);
-                if (product == null)
-                {
-                    PurchaseRequests.Add(productId);
-                    Answer(() => _listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId, ProductType.Consumable), MetadataFor(productId)), PurchaseFailureReason.ProductUnavailable));
-                    return;
-                }
-                InitiatePurchase(product);
             }
 
             public void InitiatePurchase(Product product)
@@ -393,10 +348,6 @@ namespace UnityEngine.Purchasing
                     _owned.Add(product.definition.id);
                 }
                 Answer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
-            }
-
-            public void ConfirmPendingPurchase(Product product)
-            {
             }
 
             internal void HandBackOwned()

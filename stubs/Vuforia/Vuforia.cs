@@ -7,32 +7,26 @@ namespace Vuforia
 {
     public interface IUnityPlayer
     {
-        string Name { get; }
     }
 
     public class NullUnityPlayer : IUnityPlayer
     {
-        public string Name { get { return "Null"; } }
     }
 
     public class AndroidUnityPlayer : IUnityPlayer
     {
-        public string Name { get { return "Android"; } }
     }
 
     public class IOSUnityPlayer : IUnityPlayer
     {
-        public string Name { get { return "iOS"; } }
     }
 
     public class PlayModeUnityPlayer : IUnityPlayer
     {
-        public string Name { get { return "PlayMode"; } }
     }
 
     public class WSAUnityPlayer : IUnityPlayer
     {
-        public string Name { get { return "WSA"; } }
     }
 
     public static class VuforiaUnity
@@ -143,11 +137,6 @@ namespace Vuforia
             handler.OnTrackableStateChanged(Status.UNKNOWN, CurrentStatus);
         }
 
-        public bool UnregisterTrackableEventHandler(ITrackableEventHandler handler)
-        {
-            return _handlers.Remove(handler);
-        }
-
         /// <summary>
         /// What the camera would report: the handlers hear the change.
         /// </summary>
@@ -164,8 +153,6 @@ namespace Vuforia
 
     public class WireframeBehaviour : MonoBehaviour
     {
-        public bool ShowLines = true;
-        public Color LineColor = Color.green;
     }
 
     public class VideoBackgroundAbstractBehaviour : MonoBehaviour
@@ -174,7 +161,6 @@ namespace Vuforia
 
     public class VirtualButtonAbstractBehaviour : MonoBehaviour
     {
-        public bool Pressed { get; set; }
     }
 
     public class VuMarkAbstractBehaviour : TrackableBehaviour

@@ -1,4 +1,4 @@
-// Stand-in for the Parse SDK's field operations: a ParseObject's pending set, delete, increment, list and relation edits.
+// Stand-in for the Parse SDK's field operations: a ParseObject's pending set, increment, list and relation edits.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,12 +25,6 @@ namespace Parse.Internal
         public readonly object Value;
         public SetOperation(object value) { Value = value; }
         public override object Apply(object oldValue) { return Value; }
-        public override FieldOperation MergeWithPrevious(FieldOperation previous, object currentValue) { return this; }
-    }
-
-    public sealed class DeleteOperation : FieldOperation
-    {
-        public override object Apply(object oldValue) { return Deleted; }
         public override FieldOperation MergeWithPrevious(FieldOperation previous, object currentValue) { return this; }
     }
 

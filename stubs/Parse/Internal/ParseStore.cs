@@ -679,30 +679,6 @@ namespace Parse.Internal
             }
         }
 
-        internal static void Delete(ParseObject obj)
-        {
-            lock (Lock)
-            {
-                EnsureLoaded();
-                CheckSession();
-                JsonObject table = ClassTable(obj.ClassName, false);
-                if (obj.ObjectId == null || table == null || !table.ContainsKey(obj.ObjectId))
-                {
-                    throw new ParseException(ParseException.ErrorCode.ObjectNotFound, "Object not found for delete.");
-                }
-                if (obj.ClassName == UserClassName && obj.ObjectId != SessionUserId())
-                {
-                    throw new ParseException(ParseException.ErrorCode.SessionMissing, "A user can only be deleted by its own session.");
-                }
-                table.Remove(obj.ObjectId);
-                if (obj.ClassName == "Level")
-                {
-                    CloudFunctions.LevelChanged(obj.ObjectId);
-                }
-                Persist();
-            }
-        }
-
         internal static void SaveFile(ParseFile file)
         {
             lock (Lock)
