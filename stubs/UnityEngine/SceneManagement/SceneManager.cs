@@ -24,25 +24,10 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_Data?.handle ?? 0; } }
         public string name { get { return m_Data?.name; } }
-        public string path { get { return m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity"; } }
-        public int buildIndex { get { return m_Data?.buildIndex ?? -1; } }
         public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
-        public bool isDirty { get { return false; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         internal SceneData Data { get { return m_Data; } }
 
         public bool IsValid() { return m_Data != null; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return m_Data == null ? new GameObject[0] : new List<GameObject>(Engine.Roots(m_Data)).ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
-        }
 
         public static bool operator ==(Scene lhs, Scene rhs) { return lhs.m_Data == rhs.m_Data; }
         public static bool operator !=(Scene lhs, Scene rhs) { return lhs.m_Data != rhs.m_Data; }
@@ -88,36 +73,12 @@ namespace UnityEngine.SceneManagement
             return s;
         }
 
-        public static int sceneCount { get { Ensure(); return s_Scenes.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_BuildIndex.Count; } }
-
         public static Scene GetActiveScene() { return new Scene(ActiveSceneData); }
-        public static Scene GetSceneAt(int index) { Ensure(); return new Scene(s_Scenes[index]); }
         public static Scene GetSceneByName(string name) { return new Scene(s_Scenes.Find(s => s.name == name)); }
-        public static Scene GetSceneByBuildIndex(int index) { return new Scene(s_Scenes.Find(s => s.buildIndex == index)); }
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.Data == null || !s_Scenes.Contains(scene.Data)) return false;
-            Scene old = GetActiveScene();
-            s_Active = scene.Data;
-            if (old != scene) Engine.Guard(() => activeSceneChanged?.Invoke(old, scene));
-            return true;
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go != null && (object)go.transform.parent == null && scene.Data != null) go.m_Scene = scene.Data;
-        }
 
         // Loading completes at the start of the next frame, as in Unity.
-        public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameOf(sceneBuildIndex)); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -125,13 +86,6 @@ namespace UnityEngine.SceneManagement
             op.m_Run = () => Load(sceneName, mode);
             Host.s_Pending.Add(op);
             return op;
-        }
-
-        private static string NameOf(int buildIndex)
-        {
-            foreach (KeyValuePair<string, int> p in s_BuildIndex)
-                if (p.Value == buildIndex) return p.Key;
-            return "Scene" + buildIndex;
         }
 
         private static void Load(string sceneName, LoadSceneMode mode)

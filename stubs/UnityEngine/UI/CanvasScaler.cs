@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.CanvasScaler (settings and the canvas scale factor) and GraphicRaycaster.
+// Stand-in for UnityEngine.UI.CanvasScaler: settings and the canvas scale factor.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -20,38 +20,13 @@ namespace UnityEngine.UI
             Shrink
         }
 
-        public enum Unit
-        {
-            Centimeters,
-            Millimeters,
-            Inches,
-            Points,
-            Picas
-        }
-
         float m_ScaleFactor = 1f;
         float m_MatchWidthOrHeight;
 
         public ScaleMode uiScaleMode { get; set; }
-        public float referencePixelsPerUnit { get; set; } = 100f;
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; }
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96f;
-        public float defaultSpriteDPI { get; set; } = 96f;
         public float dynamicPixelsPerUnit { get; set; } = 1f;
-
-        public float scaleFactor
-        {
-            get { return m_ScaleFactor; }
-            set { m_ScaleFactor = Mathf.Max(0.01f, value); }
-        }
-
-        public float matchWidthOrHeight
-        {
-            get { return m_MatchWidthOrHeight; }
-            set { m_MatchWidthOrHeight = Mathf.Clamp01(value); }
-        }
 
         // The factor the canvas is scaled by under the current mode and screen size.
         public float GetCanvasScaleFactor()
@@ -93,21 +68,5 @@ namespace UnityEngine.UI
         {
             Handle();
         }
-    }
-
-    [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster
-    {
-        public enum BlockingObjects
-        {
-            None,
-            TwoD,
-            ThreeD,
-            All
-        }
-
-        public bool ignoreReversedGraphics { get; set; } = true;
-
-        public BlockingObjects blockingObjects { get; set; }
     }
 }

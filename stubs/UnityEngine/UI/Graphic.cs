@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 
         Color m_Color = Color.white;
         Material m_Material;
-        bool m_RaycastTarget = true;
 
         public static Material defaultGraphicMaterial
         {
@@ -30,12 +29,6 @@ namespace UnityEngine.UI
             set { m_Color = value; }
         }
 
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
-        }
-
         public virtual Material defaultMaterial
         {
             get { return defaultGraphicMaterial; }
@@ -47,16 +40,6 @@ namespace UnityEngine.UI
             set { m_Material = value; }
         }
 
-        public virtual Material materialForRendering
-        {
-            get { return material; }
-        }
-
-        public virtual Texture mainTexture
-        {
-            get { return m_Material != null ? m_Material.mainTexture : null; }
-        }
-
         public RectTransform rectTransform
         {
             get { return transform as RectTransform; }
@@ -66,24 +49,9 @@ namespace UnityEngine.UI
         {
             get { return GetComponentInParent<Canvas>(); }
         }
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetNativeSize()
-        {
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
     }
 }

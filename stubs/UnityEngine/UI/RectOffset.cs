@@ -12,14 +12,6 @@ namespace UnityEngine
         {
         }
 
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
-        }
-
         public int horizontal
         {
             get { return left + right; }
@@ -28,16 +20,6 @@ namespace UnityEngine
         public int vertical
         {
             get { return top + bottom; }
-        }
-
-        public Rect Add(Rect rect)
-        {
-            return new Rect(rect.x - left, rect.y - bottom, rect.width + horizontal, rect.height + vertical);
-        }
-
-        public Rect Remove(Rect rect)
-        {
-            return new Rect(rect.x + left, rect.y + bottom, rect.width - horizontal, rect.height - vertical);
         }
 
         public override string ToString()

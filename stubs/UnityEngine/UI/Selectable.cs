@@ -8,25 +8,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         bool m_Interactable = true;
-        Graphic m_TargetGraphic;
-
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
-        }
-
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
-        }
 
         // Interactable unless switched off here or by a CanvasGroup above (up to one that ignores its parents).
         public virtual bool IsInteractable()
@@ -103,14 +84,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Slider : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight,
-            RightToLeft,
-            BottomToTop,
-            TopToBottom
-        }
-
         public class SliderEvent : UnityEvent<float>
         {
         }
@@ -120,26 +93,6 @@ namespace UnityEngine.UI
         bool m_WholeNumbers;
         float m_Value;
         SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public Direction direction { get; set; }
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value); }
-        }
 
         public virtual float value
         {
@@ -172,11 +125,6 @@ namespace UnityEngine.UI
                 : cam.ScreenToWorldPoint(new Vector3(eventData.position.x, eventData.position.y, cam.WorldToScreenPoint(transform.position).z));
             Rect r = ((RectTransform)transform).rect;
             normalizedValue = Mathf.InverseLerp(r.xMin, r.xMax, transform.InverseTransformPoint(world).x);
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         protected virtual void Set(float input, bool sendCallback = true)

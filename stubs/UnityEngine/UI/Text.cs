@@ -4,7 +4,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         string m_Text = "";
-        Font m_Font;
         int m_FontSize = 14;
 
         public virtual string text
@@ -13,29 +12,9 @@ namespace UnityEngine.UI
             set { m_Text = value ?? ""; }
         }
 
-        public Font font
-        {
-            get { return m_Font; }
-            set { m_Font = value; }
-        }
-
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
-        }
-
-        public TextAnchor alignment { get; set; }
-
         public float lineSpacing { get; set; } = 1f;
 
         public bool supportRichText { get; set; } = true;
-
-        public bool resizeTextForBestFit { get; set; }
-
-        public int resizeTextMinSize { get; set; } = 10;
-
-        public int resizeTextMaxSize { get; set; } = 40;
 
         public virtual float preferredWidth
         {
