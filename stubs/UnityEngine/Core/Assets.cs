@@ -11,10 +11,6 @@ namespace UnityEngine
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, Default = 7, DefaultHDR = 9, ARGBFloat = 11 }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-
     public class Texture : Object
     {
         internal int m_Width = 64;
@@ -22,10 +18,6 @@ namespace UnityEngine
 
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
     }
 
     public sealed class Texture2D : Texture
@@ -64,26 +56,9 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = color;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, m_Width - 1);
-            y = Mathf.Clamp(y, 0, m_Height - 1);
-            return m_Pixels[y * m_Width + x];
-        }
-
-        public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors); }
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
         public byte[] EncodeToPNG() { return Png.Encode(m_Width, m_Height, m_Pixels); }
         // JPEG is not encoded: the bytes are a PNG, which LoadImage reads back.
         public byte[] EncodeToJPG(int quality = 75) { return EncodeToPNG(); }
-        // The pixels live in memory already: nothing to upload.
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
 
         // Copies from RenderTexture.active (whose pixels stay what was last written: nothing is rendered).
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -247,31 +222,13 @@ namespace UnityEngine
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool IsCreated() { return m_Pixels != null; }
 
-        public bool Create()
-        {
-            if (m_Pixels == null) m_Pixels = new Color[Math.Max(1, m_Width * m_Height)];
-            return true;
-        }
-
-        public void Release() { m_Pixels = null; }
         public void DiscardContents() { if (m_Pixels != null) Array.Clear(m_Pixels, 0, m_Pixels.Length); }
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
 
         internal Color Pixel(int x, int y)
         {
             if (m_Pixels == null || x < 0 || y < 0 || x >= m_Width || y >= m_Height) return Color.clear;
             return m_Pixels[y * m_Width + x];
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-        {
-            RenderTexture rt = new RenderTexture(width, height, depthBuffer, format);
-            rt.Create();
-            return rt;
         }
     }
 
@@ -287,15 +244,9 @@ namespace UnityEngine
 
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); }
-        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -326,9 +277,7 @@ namespace UnityEngine
 
         internal Shader() { }
 
-        public int maximumLOD { get; set; } = 600;
         public int renderQueue { get; set; } = 2000;
-        public bool isSupported { get { return true; } }
 
         public static Shader Find(string name)
         {
@@ -377,9 +326,7 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public string[] shaderKeywords { get { return new List<string>(m_Keywords).ToArray(); } set { m_Keywords = new HashSet<string>(value); } }
 
         internal override Object CloneAsset()
         {
@@ -401,36 +348,22 @@ namespace UnityEngine
             return m_Props.TryGetValue(id, out object v) && v is T t ? t : fallback;
         }
 
-        // The placeholder shader has whatever property is asked for.
-        public bool HasProperty(string name) { return true; }
-        public bool HasProperty(int nameID) { return true; }
         public void SetFloat(string name, float value) { m_Props[Shader.PropertyToID(name)] = value; }
         public void SetFloat(int nameID, float value) { m_Props[nameID] = value; }
         public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return Get(nameID, 0f); }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
         public void SetColor(string name, Color value) { m_Props[Shader.PropertyToID(name)] = value; }
         public void SetColor(int nameID, Color value) { m_Props[nameID] = value; }
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return Get(nameID, Color.white); }
-        public void SetVector(string name, Vector4 value) { m_Props[Shader.PropertyToID(name)] = value; }
         public void SetVector(int nameID, Vector4 value) { m_Props[nameID] = value; }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return Get(nameID, Vector4.zero); }
         public void SetTexture(string name, Texture value) { m_Props[Shader.PropertyToID(name)] = value; }
         public void SetTexture(int nameID, Texture value) { m_Props[nameID] = value; }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID, null); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props[Shader.PropertyToID(name + "_ST.offset")] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get(Shader.PropertyToID(name + "_ST.offset"), Vector2.zero); }
         public void SetTextureScale(string name, Vector2 value) { m_Props[Shader.PropertyToID(name + "_ST.scale")] = value; }
         public Vector2 GetTextureScale(string name) { return Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one); }
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
     }
 
     public sealed class AudioClip : Object
@@ -446,11 +379,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int frequency { get; private set; }
         public int channels { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        }
     }
 
     public class TextAsset : Object
@@ -470,17 +398,11 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
-
         public override string ToString() { return text; }
     }
 
     public sealed class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-
-        public int fontSize { get { return 16; } }
-        public bool dynamic { get { return true; } }
     }
 }

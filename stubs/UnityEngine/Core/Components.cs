@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components (renderers, colliders, canvas, animator, audio, light) and RenderSettings: holders of what the game sets and reads.
+// Stand-in for Unity's built-in components (renderers, colliders, canvas, animator, audio) and RenderSettings: holders of what the game sets and reads.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -11,8 +11,6 @@ namespace UnityEngine.Rendering
 namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
 
     public sealed class MeshFilter : Component
     {
@@ -50,9 +48,6 @@ namespace UnityEngine
         private bool m_Owned;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
@@ -94,21 +89,6 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; m_Owned = true; }
         }
-
-        public virtual Bounds bounds
-        {
-            get
-            {
-                MeshFilter f = GetComponent<MeshFilter>();
-                if (f == null || f.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                Bounds local = f.sharedMesh.bounds;
-                Bounds world = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
-                Vector3 e = local.extents;
-                for (int i = 0; i < 8; i++)
-                    world.Encapsulate(transform.TransformPoint(local.center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
-                return world;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -117,77 +97,25 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public Vector2 size { get; set; } = Vector2.one;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                if (sprite == null) return new Bounds(transform.position, Vector3.zero);
-                Bounds b = sprite.bounds;
-                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, transform.lossyScale));
-            }
-        }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-
-        public virtual Bounds bounds
-        {
-            get { return new Bounds(transform.position, Vector3.zero); }
-        }
-    }
-
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-
-        public override Bounds bounds
-        {
-            get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
-        }
     }
 
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
-        public bool isTrigger { get; set; }
-
-        public virtual Bounds bounds
-        {
-            get { return new Bounds(transform.TransformPoint(offset), Vector3.zero); }
-        }
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-
-        public override Bounds bounds
-        {
-            get { return new Bounds(transform.TransformPoint(offset), Vector3.Scale(size, transform.lossyScale)); }
-        }
     }
 
     public class CircleCollider2D : Collider2D
     {
-        public float radius { get; set; } = 0.5f;
-
-        public override Bounds bounds
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
-                return new Bounds(transform.TransformPoint(offset), new Vector3(r * 2f, r * 2f, 0f));
-            }
-        }
     }
 
     public sealed class Canvas : Behaviour
@@ -195,13 +123,7 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
 
         public bool isRootCanvas
         {
@@ -218,9 +140,6 @@ namespace UnityEngine
                 return root;
             }
         }
-
-        // There is no layout pass to force.
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -236,7 +155,6 @@ namespace UnityEngine
         private readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
         private readonly Dictionary<int, string> m_Names = new Dictionary<int, string>();
 
-        public float speed { get; set; } = 1f;
         // The state last asked for through Play or CrossFade.
         public string playedState { get; private set; }
 
@@ -257,29 +175,8 @@ namespace UnityEngine
             return id;
         }
 
-        private T Get<T>(int id, T fallback)
-        {
-            return m_Params.TryGetValue(id, out object v) && v is T t ? t : fallback;
-        }
-
         public void SetTrigger(string name) { m_Params[Id(name)] = true; }
-        public void SetTrigger(int id) { m_Params[id] = true; }
-        public void ResetTrigger(string name) { m_Params[Id(name)] = false; }
-        public void ResetTrigger(int id) { m_Params[id] = false; }
-        public void SetBool(string name, bool value) { m_Params[Id(name)] = value; }
-        public void SetBool(int id, bool value) { m_Params[id] = value; }
-        public bool GetBool(string name) { return Get(Id(name), false); }
-        public bool GetBool(int id) { return Get(id, false); }
-        public void SetInteger(string name, int value) { m_Params[Id(name)] = value; }
-        public void SetInteger(int id, int value) { m_Params[id] = value; }
-        public int GetInteger(string name) { return Get(Id(name), 0); }
-        public int GetInteger(int id) { return Get(id, 0); }
-        public void SetFloat(string name, float value) { m_Params[Id(name)] = value; }
-        public void SetFloat(int id, float value) { m_Params[id] = value; }
-        public float GetFloat(string name) { return Get(Id(name), 0f); }
-        public float GetFloat(int id) { return Get(id, 0f); }
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { playedState = stateName; }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { playedState = m_Names.TryGetValue(stateNameHash, out string n) ? n : stateNameHash.ToString(); }
     }
 
     public sealed class AudioSource : Behaviour
@@ -291,11 +188,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public float time { get; set; }
 
         public bool isPlaying
         {
@@ -304,10 +197,6 @@ namespace UnityEngine
 
         private void OnEnable() { if (playOnAwake && clip != null) Play(); }
         private void OnDisable() { Stop(); }
-        public void Play(ulong delay) { Play(); }
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-        public void Pause() { m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
 
         private static double Length(AudioClip c, float pitch)
         {
@@ -324,12 +213,6 @@ namespace UnityEngine
         {
             Play();
             if (!double.IsPositiveInfinity(m_PlayingUntil)) m_PlayingUntil += delay;
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            m_Paused = false;
-            m_PlayingUntil = Math.Max(m_PlayingUntil, Time.s_Unscaled + Length(clip, pitch));
         }
 
         public void Stop()
@@ -349,14 +232,5 @@ namespace UnityEngine
     {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
         public static float ambientIntensity { get; set; } = 1f;
-    }
-
-    public sealed class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Directional;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
     }
 }

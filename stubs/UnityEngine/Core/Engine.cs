@@ -279,9 +279,4 @@ namespace UnityEngine
     {
         public MissingReferenceException(string message) : base(message) { }
     }
-
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
-    }
 }

@@ -1,14 +1,10 @@
-// Stand-in for UnityEngine.GameObject: components, activation, tags and layers, lookups, messages.
+// Stand-in for UnityEngine.GameObject: components, activation, tags and layers, lookups.
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
@@ -23,11 +19,6 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
 
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         internal GameObject(string name, bool withTransform)
         {
             m_Name = name ?? "";
@@ -39,7 +30,6 @@ namespace UnityEngine
         public Transform transform { get { return m_Components.Count > 0 ? m_Components[0] as Transform : null; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
-        public bool isStatic { get; set; }
         public Scene scene { get { return new Scene(transform.root.gameObject.m_Scene); } }
 
         public bool activeInHierarchy
@@ -94,29 +84,11 @@ namespace UnityEngine
         }
 
         internal Component FindComponent(Type type) { return m_Components.Find(type.IsInstanceOfType); }
-        public Component GetComponent(string type) { return m_Components.Find(c => c.GetType().Name == type || c.GetType().FullName == type); }
         public T[] GetComponents<T>() { List<T> list = new List<T>(); GetComponents(list); return list.ToArray(); }
-        public Component[] GetComponents(Type type) { return m_Components.FindAll(type.IsInstanceOfType).ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect(this, type, includeInactive, new List<Component>()).ToArray(); }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = (T)(object)FindComponent(typeof(T));
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = FindComponent(type);
-            return component != null;
-        }
 
         public void GetComponents<T>(List<T> results)
         {
@@ -171,32 +143,6 @@ namespace UnityEngine
             return null;
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            Deliver(new[] { this }, methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            Deliver(new List<GameObject>(Engine.Subtree(this)), methodName, parameter, options);
-        }
-
-        // Messages reach the MonoBehaviours of active objects only.
-        private static void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (GameObject go in targets)
-                if (go.activeInHierarchy) received |= Messages.SendToObject(go, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
@@ -210,7 +156,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return Array.Find(FindGameObjectsWithTag(tag), g => true); }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)
@@ -219,15 +164,6 @@ namespace UnityEngine
             foreach (GameObject go in Engine.LiveObjects())
                 if (go.activeInHierarchy && go.m_Tag == tag) list.Add(go);
             return list.ToArray();
-        }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            GameObject go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
-            go.AddComponent<MeshRenderer>();
-            go.AddComponent<BoxCollider>();
-            return go;
         }
     }
 }

@@ -28,18 +28,10 @@ namespace UnityEngine
         public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
         public static string Version { get; set; } = "1.0";
-        public static string Identifier { get; set; } = "com.example.game";
-        public static SystemLanguage Language { get; set; } = SystemLanguage.English;
         public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static Vector3 Acceleration { get; set; } = new Vector3(0f, 0f, -1f);
         public static bool PointerOverUI { get; set; }
         public static bool QuitRequested { get; private set; }
-
-        public static float FrameTime
-        {
-            get { return Time.s_Step; }
-            set { Time.s_Step = value > 0f ? value : 1f / 60f; }
-        }
 
         public static string DataPath
         {
@@ -202,7 +194,6 @@ namespace UnityEngine
         // The pointer goes down at screenPos on the next frame (mouse button 0 and touch 0); pressing again while down moves it.
         public static void Press(Vector2 screenPos) { Input.Queue(true, screenPos); }
         public static void Release(Vector2 screenPos) { Input.Queue(false, screenPos); }
-        public static void Release() { Input.Queue(false, Input.mousePosition); }
         // A tap at a screen point: down on the next frame, up on the one after.
         public static void TouchAt(float x, float y) { Press(new Vector2(x, y)); Release(new Vector2(x, y)); }
         // The key is down for the next frame, up on the one after.

@@ -46,16 +46,9 @@ namespace UnityEngine
         private static bool s_Pressed;
         private static Touch? s_Touch;
 
-        public static bool touchSupported { get { return true; } }
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool mousePresent { get { return false; } }
-        public static bool compensateSensors { get; set; } = true;
         public static Vector3 mousePosition { get { return s_Mouse; } }
         public static Vector3 acceleration { get { return Host.Acceleration; } }
         public static string inputString { get; private set; } = "";
-        public static string compositionString { get { return ""; } }
-        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
         public static int touchCount { get { return s_Touch.HasValue ? 1 : 0; } }
         public static Touch[] touches { get { return s_Touch.HasValue ? new[] { s_Touch.Value } : new Touch[0]; } }
@@ -69,18 +62,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return s_Held.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return s_Up.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(Parse(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
-        public static float GetAxis(string axisName) { return 0f; }
-
-        private static KeyCode Parse(string name)
-        {
-            return Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
-        }
 
         internal static void Queue(bool press, Vector2 pos, GameObject target = null) { s_Pointer.Enqueue((press, pos, target)); }
         internal static void QueueKey(KeyCode key) { s_QueuedKeys.Add(key); }
@@ -171,8 +153,6 @@ namespace UnityEngine
         internal static TouchScreenKeyboard s_Open;
         private string m_Text;
 
-        public static bool isSupported { get { return true; } }
-        public static bool hideInput { get; set; }
         public static bool visible { get { return s_Open != null && s_Open.active; } }
         public static Rect area { get { return visible ? new Rect(0f, 0f, Screen.width, Screen.height * 0.4f) : new Rect(); } }
 
@@ -184,11 +164,8 @@ namespace UnityEngine
 
         public bool active { get; set; }
         public Status status { get; private set; }
-        public bool done { get { return status == Status.Done; } }
-        public bool wasCanceled { get { return status == Status.Canceled; } }
         public int characterLimit { get; set; }
         public TouchScreenKeyboardType type { get; private set; }
-        public RangeInt selection { get; set; }
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default,
             bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false,
@@ -207,19 +184,5 @@ namespace UnityEngine
             s_Open.status = Status.Done;
             s_Open.active = false;
         }
-    }
-
-    public struct RangeInt
-    {
-        public int start;
-        public int length;
-
-        public RangeInt(int start, int length)
-        {
-            this.start = start;
-            this.length = length;
-        }
-
-        public int end { get { return start + length; } }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Mesh: vertex data as plain arrays, bounds and normals computed, CombineMeshes concatenating.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +6,6 @@ namespace UnityEngine
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
     }
 
@@ -30,7 +28,6 @@ namespace UnityEngine
         public Vector2[] uv { get { return Copy(m_Uv); } set { m_Uv = Copy(value); } }
         public Vector2[] uv2 { get { return Copy(m_Uv2); } set { m_Uv2 = Copy(value); } }
         public Color[] colors { get { return Copy(m_Colors); } set { m_Colors = Copy(value); } }
-        public Color32[] colors32 { get { return Array.ConvertAll(m_Colors, c => (Color32)c); } set { m_Colors = value == null ? new Color[0] : Array.ConvertAll(value, c => (Color)c); } }
         public int[] triangles { get { return Copy(m_Triangles); } set { m_Triangles = Copy(value); } }
         public void Clear() { Clear(true); }
 

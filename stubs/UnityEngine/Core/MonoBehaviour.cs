@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour and UnityEngine.ScriptableObject: coroutines, Invoke, print, CreateInstance.
+// Stand-in for UnityEngine.MonoBehaviour and UnityEngine.ScriptableObject: coroutines, Invoke, CreateInstance.
 using System;
 using System.Collections;
 
@@ -6,37 +6,16 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
         public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, c => c.routine == routine); }
         public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, c => c == routine); }
-        public void StopCoroutine(string methodName) { Coroutines.Stop(this, c => c.method == methodName); }
         public void StopAllCoroutines() { Coroutines.Stop(this, c => true); }
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Invokes.Add(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Invokes.Cancel(this, null); }
-        public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
-        public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
-        public static void print(object message) { Debug.Log(message); }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            IEnumerator routine = Messages.Call(this, methodName, value, value != null) as IEnumerator;
-            if (routine == null)
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return Coroutines.Start(this, routine, methodName);
-        }
     }
 
     public class ScriptableObject : Object
@@ -48,7 +27,6 @@ namespace UnityEngine
             return so;
         }
 
-        public static ScriptableObject CreateInstance(string className) { return CreateInstance(TypeFinder.Find(className, typeof(ScriptableObject))); }
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 
         // A new instance with its serialized plain values (strings, arrays, lists, nested classes) set up, no messages yet.

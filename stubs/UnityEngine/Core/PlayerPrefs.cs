@@ -60,7 +60,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); s_Dirty = true; }
         public static void DeleteAll() { Values.Clear(); s_Dirty = true; }
 
         public static void Save()

@@ -11,11 +11,8 @@ namespace UnityEngine
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static T[] LoadAll<T>(string path) where T : Object { return Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o); }
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static T GetBuiltinResource<T>(string path) where T : Object { return (T)Load("__builtin__/" + path, typeof(T)); }
         internal static void Clear() { s_Cache.Clear(); }
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -132,11 +129,6 @@ namespace UnityEngine
             AsyncOperation op = new AsyncOperation();
             Host.s_Pending.Add(op);
             return op;
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (List<Object> list in s_Cache.Values) list.RemoveAll(o => ReferenceEquals(o, assetToUnload));
         }
     }
 

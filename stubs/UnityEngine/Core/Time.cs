@@ -12,24 +12,10 @@ namespace UnityEngine
 
         public static float deltaTime { get { return s_Step * s_Scale; } }
         public static float unscaledDeltaTime { get { return s_Step; } }
-        public static float smoothDeltaTime { get { return s_Step * s_Scale; } }
         public static float time { get { return (float)s_Time; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static double timeAsDouble { get { return s_Time; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoad); } }
-        public static float fixedTime { get { return (float)s_Time; } }
-        public static float fixedUnscaledTime { get { return (float)s_Unscaled; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get { return s_Frame; } }
-        public static int captureFramerate { get; set; }
-
-        public static float timeScale
-        {
-            get { return s_Scale; }
-            set { s_Scale = value < 0f ? 0f : value; }
-        }
 
         internal static void Advance()
         {
