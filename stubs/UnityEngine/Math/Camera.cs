@@ -28,14 +28,10 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
 
         public static Camera main
         {
@@ -53,15 +49,7 @@ namespace UnityEngine
         }
 
         public static Camera current { get; private set; }
-        public static int allCamerasCount { get { return s_Enabled.Count; } }
         public static Camera[] allCameras { get { return s_Enabled.ToArray(); } }
-
-        public static int GetAllCameras(Camera[] cameras)
-        {
-            int n = System.Math.Min(cameras.Length, s_Enabled.Count);
-            s_Enabled.CopyTo(0, cameras, 0, n);
-            return n;
-        }
 
         private void OnEnable()
         {
@@ -88,16 +76,12 @@ namespace UnityEngine
 
         public int pixelWidth { get { return Mathf.RoundToInt(pixelRect.width); } }
         public int pixelHeight { get { return Mathf.RoundToInt(pixelRect.height); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
 
         public float aspect
         {
             get { return m_AspectSet ? m_Aspect : (pixelHeight > 0 ? pixelWidth / (float)pixelHeight : 1f); }
             set { m_Aspect = value; m_AspectSet = true; }
         }
-
-        public void ResetAspect() { m_AspectSet = false; }
 
         // View space is right-handed: the camera looks down -Z there, down +Z in the world. Scale is ignored, as Unity's.
         public Matrix4x4 worldToCameraMatrix
@@ -127,9 +111,6 @@ namespace UnityEngine
             }
             set { m_Projection = value; }
         }
-
-        public void ResetWorldToCameraMatrix() { m_WorldToCamera = null; }
-        public void ResetProjectionMatrix() { m_Projection = null; }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -181,33 +162,6 @@ namespace UnityEngine
             Camera previous = current;
             current = this;
             current = previous;
-        }
-
-        public void CopyFrom(Camera other)
-        {
-            if (other == null) return;
-            orthographic = other.orthographic;
-            orthographicSize = other.orthographicSize;
-            fieldOfView = other.fieldOfView;
-            nearClipPlane = other.nearClipPlane;
-            farClipPlane = other.farClipPlane;
-            depth = other.depth;
-            cullingMask = other.cullingMask;
-            eventMask = other.eventMask;
-            clearFlags = other.clearFlags;
-            backgroundColor = other.backgroundColor;
-            targetTexture = other.targetTexture;
-            rect = other.rect;
-            allowHDR = other.allowHDR;
-            allowMSAA = other.allowMSAA;
-            useOcclusionCulling = other.useOcclusionCulling;
-            m_Aspect = other.m_Aspect;
-            m_AspectSet = other.m_AspectSet;
-            m_WorldToCamera = other.m_WorldToCamera;
-            m_Projection = other.m_Projection;
-            transform.position = other.transform.position;
-            transform.rotation = other.transform.rotation;
-            gameObject.layer = other.gameObject.layer;
         }
     }
 }
