@@ -102,43 +102,6 @@ namespace TMPro
             }
         }
 
-        public float preferredWidth { get { return GetPreferredValues(m_text).x; } }
-
-        public float preferredHeight { get { return GetPreferredValues(m_text).y; } }
-
-        public float minWidth { get { return 0f; } }
-
-        public float minHeight { get { return 0f; } }
-
-        public float flexibleWidth { get { return -1f; } }
-
-        public float flexibleHeight { get { return -1f; } }
-
-        public int layoutPriority { get { return 0; } }
-
-        public void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public void CalculateLayoutInputVertical()
-        {
-        }
-
-        public Vector2 GetPreferredValues(string text)
-        {
-            TMP_TextInfo info = new TMP_TextInfo(this);
-            Layout(text, info);
-            float width = 0f;
-            for (int i = 0; i < info.lineCount; i++)
-            {
-                width = Mathf.Max(width, info.lineInfo[i].length);
-            }
-            float height = info.lineCount * LineHeight();
-            return info.lineCount == 0
-                ? Vector2.zero
-                : new Vector2(width + margin.x + margin.z, height + margin.y + margin.w);
-        }
-
         float Advance()
         {
             return fontSize * 0.5f + characterSpacing * fontSize * 0.01f;

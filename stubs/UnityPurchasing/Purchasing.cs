@@ -234,7 +234,7 @@ namespace UnityEngine.Purchasing
 
     /// <summary>
     /// The store's side of the stand-in. It answers unpaid: a purchase fails and nothing is owned,
-    /// unless a test sets Pays. Prices are the store's own (0.99 USD unless a test sets one).
+    /// unless a test sets Pays. Every product costs 0.99 USD.
     /// </summary>
     public static class StandInStore
     {

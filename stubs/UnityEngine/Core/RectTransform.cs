@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         private Vector2 m_SizeDelta = new Vector2(100f, 100f);
@@ -79,15 +77,6 @@ namespace UnityEngine
                 float h = m_SizeDelta.y + (m_AnchorMax.y - m_AnchorMin.y) * ps.y;
                 return new Rect(-m_Pivot.x * w, -m_Pivot.y * h, w, h);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 ps = ParentSize;
-            Vector2 s = m_SizeDelta;
-            if (axis == Axis.Horizontal) s.x = size - ps.x * (m_AnchorMax.x - m_AnchorMin.x);
-            else s.y = size - ps.y * (m_AnchorMax.y - m_AnchorMin.y);
-            sizeDelta = s;
         }
     }
 }

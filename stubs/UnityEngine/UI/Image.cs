@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         public enum OriginVertical { Bottom, Top }
 
         Sprite m_Sprite;
-        Sprite m_OverrideSprite;
         Type m_Type;
         FillMethod m_FillMethod = FillMethod.Radial360;
         float m_FillAmount = 1f;
@@ -35,11 +34,6 @@ namespace UnityEngine.UI
         {
             get { return m_Sprite; }
             set { m_Sprite = value; }
-        }
-
-        Sprite activeSprite
-        {
-            get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; }
         }
 
         public Type type
@@ -64,15 +58,6 @@ namespace UnityEngine.UI
         {
             get { return m_FillOrigin; }
             set { m_FillOrigin = value; }
-        }
-
-        public float pixelsPerUnit
-        {
-            get
-            {
-                float spritePixelsPerUnit = activeSprite != null ? activeSprite.pixelsPerUnit : 100f;
-                return spritePixelsPerUnit / 100f;
-            }
         }
     }
 }

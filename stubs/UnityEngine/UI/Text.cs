@@ -12,8 +12,6 @@ namespace UnityEngine.UI
             set { m_Text = value ?? ""; }
         }
 
-        public float lineSpacing { get; set; } = 1f;
-
         public bool supportRichText { get; set; } = true;
 
         public virtual float preferredWidth
