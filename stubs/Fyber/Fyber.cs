@@ -173,7 +173,6 @@ namespace FyberPlugin
         public static readonly List<AdFormat> ShownAds = new List<AdFormat>();
         public static string AppId { get; private set; }
         public static bool Started { get; private set; }
-        public static int TestSuiteShown { get; private set; }
 
         private string _appId;
 
@@ -211,7 +210,6 @@ namespace FyberPlugin
             ShownAds.Clear();
             AppId = null;
             Started = false;
-            TestSuiteShown = 0;
         }
 
         internal static void Answer(AdFormat format, VirtualCurrencyRequester currency)
@@ -229,11 +227,6 @@ namespace FyberPlugin
             {
                 FyberCallback.FireAdAvailable(new Ad(format, currency));
             }
-        }
-
-        internal static void ShowTestSuite()
-        {
-            TestSuiteShown++;
         }
     }
 
@@ -310,7 +303,7 @@ namespace FyberPlugin
     {
         public static void ShowTestSuite()
         {
-            Fyber.ShowTestSuite();
+            UnityEngine.Debug.Log("Fyber test suite requested");
         }
     }
 }
