@@ -12,7 +12,6 @@ namespace DG.Tweening
     {
         public static float timeScale = 1f;
         public static float unscaledTimeScale = 1f;
-        public static bool defaultRecyclable;
         public static AutoPlay defaultAutoPlay = AutoPlay.All;
         public static UpdateType defaultUpdateType = UpdateType.Normal;
         public static bool defaultTimeScaleIndependent;

@@ -16,7 +16,6 @@ namespace DG.Tweening
         }
 
         List<Item> _items = new List<Item>();
-        float _lastTweenInsertTime;
         float _timeline = -1f;
 
         internal Sequence()
@@ -36,9 +35,7 @@ namespace DG.Tweening
         internal void Insert(float atPosition, Tween t)
         {
             atPosition += t.delay;
-            _lastTweenInsertTime = atPosition;
             t.isSequenced = true;
-            t.sequenceParent = this;
             t.isPlaying = true;
             if (t.loops == -1)
             {
@@ -59,7 +56,6 @@ namespace DG.Tweening
 
         internal void AddInterval(float interval)
         {
-            _lastTweenInsertTime = duration;
             duration += interval;
         }
 

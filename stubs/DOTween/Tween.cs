@@ -37,7 +37,6 @@ namespace DG.Tweening
         internal float easeOvershootOrAmplitude;
         internal float easePeriod;
         internal bool autoKill;
-        internal bool isRecyclable;
         internal bool isRelative;
         internal bool isFrom;
         internal bool isPlaying;
@@ -45,7 +44,6 @@ namespace DG.Tweening
         internal bool startupDone;
         internal int completedLoops;
         internal bool isSequenced;
-        internal Sequence sequenceParent;
 
         public bool active { get; internal set; }
         public bool playedOnce { get; private set; }
@@ -58,7 +56,6 @@ namespace DG.Tweening
             isIndependentUpdate = DOTween.defaultTimeScaleIndependent;
             loopType = DOTween.defaultLoopType;
             autoKill = DOTween.defaultAutoKill;
-            isRecyclable = DOTween.defaultRecyclable;
             easeType = DOTween.defaultEaseType;
             easeOvershootOrAmplitude = DOTween.defaultEaseOvershootOrAmplitude;
             easePeriod = DOTween.defaultEasePeriod;

@@ -37,10 +37,6 @@ namespace FyberPlugin
 
     public class VirtualCurrencyResponse
     {
-        public double DeltaOfCoins { get; set; }
-        public string CurrencyId { get; set; }
-        public string CurrencyName { get; set; }
-        public string LatestTransactionId { get; set; }
         public bool IsDefault { get; set; }
     }
 
@@ -171,19 +167,15 @@ namespace FyberPlugin
         public static bool VideosWatchedToEnd = true;
         public static readonly List<AdFormat> Requests = new List<AdFormat>();
         public static readonly List<AdFormat> ShownAds = new List<AdFormat>();
-        public static string AppId { get; private set; }
         public static bool Started { get; private set; }
 
-        private string _appId;
-
-        private Fyber(string appId)
+        private Fyber()
         {
-            _appId = appId;
         }
 
         public static Fyber With(string appId)
         {
-            return new Fyber(appId);
+            return new Fyber();
         }
 
         public Fyber WithSecurityToken(string token)
@@ -198,7 +190,6 @@ namespace FyberPlugin
 
         public void Start()
         {
-            AppId = _appId;
             Started = true;
         }
 
@@ -208,7 +199,6 @@ namespace FyberPlugin
             VideosWatchedToEnd = true;
             Requests.Clear();
             ShownAds.Clear();
-            AppId = null;
             Started = false;
         }
 
@@ -233,7 +223,6 @@ namespace FyberPlugin
     public class VirtualCurrencyRequester
     {
         private string _currencyId;
-        private bool _notifyUser = true;
 
         public static VirtualCurrencyRequester Create()
         {
@@ -248,7 +237,6 @@ namespace FyberPlugin
 
         public VirtualCurrencyRequester NotifyUserOnReward(bool notify)
         {
-            _notifyUser = notify;
             return this;
         }
 
@@ -256,10 +244,6 @@ namespace FyberPlugin
         {
             FyberCallback.FireCurrency(new VirtualCurrencyResponse
             {
-                DeltaOfCoins = 1,
-                CurrencyId = _currencyId,
-                CurrencyName = _currencyId,
-                LatestTransactionId = Guid.NewGuid().ToString(),
                 IsDefault = _currencyId == null
             });
         }

@@ -10,11 +10,7 @@ public static class LocalNotification
         public long DelayMs;
         public string Title;
         public string Message;
-        public Color32 BgColor;
         public bool Sound;
-        public bool Vibrate;
-        public bool Lights;
-        public string BigIcon;
     }
 
     /// <summary>The notifications waiting to be shown, by id.</summary>
@@ -30,11 +26,7 @@ public static class LocalNotification
             DelayMs = delayMs,
             Title = title,
             Message = message,
-            BgColor = bgColor,
-            Sound = sound,
-            Vibrate = vibrate,
-            Lights = lights,
-            BigIcon = bigIcon
+            Sound = sound
         };
     }
 

@@ -26,10 +26,6 @@ namespace Parse
 
         public string ObjectId { get; set; }
 
-        public DateTime? CreatedAt { get; internal set; }
-
-        public DateTime? UpdatedAt { get; internal set; }
-
         public object this[string key]
         {
             get

@@ -17,54 +17,28 @@ namespace TMPro
     {
         public char character;
         public int index;
-        public int lineNumber;
-        public bool isVisible;
-        public float pointSize;
         public Vector3 bottomLeft;
-        public Vector3 topLeft;
-        public Vector3 topRight;
-        public Vector3 bottomRight;
         public float origin;
-        public float xAdvance;
-        public float ascender;
-        public float baseLine;
-        public float descender;
     }
 
     public struct TMP_LineInfo
     {
-        public int characterCount;
         public int visibleCharacterCount;
         public int spaceCount;
         public int firstCharacterIndex;
         public int firstVisibleCharacterIndex;
-        public int lastCharacterIndex;
-        public int lastVisibleCharacterIndex;
         public float length;
-        public float lineHeight;
-        public float ascender;
-        public float baseline;
-        public float descender;
         public float width;
-        public float marginLeft;
-        public float marginRight;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
-        public int characterCount;
         public int spaceCount;
         public int wordCount;
         public int lineCount;
         public int pageCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
-
-        public TMP_TextInfo(TMP_Text textComponent)
-        {
-            this.textComponent = textComponent;
-        }
     }
 
     public abstract class TMP_Text : MaskableGraphic
@@ -84,7 +58,7 @@ namespace TMPro
 
         protected TMP_Text()
         {
-            m_textInfo = new TMP_TextInfo(this);
+            m_textInfo = new TMP_TextInfo();
         }
 
         public virtual string text
@@ -165,7 +139,6 @@ namespace TMPro
             float bottom = rect.yMin + margin.w;
             float advance = Advance();
             float lineHeight = LineHeight();
-            float glyphWidth = fontSize * 0.5f;
             int horizontal = (int)alignment & 0xFF;
             int vertical = (int)alignment & 0xFF00;
             float blockHeight = lineCount * lineHeight;
@@ -173,7 +146,6 @@ namespace TMPro
                 : vertical == (int)VerticalAlignmentOptions.Bottom ? bottom + blockHeight
                 : (top + bottom) * 0.5f + blockHeight * 0.5f;
 
-            info.characterCount = chars.Length;
             info.lineCount = lineCount;
             info.pageCount = lineCount > 0 ? 1 : 0;
             info.spaceCount = 0;
@@ -198,24 +170,14 @@ namespace TMPro
                         : left;
                 float ascender = firstTop - line * lineHeight;
                 float descender = ascender - fontSize;
-                float baseline = descender + fontSize * 0.2f;
                 bool hasFeed = line < lines.Length - 1;
                 int count = content.Length + (hasFeed ? 1 : 0);
                 TMP_LineInfo lineInfo = new TMP_LineInfo
                 {
-                    characterCount = count,
                     firstCharacterIndex = index,
-                    lastCharacterIndex = index + count - 1,
                     firstVisibleCharacterIndex = -1,
-                    lastVisibleCharacterIndex = -1,
                     length = length,
-                    lineHeight = lineHeight,
-                    ascender = ascender,
-                    baseline = baseline,
-                    descender = descender,
-                    width = right - left,
-                    marginLeft = margin.x,
-                    marginRight = margin.z
+                    width = right - left
                 };
                 bool inWord = false;
                 for (int c = 0; c < count; c++, index++)
@@ -223,23 +185,12 @@ namespace TMPro
                     char ch = c < content.Length ? content[c] : '\n';
                     bool visible = !char.IsWhiteSpace(ch);
                     float x = startX + c * advance;
-                    float w = ch == '\n' ? 0f : glyphWidth;
                     info.characterInfo[index] = new TMP_CharacterInfo
                     {
                         character = ch,
                         index = sourceIndex[index],
-                        lineNumber = line,
-                        isVisible = visible,
-                        pointSize = fontSize,
                         bottomLeft = new Vector3(x, descender, 0f),
-                        topLeft = new Vector3(x, ascender, 0f),
-                        topRight = new Vector3(x + w, ascender, 0f),
-                        bottomRight = new Vector3(x + w, descender, 0f),
-                        origin = x,
-                        xAdvance = x + (ch == '\n' ? 0f : advance),
-                        ascender = ascender,
-                        baseLine = baseline,
-                        descender = descender
+                        origin = x
                     };
                     if (ch == ' ')
                     {
@@ -253,7 +204,6 @@ namespace TMPro
                         {
                             lineInfo.firstVisibleCharacterIndex = index;
                         }
-                        lineInfo.lastVisibleCharacterIndex = index;
                         if (!inWord && char.IsLetterOrDigit(ch))
                         {
                             info.wordCount++;

@@ -152,8 +152,6 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get; private set; }
-        public string transactionID { get; internal set; }
-        public string receipt { get; internal set; }
 
         internal Product(ProductDefinition definition, ProductMetadata metadata)
         {
@@ -248,7 +246,6 @@ namespace UnityEngine.Purchasing
         public static int RestoreRequests = 0;
 
         private static readonly HashSet<string> _owned = new HashSet<string>();
-        private static int _transactions = 0;
 
         internal static string StoreName
         {
@@ -272,13 +269,6 @@ namespace UnityEngine.Purchasing
                 return;
             }
             Product[] products = builder.Products.Select(p => new Product(p.Key, MetadataFor(p.Key.id))).ToArray();
-            foreach (Product product in products)
-            {
-                if (product.definition.type != ProductType.Consumable && _owned.Contains(product.definition.id))
-                {
-                    product.receipt = ReceiptFor(product);
-                }
-            }
             StoreController controller = new StoreController(listener, new ProductCollection(products));
             Answer(() => listener.OnInitialized(controller, new ExtensionProvider(controller)));
             // Google Play hands owned products back by itself once initialised; Apple waits for a restore.
@@ -311,11 +301,6 @@ namespace UnityEngine.Purchasing
             return new ProductMetadata(priceString, id, id, "USD", price);
         }
 
-        private static string ReceiptFor(Product product)
-        {
-            return "{\"Store\":\"" + StoreName + "\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"" + product.definition.storeSpecificId + "\"}";
-        }
-
         private class StoreController : IStoreController
         {
             private readonly IStoreListener _listener;
@@ -341,8 +326,6 @@ namespace UnityEngine.Purchasing
                     Answer(() => _listener.OnPurchaseFailed(product, PurchaseFailureReason.DuplicateTransaction));
                     return;
                 }
-                product.transactionID = "T" + (++_transactions);
-                product.receipt = ReceiptFor(product);
                 if (product.definition.type != ProductType.Consumable)
                 {
                     _owned.Add(product.definition.id);
@@ -356,7 +339,6 @@ namespace UnityEngine.Purchasing
                 {
                     if (product.definition.type != ProductType.Consumable && _owned.Contains(product.definition.id))
                     {
-                        product.receipt = ReceiptFor(product);
                         Answer(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
                     }
                 }

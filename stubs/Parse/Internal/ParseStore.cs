@@ -340,9 +340,7 @@ namespace Parse.Internal
                 foreach (KeyValuePair<string, object> pair in fields)
                 {
                     if (pair.Key == "objectId") obj.ObjectId = (string)pair.Value;
-                    else if (pair.Key == "createdAt") obj.CreatedAt = pair.Value as DateTime?;
-                    else if (pair.Key == "updatedAt") obj.UpdatedAt = pair.Value as DateTime?;
-                    else obj.Data[pair.Key] = pair.Value;
+                    else if (pair.Key != "createdAt" && pair.Key != "updatedAt") obj.Data[pair.Key] = pair.Value;
                 }
             }
         }
@@ -538,10 +536,9 @@ namespace Parse.Internal
                         {
                             foreach (KeyValuePair<string, object> pair in Fields(record))
                             {
-                                if (pair.Key != "objectId" && pair.Key != "createdAt" && !_currentUser.Operations.ContainsKey(pair.Key))
+                                if (pair.Key != "objectId" && pair.Key != "createdAt" && pair.Key != "updatedAt" && !_currentUser.Operations.ContainsKey(pair.Key))
                                 {
-                                    if (pair.Key == "updatedAt") _currentUser.UpdatedAt = (DateTime)pair.Value;
-                                    else _currentUser.Data[pair.Key] = pair.Value;
+                                    _currentUser.Data[pair.Key] = pair.Value;
                                 }
                             }
                         }
@@ -629,8 +626,6 @@ namespace Parse.Internal
             lock (obj.Sync)
             {
                 obj.ObjectId = id;
-                obj.CreatedAt = fields["createdAt"] as DateTime?;
-                obj.UpdatedAt = now;
                 foreach (KeyValuePair<string, FieldOperation> pair in operations)
                 {
                     FieldOperation pending;

@@ -372,13 +372,11 @@ namespace UnityEngine
         {
             frequency = 44100;
             samples = 44100;
-            channels = 1;
         }
 
         public float length { get { return frequency > 0 ? samples / (float)frequency : 0f; } }
         public int samples { get; private set; }
         public int frequency { get; private set; }
-        public int channels { get; private set; }
     }
 
     public class TextAsset : Object

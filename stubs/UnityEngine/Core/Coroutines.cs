@@ -79,7 +79,6 @@ namespace UnityEngine
 
     public class ResourceRequest : AsyncOperation
     {
-        internal Object m_Asset;
     }
 
     internal static class Coroutines

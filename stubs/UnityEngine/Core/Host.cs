@@ -30,8 +30,6 @@ namespace UnityEngine
         public static string Version { get; set; } = "1.0";
         public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static Vector3 Acceleration { get; set; } = new Vector3(0f, 0f, -1f);
-        public static bool PointerOverUI { get; set; }
-        public static bool QuitRequested { get; private set; }
 
         public static string DataPath
         {
@@ -152,14 +150,11 @@ namespace UnityEngine
             EventSystem.current = null;
             RenderTexture.active = null;
             AudioListener.volume = 1f;
-            AudioListener.pause = false;
             OpenedUrls.Clear();
             WrittenScenes.Clear();
             WrittenContent.Clear();
             WrittenPrefabs.Clear();
             Exceptions.Clear();
-            QuitRequested = false;
-            PointerOverUI = false;
             Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             Engine.Guard(() => Resetting?.Invoke());
         }
@@ -168,7 +163,6 @@ namespace UnityEngine
         {
             Messages.Broadcast("OnApplicationQuit", null, false);
             PlayerPrefs.Save();
-            QuitRequested = true;
         }
 
         // Unity's start: the BeforeSceneLoad initialisers, the first scene loaded and made active before the first
@@ -255,21 +249,17 @@ namespace UnityEngine
             bool mouse = ColliderAllows(target);
             if (press)
             {
-                s_Tap = new PointerEventData(EventSystem.current)
+                s_Tap = new PointerEventData
                 {
                     position = Input.mousePosition,
-                    pressPosition = Input.mousePosition,
                     button = PointerEventData.InputButton.Left,
-                    clickCount = 1,
-                    eligibleForClick = true,
-                    rawPointerPress = target,
                 };
                 if (ui) s_Tap.pointerPress = ExecuteEvents.ExecuteHierarchy(target, s_Tap, ExecuteEvents.pointerDownHandler)
                     ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
                 if (mouse) Messages.SendToObject(target, "OnMouseDown", null);
                 return;
             }
-            PointerEventData data = s_Tap ?? new PointerEventData(EventSystem.current);
+            PointerEventData data = s_Tap ?? new PointerEventData();
             s_Tap = null;
             if (ui) ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             if (mouse)

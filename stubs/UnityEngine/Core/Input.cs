@@ -10,9 +10,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -82,31 +80,31 @@ namespace UnityEngine
             {
                 Touch t = s_Touch.Value;
                 if (t.phase == TouchPhase.Ended) s_Touch = null;
-                else { t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; s_Touch = t; }
+                else { t.phase = TouchPhase.Stationary; s_Touch = t; }
             }
             if (s_Pointer.Count > 0)
             {
                 (bool press, Vector2 pos, GameObject target) ev = s_Pointer.Dequeue();
                 applied = ev;
-                Vector2 pos = ev.pos, last = s_Mouse;
+                Vector2 pos = ev.pos;
                 s_Mouse = pos;
                 if (ev.press && !s_Pressed)
                 {
                     s_Pressed = true;
                     s_Held.Add(KeyCode.Mouse0);
                     s_Down.Add(KeyCode.Mouse0);
-                    s_Touch = new Touch { fingerId = 0, position = pos, phase = TouchPhase.Began, tapCount = 1, deltaTime = Time.unscaledDeltaTime };
+                    s_Touch = new Touch { fingerId = 0, position = pos, phase = TouchPhase.Began, deltaTime = Time.unscaledDeltaTime };
                 }
                 else if (ev.press)
                 {
-                    s_Touch = new Touch { fingerId = 0, position = pos, deltaPosition = pos - last, phase = TouchPhase.Moved, tapCount = 1, deltaTime = Time.unscaledDeltaTime };
+                    s_Touch = new Touch { fingerId = 0, position = pos, phase = TouchPhase.Moved, deltaTime = Time.unscaledDeltaTime };
                 }
                 else if (s_Pressed)
                 {
                     s_Pressed = false;
                     s_Held.Remove(KeyCode.Mouse0);
                     s_Up.Add(KeyCode.Mouse0);
-                    s_Touch = new Touch { fingerId = 0, position = pos, deltaPosition = pos - last, phase = TouchPhase.Ended, tapCount = 1, deltaTime = Time.unscaledDeltaTime };
+                    s_Touch = new Touch { fingerId = 0, position = pos, phase = TouchPhase.Ended, deltaTime = Time.unscaledDeltaTime };
                 }
             }
             foreach (KeyCode k in s_QueuedKeys)

@@ -29,7 +29,7 @@ namespace UnityEngine
         public Vector2 sizeDelta
         {
             get { return m_SizeDelta; }
-            set { Vector2 a = anchoredPosition; m_SizeDelta = value; anchoredPosition = a; hasChanged = true; }
+            set { Vector2 a = anchoredPosition; m_SizeDelta = value; anchoredPosition = a; }
         }
 
         private Vector2 ParentSize

@@ -119,7 +119,7 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             ResourceRequest r = new ResourceRequest();
-            r.m_Run = () => r.m_Asset = Load(path, type);
+            r.m_Run = () => Load(path, type);
             Host.s_Pending.Add(r);
             return r;
         }

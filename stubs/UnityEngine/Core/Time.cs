@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         internal static double s_Time;
         internal static double s_Unscaled;
-        internal static double s_LevelLoad;
         internal static int s_Frame;
         internal static float s_Step = 1f / 60f;
         private static float s_Scale = 1f;
@@ -14,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get { return s_Step; } }
         public static float time { get { return (float)s_Time; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get { return s_Frame; } }
 
         internal static void Advance()
@@ -25,10 +23,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Time = s_Unscaled = s_LevelLoad = 0;
+            s_Time = s_Unscaled = 0;
             s_Frame = 0;
             s_Scale = 1f;
-            fixedDeltaTime = 0.02f;
         }
     }
 }

@@ -12,12 +12,11 @@ namespace UnityEngine
         internal Quaternion m_LocalRotation = Quaternion.identity;
         internal Vector3 m_LocalScale = Vector3.one;
 
-        public bool hasChanged { get; set; } = true;
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
         public int childCount { get { return m_Children.Count; } }
-        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get { return m_LocalRotation; } set { m_LocalRotation = value; } }
+        public Vector3 localScale { get { return m_LocalScale; } set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         private bool IsRoot { get { return (object)m_Parent == null; } }
@@ -87,7 +86,6 @@ namespace UnityEngine
                 rotation = wr;
                 localScale = Div(ws, (object)p == null ? Vector3.one : p.lossyScale);
             }
-            hasChanged = true;
             bool isLive = go.IsLive, isActive = go.activeInHierarchy;
             if (isLive && isActive && (!wasLive || !wasActive)) Engine.Activate(go);
             else if (wasLive && wasActive && isLive && !isActive) Engine.Deactivate(go);

@@ -57,23 +57,13 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData : AbstractEventData
     {
-        private readonly EventSystem m_EventSystem;
-
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-        public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
-        public bool eligibleForClick { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
 
         private GameObject m_PointerPress;
@@ -84,7 +74,6 @@ namespace UnityEngine.EventSystems
             set
             {
                 if (m_PointerPress == value) return;
-                lastPress = m_PointerPress;
                 m_PointerPress = value;
             }
         }

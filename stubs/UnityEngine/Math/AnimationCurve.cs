@@ -14,14 +14,6 @@ namespace UnityEngine
         Clamp = 1,
     }
 
-    public enum WeightedMode
-    {
-        None = 0,
-        In = 1,
-        Out = 2,
-        Both = 3,
-    }
-
     [Serializable]
     public struct Keyframe
     {
@@ -29,9 +21,6 @@ namespace UnityEngine
         public float value { get; set; }
         public float inTangent { get; set; }
         public float outTangent { get; set; }
-        public float inWeight { get; set; }
-        public float outWeight { get; set; }
-        public WeightedMode weightedMode { get; set; }
 
         public Keyframe(float time, float value)
             : this(time, value, 0f, 0f)
@@ -39,19 +28,11 @@ namespace UnityEngine
         }
 
         public Keyframe(float time, float value, float inTangent, float outTangent)
-            : this(time, value, inTangent, outTangent, 1f / 3f, 1f / 3f)
-        {
-        }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
         {
             this.time = time;
             this.value = value;
             this.inTangent = inTangent;
             this.outTangent = outTangent;
-            this.inWeight = inWeight;
-            this.outWeight = outWeight;
-            weightedMode = WeightedMode.None;
         }
     }
 

@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         private static int s_NextHandle;
         internal readonly int handle = ++s_NextHandle;
         internal string name;
-        internal int buildIndex;
         internal bool isLoaded;
     }
 
@@ -40,7 +39,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly List<SceneData> s_Scenes = new List<SceneData>();
         internal static SceneData s_DontDestroy;
         private static SceneData s_Active;
-        private static readonly Dictionary<string, int> s_BuildIndex = new Dictionary<string, int>();
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -62,13 +60,12 @@ namespace UnityEngine.SceneManagement
 
         internal static SceneData DontDestroyScene
         {
-            get { return s_DontDestroy ?? (s_DontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true }); }
+            get { return s_DontDestroy ?? (s_DontDestroy = new SceneData { name = "DontDestroyOnLoad", isLoaded = true }); }
         }
 
         private static SceneData NewScene(string name)
         {
-            if (!s_BuildIndex.TryGetValue(name, out int index)) s_BuildIndex[name] = index = s_BuildIndex.Count;
-            SceneData s = new SceneData { name = name, buildIndex = index, isLoaded = true };
+            SceneData s = new SceneData { name = name, isLoaded = true };
             s_Scenes.Add(s);
             return s;
         }
@@ -97,7 +94,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 s_Active = scene;
-                Time.s_LevelLoad = Time.s_Time;
             }
             Fill(scene, sceneName);
             Engine.Guard(() => sceneLoaded?.Invoke(new Scene(scene), mode));
@@ -166,7 +162,6 @@ namespace UnityEngine.SceneManagement
             s_Scenes.Clear();
             s_DontDestroy = null;
             s_Active = null;
-            s_BuildIndex.Clear();
             sceneLoaded = null;
             sceneUnloaded = null;
             activeSceneChanged = null;
