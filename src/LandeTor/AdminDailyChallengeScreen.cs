@@ -59,10 +59,13 @@ namespace LandeTor
 			(_activeLayout as PagesLayout).ToggleEditMode(_editMode);
 
 			// The days moved while editing are sent once editing ends.
-			AdminDailyLevelList list = AbstractSingleton<SaveLoadManager>.Instance.GetLevelList(GetLevelListID()) as AdminDailyLevelList;
-			if (!editMode && list != null)
+			if (!editMode)
 			{
-				list.SavePositions();
+				AdminDailyLevelList list = AbstractSingleton<SaveLoadManager>.Instance.GetLevelList(GetLevelListID()) as AdminDailyLevelList;
+				if (list != null)
+				{
+					list.SavePositions();
+				}
 			}
 		}
 
