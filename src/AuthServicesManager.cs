@@ -12,6 +12,11 @@ public class AuthServicesManager : SingletonBehaviour<AuthServicesManager> {
 
     protected override void Awake() {
         base.Awake();
+        // A scene loaded again brings another copy: the one made first is kept.
+        if (_instance != this) {
+            Destroy(gameObject);
+            return;
+        }
         AchievementManager = gameObject.AddComponent<AchievementManager>();
         SaveGameManger = gameObject.AddComponent<Kami2Save>();
 

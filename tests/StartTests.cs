@@ -46,20 +46,24 @@ public class StartTests : GameTest
     }
 
     // Going home from a screen loads the main menu's scene again: the menu comes back whole, and the
-    // preloader in it, finding the game loaded, leaves at once.
+    // preloader in it, finding the game loaded, leaves at once, as do the sign-in services, kept
+    // once however often the menu comes back.
     [Fact]
     public void HomeFromTheStoryPagesBringsTheMainMenuBack()
     {
         Start();
-        OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
-
-        Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
-        Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
-        Host.Run(1f);
+        foreach (int visit in new[] { 1, 2 })
+        {
+            OpenFromMenu<StoryScreen>(1, "ButtonStoryParent");
+            Host.Tap(Object.FindObjectOfType<StoryScreen>().transform.Find("_homeButton").gameObject);
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenuHorizontalScreen>() != null && !Menus.Transitioning(), 5f));
+            Host.Run(1f);
+        }
 
         Assert.Null(Object.FindObjectOfType<Preloader>());
         Assert.Null(Object.FindObjectOfType<StoryScreen>());
         Assert.NotNull(Object.FindObjectOfType<UserLevelStats>());
+        Assert.Single(Object.FindObjectsOfType<GameObject>(), go => go.name == "AuthServicesManager");
         Assert.Empty(Host.Exceptions);
         Assert.Empty(_errors);
     }
