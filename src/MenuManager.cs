@@ -35,12 +35,14 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 	{
 		public Type ScreenType;
 		public TransitionType LeftWith;
+		public SObject Data;
 	}
 
 	private readonly List<HistoryEntry> _history = new List<HistoryEntry>();
 	private readonly Dictionary<AbstractScreen, Scene> _loadedScenes = new Dictionary<AbstractScreen, Scene>();
 
 	private AbstractScreen _currentScreen;
+	private SObject _currentData;
 	private Type _loadingType;
 	private AbstractScreen _loadingScreen;
 	private Request _waiting;
@@ -65,6 +67,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 			HistoryEntry entry = new HistoryEntry();
 			entry.ScreenType = _currentScreen.GetType();
 			entry.LeftWith = transition;
+			entry.Data = _currentData;
 			_history.Add(entry);
 			if (_history.Count > MAX_HISTORY)
 			{
@@ -76,8 +79,9 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 	}
 
 	/// <summary>
-	/// Returns to the previous screen with the reverse of the slide that left it, or to the
-	/// fallback screen when there is no history.
+	/// Returns to the previous screen with the reverse of the slide that left it, opened again with
+	/// the data it was opened with unless other data are given, or to the fallback screen when
+	/// there is no history.
 	/// </summary>
 	public void RequestBack(SObject data = null, Type fallbackScreen = null, Action onTransitionComplete = null, TransitionType? transition = null)
 	{
@@ -90,6 +94,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 			_history.RemoveAt(_history.Count - 1);
 			target = entry.ScreenType;
 			slide = Reverse(entry.LeftWith);
+			data = data ?? entry.Data;
 		}
 
 		if (target == null)
@@ -131,6 +136,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 		if (_currentScreen == null && !_transitioning)
 		{
 			_currentScreen = screen;
+			_currentData = null;
 			StartCoroutine(AdoptScreen(screen));
 		}
 	}
@@ -262,6 +268,7 @@ public class MenuManager : SingletonBehaviour<MenuManager>
 		}
 
 		_currentScreen = newScreen;
+		_currentData = request.Data;
 		RemoveScreen(oldScreen);
 
 		if (newScreen != null)

@@ -41,6 +41,7 @@ public abstract class GameTest : IDisposable
         typeof(Purchaser).GetField("m_StoreExtensionProvider", statics).SetValue(null, null);
         typeof(ScreenshotUtils).GetField("_persistentDataPath", statics).SetValue(null, null);
         typeof(MainMenuHorizontalScreen).GetField("_lastPage", statics).SetValue(null, 0);
+        typeof(DailyChallengeScreen).GetField("CURRENT_INDEX", statics).SetValue(null, 0);
     }
 
     /// <summary>The game from its first scene, until the preloader has handed over to the main menu.</summary>

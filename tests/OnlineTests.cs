@@ -492,6 +492,34 @@ public class OnlineTests : GameTest
 
             Assert.Equal(1, Save.HasPlayedDaily(id));
             Assert.Equal(1, Save.BestScoreFor(id));
+
+            // The perfect play gives the first daily rank: claimed (the popup takes no press in
+            // its first 1.5 s of the device's clock), its sticker lands on the rank screen, and
+            // that screen's Back returns to a daily screen that answers its buttons.
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankScreen>() != null && !AbstractSingleton<MenuManager>.Instance.Transitioning(), 10f));
+            Thread.Sleep(1500);
+            Host.Tap("Button " + ScriptLocalization.Get("_POPB_CLAIM"));
+            Host.Run(3f);
+            Host.Tap(UnityEngine.Object.FindObjectOfType<RankScreen>().transform.Find("_backButton").gameObject);
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankScreen>() == null && !AbstractSingleton<MenuManager>.Instance.Transitioning(), 5f));
+            Host.Run(1f);
+            Host.Tap("Day 1");
+            Playing();
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
+    // With no daily puzzle on the server the daily screen shows only tomorrow's tile.
+    [Fact]
+    public void TheDailyScreenOfAnEmptyStoreShowsNoDay()
+    {
+        Run(() =>
+        {
+            LaunchToMenu();
+            OpenFromMenu<DailyChallengeScreen>(3, "ButtonDailyChallengeParent");
+
+            Assert.Null(Host.Find("Day 1"));
+            Assert.NotNull(Host.Find("Tomorrow"));
             Assert.Empty(Host.Exceptions);
         });
     }

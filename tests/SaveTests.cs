@@ -106,6 +106,8 @@ public class SaveTests : GameTest
         save.EventLevelCountUpdated += (listID, count) => counts.Add(count);
 
         save.SaveUserLevelInfo(first);
+        // The newest file is listed first; a file's time ticks coarsely, as a player's saves do not.
+        System.Threading.Thread.Sleep(20);
         save.SaveUserLevelInfo(second);
         Assert.Equal(new[] { second.GUID, first.GUID }, WorkshopGuids(save));
 

@@ -6,9 +6,9 @@ namespace LandeTor
 	/// <summary>
 	/// Builds the daily challenge tiles in a row, DAILY_WIDTH apart, later pages to the left.
 	/// Page 0 is the "tomorrow" tile, pages 1 onwards are the days from today backwards, and the
-	/// last page is the time-travel tile. The returned list holds the days first, then the
-	/// time-travel tile, then the tomorrow tile, so the tile on page p is list entry p - 1 and the
-	/// tomorrow tile is the last entry.
+	/// last page, when there are days, is the time-travel tile. The returned list holds the days
+	/// first, then the time-travel tile, then the tomorrow tile, so the tile on page p is list entry
+	/// p - 1 and the tomorrow tile is the last entry.
 	/// </summary>
 	public class DailyLevelsLayout
 	{
@@ -35,9 +35,12 @@ namespace LandeTor
 
 			AddDays(levels, requester, levelInfos);
 
-			DailyLevel timeTravel = CreateTile("TimeTravel");
-			timeTravel.InitTimeTravel(levels.Count + 1);
-			levels.Add(timeTravel);
+			if (levels.Count > 0)
+			{
+				DailyLevel timeTravel = CreateTile("TimeTravel");
+				timeTravel.InitTimeTravel(levels.Count + 1);
+				levels.Add(timeTravel);
+			}
 
 			if (addTomorrow)
 			{
