@@ -729,7 +729,7 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 					RunOnMainThread(() =>
 					{
 						AbstractSingleton<SaveLoadManager>.Instance.IncrementNumPublished();
-						InvalidatePublishedLists(user.ObjectId);
+						InvalidatePublishedLists(user.ObjectId, level);
 						callback(true);
 					});
 				});
@@ -792,14 +792,14 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 
 				RunOnMainThread(() =>
 				{
-					InvalidatePublishedLists(user != null ? user.ObjectId : null);
+					InvalidatePublishedLists(user != null ? user.ObjectId : null, level);
 					callback(true);
 				});
 			});
 		});
 	}
 
-	private void InvalidatePublishedLists(string userId)
+	private void InvalidatePublishedLists(string userId, ParseObject level)
 	{
 		SaveLoadManager save = AbstractSingleton<SaveLoadManager>.Instance;
 		if (userId != null)
@@ -809,6 +809,13 @@ public class OnlineManager : SingletonPrefab<OnlineManager>
 			save.InvalidateLevelList(new LevelListID(LevelType.OnlineSelf, data));
 		}
 		save.InvalidateLevelList(new LevelListID(LevelType.OnlineLatest));
+		string competition;
+		if (level.TryGetValue("Competition", out competition))
+		{
+			SObject data = new SObject();
+			data.AddString("competition", competition);
+			save.InvalidateLevelList(new LevelListID(LevelType.OnlineLatest, data));
+		}
 
 		lock (_users)
 		{

@@ -239,6 +239,19 @@ public class OnlineTests : GameTest
             competition.AddString("competition", "spring");
 
             Assert.Equal(new[] { ids[1] }, Loaded(Load(new LevelListID(LevelType.OnlineLatest, competition), 2)));
+
+            // Its code joins the competition, and a puzzle published then is in its list at once.
+            ParseObject spring = new ParseObject("Competition");
+            spring["Name"] = "spring";
+            spring["Active"] = true;
+            spring["HomeName"] = "Spring";
+            spring["TitleName"] = "Spring";
+            spring["Subtitle"] = "";
+            Assert.True(spring.SaveAsync().IsCompletedSuccessfully);
+            CodeManager.Instance.TypedCode("comp?spring");
+            Assert.True(Host.RunUntil(() => CodeManager.Instance.GetInCompeition(), 1f));
+            Publish(2);
+            Assert.Equal(2, Loaded(Load(new LevelListID(LevelType.OnlineLatest, competition), 3)).Length);
             Assert.Empty(Host.Exceptions);
         });
     }
