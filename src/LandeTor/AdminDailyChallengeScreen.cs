@@ -4,9 +4,10 @@ namespace LandeTor
 {
 	/// <summary>
 	/// Admin screen for the daily challenge queue: the scheduled daily puzzles, latest day first,
-	/// on editable pages. Moving a puzzle swaps its day with its neighbour's and deleting takes it
-	/// out of the queue; both are saved through the level list, which sends the new days once
-	/// editing ends. Queued puzzles can be opened and played.
+	/// on editable pages. Moving a puzzle swaps its day with its neighbour's, saved through the
+	/// level list, which sends the new days once editing ends. Deleting marks the puzzle deleted
+	/// online at once, so players no longer get it on its day; it keeps its day, and this list
+	/// shows it again, marked deleted. Queued puzzles can be opened and played.
 	/// </summary>
 	public class AdminDailyChallengeScreen : AbstractLevelSelectScreen
 	{

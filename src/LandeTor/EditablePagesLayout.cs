@@ -114,7 +114,16 @@ namespace LandeTor
             // Delete level and reset page listeners
             EditablePageView currentPage = CurrentPageView() as EditablePageView;
             currentPage.RemoveLevel(button, collectedButton);
-            AbstractSingleton<SaveLoadManager>.Instance.DeleteUserLevel(button.LevelInfo.GUID);
+            if (button.LevelInfo.Type == LevelType.AdminDailyChallenge)
+            {
+                // A queued daily is online: it is marked deleted there, and players no longer get it.
+                LevelInfo deleted = button.LevelInfo;
+                SingletonPrefab<OnlineManager>.Instance.DeletePublishedLevel(deleted.GUID, s => deleted.Deleted = s);
+            }
+            else
+            {
+                AbstractSingleton<SaveLoadManager>.Instance.DeleteUserLevel(button.LevelInfo.GUID);
+            }
             // Re-subscribing after RemoveLevel hooks the collected button's events to this page.
             UnregisterPageEvents(currentPage);
             RegisterPageEvents(currentPage);
