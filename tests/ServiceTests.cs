@@ -510,12 +510,16 @@ public class ServiceTests : GameTest
         Assert.True(Host.RunUntil(() => Object.FindObjectOfType<ARPuzzleManager>() != null, 5f));
         Assert.Equal(ARPuzzleManager.SCENE_AR, SceneManager.GetActiveScene().name);
 
-        // The camera finds the printed puzzle's image target.
-        new GameObject(printed.GUID).AddComponent<TrackableBehaviour>().SetStatus(TrackableBehaviour.Status.TRACKED);
+        // The camera finds the printed puzzle's image target, then another's in its place.
+        TrackableBehaviour.See(printed.GUID);
         LevelScreen screen = null;
         Assert.True(Host.RunUntil(() => (screen = Object.FindObjectOfType<LevelScreen>()) != null && screen.State == LevelScreen.LevelScreenState.Playing, 5f));
         Assert.Equal(printed.Tiles.Count, screen.GetComponentInChildren<LevelDirector>().GetTileInfoList().Count);
         Assert.Equal(1, PlayerPrefs.GetInt(ARPuzzleManager.FOUND_KEY + printed.GUID));
+        LevelInfo next = StoryLevels(2, 1)[0];
+        TrackableBehaviour.See(next.GUID);
+        Assert.True(Host.RunUntil(() => PlayerPrefs.GetInt(ARPuzzleManager.FOUND_KEY + next.GUID) == 1 && screen.State == LevelScreen.LevelScreenState.Playing, 5f));
+        Assert.True(new System.Collections.Generic.HashSet<TileInfo>(next.Tiles).SetEquals(screen.GetComponentInChildren<LevelDirector>().GetTileInfoList()));
 
         // The device's back key leaves AR.
         Host.Key(KeyCode.Escape);

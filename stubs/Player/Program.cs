@@ -1,6 +1,6 @@
 // The start: a console program doing the engine's part. It loads the first scene, runs frames,
 // prints the Debug.Log output, and reads on standard input what the host delivers, one a line:
-//   wait SECONDS | tap NAME | touch X Y | key NAME | type TEXT | link URL | tree | quit
+//   wait SECONDS | tap NAME | touch X Y | key NAME | type TEXT | link URL | see NAME | tree | quit
 // A tap names the active object as `tree` lists it: NAME, or a path ending in it (PARENT/NAME), and
 // NAME#N for the Nth of that name in the tree's order.
 using System;
@@ -53,6 +53,9 @@ public static class Program
                         break;
                     case "link":
                         Branch.OpenLink(rest);
+                        break;
+                    case "see":
+                        Vuforia.TrackableBehaviour.See(rest);
                         break;
                     case "tree":
                         Console.Write(Host.Tree());

@@ -138,6 +138,31 @@ namespace Vuforia
         }
 
         /// <summary>
+        /// The host points the camera at the printed target of that name: it is tracked (made, named
+        /// after it, if the scene holds none), and a target seen before is lost.
+        /// </summary>
+        public static void See(string trackableName)
+        {
+            TrackableBehaviour seen = null;
+            foreach (TrackableBehaviour target in FindObjectsOfType<TrackableBehaviour>())
+            {
+                if (target.TrackableName == trackableName)
+                {
+                    seen = target;
+                }
+                else if (target.CurrentStatus > Status.UNDEFINED)
+                {
+                    target.SetStatus(Status.NOT_FOUND);
+                }
+            }
+            if (seen == null)
+            {
+                seen = new GameObject(trackableName).AddComponent<TrackableBehaviour>();
+            }
+            seen.SetStatus(Status.TRACKED);
+        }
+
+        /// <summary>
         /// What the camera would report: the handlers hear the change.
         /// </summary>
         public void SetStatus(Status status)
