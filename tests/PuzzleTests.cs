@@ -256,7 +256,6 @@ public class PuzzleTests : GameTest
         Host.Run(1f);
         Host.Tap("Button 1");
         Host.Run(2f);
-        System.IO.File.WriteAllText("/tmp/dbg3.txt", string.Join("\n", Host.Exceptions) + "\n" + Object.FindObjectsOfType<HintTarget>(true).Length + " " + (Object.FindObjectOfType<HintsPopup>() != null) + " q " + string.Join(";", Object.FindObjectsOfType<AbstractOverlay>().Select(h => h.name)) + " " + _director.GetPuzzle().GetLastSeenHint());
         Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<HintTarget>().Length == 2, 5f));
 
         Assert.Equal(credits - 1, save.GetCredits());

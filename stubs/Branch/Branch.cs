@@ -1,10 +1,12 @@
 // Stand-in for the Branch deep-link SDK (Branch, BranchUniversalObject, BranchLinkProperties): a link is
 // made from the object's data (its metadata travel in the link's query), and a link opened by the host
-// hands that data back to the callback given to initSession. Shares are recorded.
+// hands that data back to the callback given to initSession. Shares are recorded, and printed as the
+// share sheet would show them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using UnityEngine;
 
 public delegate void BranchCallbackWithBranchUniversalObject(BranchUniversalObject universalObject, BranchLinkProperties linkProperties, string error);
 public delegate void BranchCallbackWithUrl(string url, string error);
@@ -82,6 +84,7 @@ public static class Branch
     {
         string url = MakeLink(universalObject, linkProperties);
         SharedLinks.Add(new KeyValuePair<string, string>(url, message));
+        Debug.Log("SHARE: " + url + " \"" + message + "\"");
         if (callback != null)
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();

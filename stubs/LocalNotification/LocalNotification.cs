@@ -1,4 +1,5 @@
-// Stand-in for the local notifications plugin (LocalNotification): records what is scheduled and cancelled.
+// Stand-in for the local notifications plugin (LocalNotification): records what is scheduled and cancelled,
+// and prints each, as the device would show it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,12 +29,23 @@ public static class LocalNotification
             Message = message,
             Sound = sound
         };
+        Debug.Log("REMINDER: " + Describe(Pending[id]));
     }
 
     public static void CancelNotification(int id)
     {
+        Scheduled cancelled;
+        if (Pending.TryGetValue(id, out cancelled))
+        {
+            Debug.Log("REMINDER CANCELLED: " + Describe(cancelled));
+        }
         Pending.Remove(id);
         Cancelled.Add(id);
+    }
+
+    private static string Describe(Scheduled reminder)
+    {
+        return "#" + reminder.Id + " in " + System.TimeSpan.FromMilliseconds(reminder.DelayMs) + ": " + reminder.Title + " - " + reminder.Message;
     }
 
     public static void Reset()

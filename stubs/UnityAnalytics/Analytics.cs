@@ -1,5 +1,7 @@
-// Stand-in for Unity Analytics (UnityEngine.Analytics): custom events are recorded in process, in order.
+// Stand-in for Unity Analytics (UnityEngine.Analytics): custom events are recorded in process, in order, and
+// each is printed with its data.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Analytics
 {
@@ -44,7 +46,9 @@ namespace UnityEngine.Analytics
             {
                 return AnalyticsResult.InvalidData;
             }
-            Events.Add(new RecordedEvent(customEventName, eventData == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventData)));
+            RecordedEvent recorded = new RecordedEvent(customEventName, eventData == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventData));
+            Events.Add(recorded);
+            Debug.Log("ANALYTICS: " + customEventName + " {" + string.Join(", ", recorded.Data.Select(p => p.Key + ": " + p.Value)) + "}");
             return AnalyticsResult.Ok;
         }
     }

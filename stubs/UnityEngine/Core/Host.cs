@@ -295,7 +295,8 @@ namespace UnityEngine
             return false;
         }
 
-        // The active hierarchy, one object a line, indented, with its components ("(off)" marks a disabled one).
+        // The active hierarchy, one object a line, indented, with its components ("(off)" marks a disabled
+        // one) and the text it shows, quoted.
         public static string Tree()
         {
             StringBuilder sb = new StringBuilder();
@@ -314,12 +315,16 @@ namespace UnityEngine
             if (!go.activeInHierarchy) return;
             sb.Append(' ', depth * 2).Append(go.name);
             List<string> comps = new List<string>();
+            string text = null;
             foreach (Component c in go.m_Components)
             {
                 if (c is Transform && !(c is RectTransform)) continue;
                 comps.Add(c.GetType().Name + (c is Behaviour b && !b.enabled ? " (off)" : ""));
+                if (c is UI.Text t) text = t.text;
+                if (c is TMPro.TMP_Text tmp) text = tmp.text;
             }
             if (comps.Count > 0) sb.Append(": ").Append(string.Join(", ", comps));
+            if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
             sb.Append('\n');
             foreach (Transform child in go.transform.m_Children) Tree(child.gameObject, depth + 1, sb);
         }
