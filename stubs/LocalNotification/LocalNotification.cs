@@ -21,7 +21,7 @@ public static class LocalNotification
 
     public static void SendNotification(int id, long delayMs, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "")
     {
-        Pending[id] = new Scheduled
+        Scheduled reminder = new Scheduled
         {
             Id = id,
             DelayMs = delayMs,
@@ -29,7 +29,8 @@ public static class LocalNotification
             Message = message,
             Sound = sound
         };
-        Debug.Log("REMINDER: " + Describe(Pending[id]));
+        Pending[id] = reminder;
+        Debug.Log("REMINDER: " + Describe(reminder));
     }
 
     public static void CancelNotification(int id)
