@@ -156,7 +156,7 @@ public class LevelListOnlineKnownList : LevelListOnline
 				if (_cacheLevelInfos.ContainsKey(baseIndex)) {
 					level = _cacheLevelInfos[baseIndex];
 				} else {
-					level = new LevelInfo(Guid, LevelType.Favourites);
+					level = new LevelInfo(Guid, _type);
 					_cacheLevelInfos.Add(baseIndex, level);
 				}
 

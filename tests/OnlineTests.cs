@@ -522,6 +522,45 @@ public class OnlineTests : GameTest
         });
     }
 
+    // Seven days: a drag to the right brings an older day, the last page is the time-travel tile,
+    // which loads the days before the first five, and one of those is played.
+    [Fact]
+    public void AnOlderDailyLoadedByTimeTravelOpensAndItsPlayIsCounted()
+    {
+        Run(() =>
+        {
+            LaunchToMenu();
+            for (int i = 0; i < 7; i++)
+            {
+                Publish(0);
+            }
+            string[] days = Loaded(Load(new LevelListID(LevelType.OnlineLatest), 7));
+            for (int i = 0; i < days.Length; i++)
+            {
+                SetOnServer(days[i], "DailyChallengeDay", Online.CurrentDailyDay - i);
+            }
+
+            OpenFromMenu<DailyChallengeScreen>(3, "ButtonDailyChallengeParent");
+            for (int i = 0; i < 5; i++)
+            {
+                Host.Drag(300f, 1000f, 800f, 1000f);
+                Host.Run(1f);
+            }
+            Assert.Empty(Host.Exceptions);
+            Host.Tap("TimeTravel");
+            Host.Run(1f);
+            Host.Drag(300f, 1000f, 800f, 1000f);
+            Host.Run(1f);
+            Host.Tap("Day 7");
+            PlayTheOneMove();
+
+            Assert.Equal(1, Save.BestScoreFor(days[6]));
+            Assert.Equal(1, Save.HasPlayedDaily(days[6]));
+            Assert.Equal(1, Save.GetLevelsComplete(LevelType.DailyChallenge));
+            Assert.Empty(Host.Exceptions);
+        });
+    }
+
     // With no daily puzzle on the server the daily screen shows only tomorrow's tile.
     [Fact]
     public void TheDailyScreenOfAnEmptyStoreShowsNoDay()

@@ -387,6 +387,16 @@ namespace LandeTor
 			List<DailyLevel> test = _levelLayout.AddLevels(_levels, this, nextLevelInfos);
 			_scroller.SetPageCount(test.Count);
 
+			// The added days are subscribed as the first batch is.
+			for (int i = 0; i < test.Count; i++)
+			{
+				if (!_levels.Contains(test[i]) && !test[i].Tomorrow && !test[i].TimeTravel)
+				{
+					test[i].EventButtonPressed += DaySelected;
+					test[i].EventFavouriteToggled += FavouriteToggled;
+				}
+			}
+
 			_levels = test;
 		}
 
@@ -481,7 +491,8 @@ namespace LandeTor
 		private void PageFocusChanged(int currentPage)
 		{
 			// Page 0 carries no level, so CURRENT_INDEX becomes -1 there. Share and user profile
-			// check for this before indexing _levels.
+			// check for this before indexing _levels. The last page, the time-travel tile, carries
+			// none either and shows no day's data.
 			CURRENT_INDEX = currentPage - 1;
 			SetArrowState(currentPage);
 			
@@ -489,7 +500,7 @@ namespace LandeTor
 			_perfectedIcon.gameObject.SetActive(true);
 			_shareButton.gameObject.SetActive(true);
 
-			if (currentPage == 0)
+			if (currentPage == 0 || _levels[currentPage - 1].TimeTravel)
 			{
 				SetCreatedByText("...");
 				_timeLeftText.text = string.Empty;

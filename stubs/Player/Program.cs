@@ -1,6 +1,6 @@
 // The start: a console program doing the engine's part. It loads the first scene, runs frames,
 // prints the Debug.Log output, and reads on standard input what the host delivers, one a line:
-//   wait SECONDS | tap NAME | touch X Y | key NAME | type TEXT | link URL | see NAME | tree | quit
+//   wait SECONDS | tap NAME | touch X Y | drag X1 Y1 X2 Y2 | key NAME | type TEXT | link URL | see NAME | tree | quit
 // A tap names the active object as `tree` lists it: NAME, or a path ending in it (PARENT/NAME), and
 // NAME#N for the Nth of that name in the tree's order.
 using System;
@@ -44,6 +44,11 @@ public static class Program
                     case "touch":
                         string[] xy = rest.Split(' ');
                         Host.TouchAt(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "drag":
+                        string[] points = rest.Split(' ');
+                        Host.Drag(float.Parse(points[0], CultureInfo.InvariantCulture), float.Parse(points[1], CultureInfo.InvariantCulture),
+                            float.Parse(points[2], CultureInfo.InvariantCulture), float.Parse(points[3], CultureInfo.InvariantCulture));
                         break;
                     case "key":
                         Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));

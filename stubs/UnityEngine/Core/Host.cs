@@ -190,6 +190,14 @@ namespace UnityEngine
         public static void Release(Vector2 screenPos) { Input.Queue(false, screenPos); }
         // A tap at a screen point: down on the next frame, up on the one after.
         public static void TouchAt(float x, float y) { Press(new Vector2(x, y)); Release(new Vector2(x, y)); }
+        // A drag over the next frames: down at the first point, moved in steps to the second, and up there.
+        public static void Drag(float x1, float y1, float x2, float y2)
+        {
+            const int steps = 8;
+            for (int i = 0; i <= steps; i++) Press(new Vector2(Mathf.Lerp(x1, x2, i / (float)steps), Mathf.Lerp(y1, y2, i / (float)steps)));
+            Release(new Vector2(x2, y2));
+            Frames(steps + 2);
+        }
         // The key is down for the next frame, up on the one after.
         public static void Key(KeyCode key) { Input.QueueKey(key); }
         // Next frame: the text is Input.inputString and replaces the open TouchScreenKeyboard's text, which is then done.
