@@ -161,8 +161,6 @@ public class AnalyticsManager : SingletonBehaviour<AnalyticsManager> {
             // gives "Lvl_Complete_2_abc".
             SendEvent("Lvl_Complete_" + levelInfo.StoryPage + "_" + levelInfo.GUID);
         }
-
-        _SendLevelBasedEvent("Lvl_Complete", levelInfo, true);
     }
 
     /// <summary>

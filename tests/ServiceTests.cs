@@ -435,7 +435,7 @@ public class ServiceTests : GameTest
         Host.Tap("_levelPrefab(Clone)");
         PlayTheOneMove();
 
-        Analytics.RecordedEvent complete = Analytics.Events.First(e => e.Name == "6_Lvl_Complete");
+        Analytics.RecordedEvent complete = Assert.Single(Analytics.Events, e => e.Name == "6_Lvl_Complete");
         Assert.Equal("L 1", complete.Data["Level"]);
         Assert.Equal("Story", complete.Data["LevelType"]);
         Assert.Contains(Analytics.Events, e => e.Name == "6_Lvl_Complete_First");
