@@ -170,7 +170,17 @@ public class CylevoPopupTextField : MonoBehaviour
 				string inputString = Input.inputString;
 				if (inputString != null && inputString.Length > 0)
 				{
-					this.String += inputString;
+					foreach (char c in inputString)
+					{
+						if (c == '\b')
+						{
+							this.String = this.String.Substring(0, Mathf.Max(0, this.String.Length - 1));
+						}
+						else if (!char.IsControl(c))
+						{
+							this.String += c;
+						}
+					}
 					flag = true;
 					this._cursorFlashCurrent = 0f;
 					if (this._type == CylevoPopupTextField.TextFieldType.Password)
@@ -180,9 +190,8 @@ public class CylevoPopupTextField : MonoBehaviour
 				}
 				if (Input.GetKeyDown(KeyCode.Backspace))
 				{
-					// Input.inputString carries '\b' for Backspace, and it was already appended
-					// above. Dropping two characters removes it and the character before it.
-					this.String = this.String.Substring(0, Mathf.Max(0, this.String.Length - 2));
+					// Input.inputString carries '\b' for Backspace, and each one already removed a
+					// character above.
 					if (this._type == CylevoPopupTextField.TextFieldType.Password)
 					{
 						this._passwordShowCurrent = this._passwordShowTime;

@@ -111,6 +111,7 @@ namespace UnityEngine
             {
                 s_Down.Add(k);
                 s_Held.Add(k);
+                if (k == KeyCode.Backspace) inputString += "\b";
             }
             s_QueuedKeys.Clear();
             foreach (string text in s_QueuedText)
