@@ -22,7 +22,7 @@ public class EndlessSaveData
         }
 
         var id = PlayerPrefs.GetString(SaveKeys.ENDLESS_CURRENT_ID);
-        if(id == null)
+        if(string.IsNullOrEmpty(id))
         {
             return false;
         }
