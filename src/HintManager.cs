@@ -61,6 +61,7 @@ public class HintManager : MonoBehaviour {
 
 	public void CancelHints() {
 		StopAllCoroutines();
+		_waitingToShow = false;
 		HideHint();
 	}
 

@@ -293,6 +293,24 @@ public class PuzzleTests : GameTest
         Assert.Empty(Host.Exceptions);
     }
 
+    // A restart while a hint is starting leaves the next hint asked for free to show.
+    [Fact]
+    public void AHintAskedForAfterARestartShows()
+    {
+        StartGame();
+        Open(StoryLevel(2), 3);
+        HintManager hints = _screen.GetComponent<HintManager>();
+
+        hints.HintSelected(0, HintArrivalType.Full);
+        Press(Items._testModeButtons, LevelButton.Restart);
+        Assert.True(Host.RunUntil(() => !_director.IsResetting(), 5f));
+        Host.Run(1f);
+        hints.HintSelected(0, HintArrivalType.Full);
+
+        Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<HintTarget>().Length > 0, 5f));
+        Assert.Empty(Host.Exceptions);
+    }
+
     [Fact]
     public void WithoutCreditsNoHintIsShown()
     {
