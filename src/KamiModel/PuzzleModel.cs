@@ -1045,8 +1045,8 @@ namespace KamiModel
 				t = GetTileAt(loc);
 				if (IsInvalidHexTile(t)) {
 					t = SetTile(loc, -1, false);
-					found.FullList[k] = t;
 				}
+				found.FullList[k] = t;
 			}
 			// After filling, the hex always counts as six tiles.
 			found.NumTiles = 6;
