@@ -209,10 +209,10 @@ namespace KamiModel
         public int CountTilesOfColor(int index)
         {
             int count = 0;
-            int i = 0, iMax = _tiles.Count;
+            int i = -1, iMax = _tiles.Count;
             while(++i < iMax)
             {
-                if(_tiles[i].Color != index)
+                if(_tiles[i].Color == index)
                 {
                     count++;
                 }
