@@ -209,7 +209,7 @@ namespace LandeTor {
 
             // Escape dismisses the popup directly and queues none of the return popups that the
             // back button queues.
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape) && !_inputsBlocked)
             {
                 Dismiss();
             }
