@@ -129,6 +129,7 @@ namespace LandeTor
             _copyButton.gameObject.SetActive(false);
             _reportButton.gameObject.SetActive(false);
             _deletePublishedButton.gameObject.SetActive(false);
+            _scoreSlot.gameObject.SetActive(true);
 
             if (_copyPublishedButton != null)
             {
@@ -161,7 +162,7 @@ namespace LandeTor
                         _sharePublishedButton.gameObject.SetActive(true);
                     }
                     _deletePublishedButton.gameObject.SetActive(true);
-                    // Only OnlineSelf hides the score slot, and no mode shows it again here.
+                    // Only OnlineSelf hides the score slot; every other mode shows it.
                     _scoreSlot.gameObject.SetActive(false);
                     break;
                 case LevelInfoOverlayMode.OnlineOther:
@@ -261,6 +262,7 @@ namespace LandeTor
             // passed equals the stored one, this call adjusts no counts.
             _favourite = SaveLoadManager.Instance.GetIsFavourite(levelInfo.GUID);
             UpdateFavourite(_levelInfo.NumStars, _favourite, false);
+            RefreshStarText();
 
         }
 
