@@ -80,7 +80,9 @@ namespace LandeTor{
 		}
 
 		public void Reload(int startPage = 0, bool blank = false){
+			var pageCount = PageCount;
 			ClearAllPages();
+			PageCount = pageCount;
 			var pagesToLoad = new List<int>();
 			pagesToLoad.Add(startPage);
 			if (startPage > 0){
