@@ -133,13 +133,14 @@ namespace LandeTor
             _leftCanvas.DOFade(page == 0 || _totalPages == 0 ? 0 : 1, .1f);
             _rightCanvas.DOFade(page == _totalPages - 1 || _totalPages == 0 ? 0 : 1, .1f);
 
-            if (_markers != null)
+            if (_markersByPageN != null)
             {
-                if (_markers.Count > page)
+                PageScrollbarMarker pageMarker;
+                if (_markersByPageN.TryGetValue(page, out pageMarker))
                 {
-                    if (_markers[page] != null)
+                    if (pageMarker != null)
                     {
-                        _markers[page].HideNotification();
+                        pageMarker.HideNotification();
                     }
                 }
             }
@@ -232,7 +233,7 @@ namespace LandeTor
                 MoveToPage(_currentPage);
             }
 
-            Destroy(MarkerParent.GetChild(MarkerParent.childCount - 1).gameObject);
+            RemoveMarkerAtPageNum(_totalPages);
         }
 
         public void SetPageCount(int pageCount)
