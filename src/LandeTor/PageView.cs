@@ -505,7 +505,7 @@ namespace LandeTor{
 		public void AdminEndlessSetAll(bool value) {
 			int level_count = _levelButtons == null ? 0 : _levelButtons.Count;
 			for(int i = 0; i < level_count; ++i) {
-				_levelButtons[i].HandleEndlessChanged(1);
+				_levelButtons[i].HandleEndlessChanged(value ? 1 : 0);
 			}
 		}
 	}
