@@ -303,6 +303,11 @@ public class OnlineTests : GameTest
 
             Assert.Equal(new[] { newest[1].GUID, newest[0].GUID }, popular);
             Assert.Equal(new[] { newest[0].GUID, newest[1].GUID }, ShownOnExplore());
+            // Without favourites, their tab says so.
+            Save.SetIsFavourite(newest[1], false, true);
+            Host.Tap("FavouritesTab");
+            Host.Frames(2);
+            Assert.NotNull(Host.Find("_noFavouritesMessage"));
             Assert.Empty(Host.Exceptions);
         });
     }

@@ -396,8 +396,11 @@ namespace LandeTor {
                 base.HandleModeChanged(mode);
             }
 
-            SetFavouritesMessage();
-            SetFollowingMessage();
+            if (_mode == LevelSelectMode.Favourites) {
+                SetFavouritesMessage();
+            } else {
+                SetFollowingMessage();
+            }
         }
 
         protected override void AddPagesLayoutComponent(GameObject levelLayout) {
