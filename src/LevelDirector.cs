@@ -274,7 +274,7 @@ public class LevelDirector : MonoBehaviour
             _puzzleView.ReturnPuzzle(destPos, destScale, _levelInfo, timeMult);
             
             _levelInfo.TimerStop();
-            _levelInfo = null;
+            this._levelInfo = null;
         }
     }
 
