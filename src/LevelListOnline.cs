@@ -90,7 +90,7 @@ public class LevelListOnline : AbstractLevelList
 				IEnumerable<ParseObject> levelList = t.Result;
 				int count = levelList.Count();
 
-				if(_parseCache.Count != count)
+				if(_parseCache.Keys.Count(k => k < PARSE_QUERY_NUMBER) != count)
 				{
 					_changed = true;
 					return;
