@@ -42,6 +42,7 @@ public class LevelListOnlineKnownList : LevelListOnline
 	public void SetGuidList(List<string> guidList)
 	{
 		_guidList = guidList;
+		_cacheLevelInfos.Clear();
 
 		Invalidate();
 	}

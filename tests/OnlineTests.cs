@@ -348,6 +348,8 @@ public class OnlineTests : GameTest
             LevelInfo[] favourites = Load(new LevelListID(LevelType.Favourites), 2);
 
             Assert.Equal(new[] { newest[1].GUID }, Loaded(favourites));
+            Save.SetIsFavourite(newest[0], true, true);
+            Assert.Equal(newest.Select(l => l.GUID).OrderBy(g => g), Loaded(Load(new LevelListID(LevelType.Favourites), 2)).OrderBy(g => g));
             Assert.Equal(new[] { maker }, Save.GetFollowedUsers(0, 10));
             Assert.Equal(1, Save.GetTotal(new LevelListID(LevelType.Following)));
             Assert.Empty(Host.Exceptions);
