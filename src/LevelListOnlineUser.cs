@@ -132,6 +132,10 @@ public class LevelListOnlineUser : AbstractLevelList
 					{
 						GetListFromUser(foundUser);
 					}
+					else
+					{
+						_queryStatus = LevelListStatus.Failed;
+					}
 				});
 				while(_queryStatus == LevelListStatus.Loading) {
 					yield return new WaitForEndOfFrame();

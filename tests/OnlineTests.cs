@@ -375,6 +375,8 @@ public class OnlineTests : GameTest
             OnlineUserCache profile = Online.GetOnlineUser(maker.ObjectId, false);
             Assert.True(Host.RunUntil(() => profile.IsLoaded != OnlineUserCache.LoadState.Loading, 1f));
             LevelInfo[] puzzles = Load(profile.LevelID, 3);
+            // A player the server no longer knows has no puzzles to load.
+            Assert.Empty(Loaded(Load(Online.GetOnlineUser("nobody", false).LevelID, 1)));
 
             Assert.True(deleted.Value);
             Assert.Equal(maker.Username, profile.GetName());
