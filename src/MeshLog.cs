@@ -22,7 +22,7 @@ public class MeshLog : MonoBehaviour
             {
                 Debug.Log("v " + i + " = " + mesh.vertices[i].x + ", " + mesh.vertices[i].y + ", " + mesh.vertices[i].z);
             }
-            for (int i = 0; i < mesh.vertexCount; i++)
+            for (int i = 0; i < mesh.normals.Length; i++)
             {
                 Debug.Log("n " + i + " = " + mesh.normals[i].x + ", " + mesh.normals[i].y + ", " + mesh.normals[i].z);
             }
