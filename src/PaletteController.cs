@@ -157,7 +157,7 @@ public class PaletteController : DependancyBehaviour {
   // Gets an outline colour for faces of the color specified at the index.
   public Color GetEdgeColorForIndex(int index) {
     // Textured palettes bounds-check against their texture list instead of the colour list.
-    if (_usesTexture)
+    if (_usesTexture && index >= 0)
     {
       if(_textures.Length <= index)
         return _brownColor;
@@ -194,7 +194,7 @@ public class PaletteController : DependancyBehaviour {
   }
 
   public Material GetFoldTriMaterialForIndex(int index) {
-    if (_usesTexture)
+    if (_usesTexture && index >= 0)
       if (_foldTextureMaterials.Length > index)
         return _foldTextureMaterials[index];
 
