@@ -5,14 +5,14 @@ public abstract class PersistentMonoBehaviour<T> : MonoBehaviour where T : MonoB
     private static T _instance = null;
 
     /// <summary>
-    /// The first Awake takes the instance from a scene search; a later Awake on another object
+    /// The first Awake makes this object the instance; a later Awake on another object
     /// destroys that whole GameObject.
     /// </summary>
     private void Awake()
     {
         if (_instance == null)
         {
-            _instance = FindObjectOfType(typeof(T)) as T;
+            _instance = this as T;
         }
         else if (_instance != this)
         {
