@@ -153,7 +153,7 @@ public static class PuzzleLayout
 			if (plane.Raycast(ray, out float enter) && plane.Raycast(ray2, out float enter2))
 			{
 				Vector3 offset = ray.GetPoint(enter) - ray2.GetPoint(enter2);
-				Vector3 localOffset = puzzleParentParent.InverseTransformPoint(offset);
+				Vector3 localOffset = puzzleParentParent.InverseTransformVector(offset);
 				PuzzleLayout._puzzleOffset = Mathf.Abs(localOffset.x);
 			}
 		}
