@@ -377,7 +377,10 @@ public class PuzzleTilesView : MonoBehaviour
 		{
 			TileView tileView = this._tileLookup[tile.TileLocation];
 			tileView.SetTile(this._paletteController, tile, color);
-			this.Tiles.Add(tileView);
+			if (!this.Tiles.Contains(tileView))
+			{
+				this.Tiles.Add(tileView);
+			}
 			tileView.Enable();
 		}
 	}
