@@ -34,7 +34,7 @@ public class RankSaveData
 			}
 
 			RankEntry entry;
-			if (GetRankForStoryPage(i, out entry))
+			if (GetRankForStoryPage(i, out entry) && !GetHasRank(entry))
 			{
 				SetHasRank(entry);
 			}

@@ -184,6 +184,13 @@ public class SaveTests : GameTest
         IAchievement stored = AuthServicesManager.Instance.GetComponent<ServicePlayerPrefsWrapper>().AchievementsCurrent().Single();
         Assert.Equal(AchievementList.GetAchievementForPage(RankPage.Story, 1).LocalID, stored.id);
         Assert.True(stored.completed);
+
+        // A rank gained since stays the one shown after the next start.
+        RankEntry explore = SaveLoadManager.Instance.GetRankList(RankPage.Explore).RankEntries[0];
+        SaveLoadManager.Instance.SetHasRank(explore);
+        Restart();
+        LaunchToMenu();
+        Assert.Equal(explore.ID, SaveLoadManager.Instance.GetSelectedRankID());
         Assert.Empty(Host.Exceptions);
     }
 
