@@ -180,7 +180,7 @@ public class SaveLoadManager : SingletonBehaviour<SaveLoadManager> {
 		// Off the main thread the amount is only queued, and UpdateGifts applies it on a later
 		// frame. A queued total of zero or below is never applied.
 		if (!_mainThread.Equals(System.Threading.Thread.CurrentThread)) {
-			_addCreditsOnMainThread += credits;
+			System.Threading.Interlocked.Add(ref _addCreditsOnMainThread, credits);
 		} else {
 			_playerSaveData.AddCredits(credits);
 		}
@@ -468,8 +468,7 @@ public class SaveLoadManager : SingletonBehaviour<SaveLoadManager> {
 		if (_addCreditsOnMainThread > 0) {
 			// Cleared before AddCredits. On the main thread that call goes straight to the store,
 			// so the amount is not queued again.
-			int credits = _addCreditsOnMainThread;
-			_addCreditsOnMainThread = 0;
+			int credits = System.Threading.Interlocked.Exchange(ref _addCreditsOnMainThread, 0);
 			AddCredits(credits);
 		}
 		if (_giftedCreditsOnNextThread > 0) {
