@@ -222,7 +222,7 @@ public class ScoreIcon : MonoBehaviour
         else
         {
             _PaperRenderer.enabled = true;
-            _StickerRenderer.enabled = true;
+            _StickerRenderer.enabled = style == ScoreIconStyle.Perfect;
 
             switch (style)
             {
