@@ -39,8 +39,8 @@ public class ScoreSaveData {
 			return;
 		}
 
-		// Written only when the key is absent or the stored value is smaller.
-		if (!PlayerPrefs.HasKey(SaveKeys.PROGRESS_STRING_PREFIX + guid) || PlayerPrefs.GetInt(SaveKeys.PROGRESS_STRING_PREFIX + guid) < score) {
+		// Written only when the key is absent or the stored value is larger.
+		if (!PlayerPrefs.HasKey(SaveKeys.PROGRESS_STRING_PREFIX + guid) || PlayerPrefs.GetInt(SaveKeys.PROGRESS_STRING_PREFIX + guid) > score) {
 			PlayerPrefs.SetInt(SaveKeys.PROGRESS_STRING_PREFIX + guid, score);
 			PlayerPrefs.Save();
 		}
