@@ -73,8 +73,8 @@ public class SessionHandler : MonoBehaviour
     void CheckIfUserExists(string oldname, string oldID)
     {
         var query = ParseUser.Query.WhereEqualTo("objectId", oldID);
-        // This continuation is not marshalled to the main thread, so the whole recovery chain runs
-        // off Unity's main thread.
+        // This continuation is marshalled back to the main thread, so the whole recovery chain runs
+        // on Unity's main thread.
         query.FindAsync().ContinueWith(t =>
         {
             bool userNotFound = false;
@@ -100,7 +100,7 @@ public class SessionHandler : MonoBehaviour
             {
                 LogBackIntoOldAccount(oldname, oldID);
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void LogBackIntoOldAccount(string oldname, string oldID)
@@ -122,7 +122,7 @@ public class SessionHandler : MonoBehaviour
             {
                 LogInSuccess();
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void LogInSuccess()
@@ -174,7 +174,7 @@ public class SessionHandler : MonoBehaviour
 
             // Reached on query failure or when no temp account exists.
             ShowCreateAccountPopup(oldname);
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void LogInToTempAccount(string tempname, string oldname, string oldID)
@@ -192,7 +192,7 @@ public class SessionHandler : MonoBehaviour
                 ShowChangePasswordPopup(oldname);
             }
 
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void ShowCreateAccountPopup(string oldname)

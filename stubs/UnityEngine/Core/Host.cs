@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
@@ -57,6 +58,8 @@ namespace UnityEngine
         {
             if (Coroutines.inStep) throw new InvalidOperationException("Host.Step called from inside a frame");
             Coroutines.inStep = true;
+            SynchronizationContext outside = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.s_Main);
             try
             {
                 Time.s_Frame++;
@@ -77,6 +80,7 @@ namespace UnityEngine
                 }
                 Each("Update");
                 Coroutines.Run(false);
+                UnitySynchronizationContext.s_Main.ExecuteTasks();
                 Invokes.Run();
                 Engine.Guard(() => BeforeLateUpdate?.Invoke(Time.deltaTime));
                 Each("LateUpdate");
@@ -88,6 +92,7 @@ namespace UnityEngine
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(outside);
                 Coroutines.inStep = false;
             }
         }
@@ -140,6 +145,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Coroutines.Clear();
             Invokes.Clear();
+            UnitySynchronizationContext.s_Main.Clear();
             Resources.Clear();
             SceneManager.Reset();
             Application.ClearEvents();
