@@ -76,6 +76,7 @@ public class TiltLight : MonoBehaviour
 
         // Calculate
         _InputDir = Quaternion.Euler(new Vector3(up.y * strength * 100, 0, -up.x * strength * 100)).eulerAngles;
+        _InputDir = new Vector3(Mathf.DeltaAngle(0, _InputDir.x), Mathf.DeltaAngle(0, _InputDir.y), Mathf.DeltaAngle(0, _InputDir.z));
         _InputDir *= Quaternion.FromToRotation(new Vector3(0, 0, -1.0f), _smoothedAccel).eulerAngles.y/360.0f;
 
         Quaternion tweenRotation;
