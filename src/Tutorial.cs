@@ -124,10 +124,13 @@ public class Tutorial : SingletonPrefab<Tutorial>
         if (_tutorialSteps == null)
             OnSingletonMade();
 
-        // Waits for a running revert to finish, so the alphas recorded next are restored values
-        // rather than mid-tween ones.
-        while (_fadingOut)
+        // Waits for any open step to complete and for a running revert to finish, so the alphas
+        // recorded next are restored values rather than mid-tween ones.
+        while (_fadingOut || ShowingStep)
             yield return new WaitForEndOfFrame();
+
+        if (!ShouldShowStep(step))
+            yield break;
 
         FadeFadeAlphas(halfFadeUp, halfFadeDown, halfFadeDownMats);
 
@@ -150,6 +153,9 @@ public class Tutorial : SingletonPrefab<Tutorial>
         // queue rather than overlap.
         while (ShowingStep)
             yield return new WaitForEndOfFrame();
+
+        if (!ShouldShowStep(step))
+            yield break;
 
         TutorialStepVO stepInfo = _tutorialSteps[step];
         _activeStepCallback = callback;
@@ -303,8 +309,9 @@ public class Tutorial : SingletonPrefab<Tutorial>
         // step straight away.
         if (_activeStepCallback != null)
         {
-            _activeStepCallback.Invoke();
+            Action callback = _activeStepCallback;
             _activeStepCallback = null;
+            callback.Invoke();
         }
     }
 
@@ -425,11 +432,11 @@ public class Tutorial : SingletonPrefab<Tutorial>
     {
         if (_waitingForTapAnywhere)
         {
-            // On mobile, any touch present in a frame completes the step, held touches included;
-            // elsewhere only a fresh left-button press does.
+            // On mobile, a touch that begins in a frame completes the step; elsewhere only a fresh
+            // left-button press does.
             if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android)
             {
-                if (Input.touchCount > 0)
+                if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began)
                     StepComplete();
             }
             else if (Input.GetMouseButtonDown(0))
