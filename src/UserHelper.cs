@@ -123,6 +123,9 @@ public class UserHelper : MonoBehaviour
 
 	private void StopRoutine()
 	{
+		_waitingForEnable = false;
+		_waitingForUserEnable = false;
+
 		if (_onlineUserCoroutine != null)
 		{
 			StopCoroutine(_onlineUserCoroutine);
