@@ -224,7 +224,7 @@ public class OnlineTests : GameTest
         });
     }
 
-    // A competition's screen lists the puzzles published in that competition only (job 26).
+    // A competition's screen lists the puzzles published in that competition only.
     [Fact]
     public void ACompetitionsListHoldsItsOwnPuzzles()
     {

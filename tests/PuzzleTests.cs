@@ -119,7 +119,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Play (job 2)
+    #region Play
 
     [Fact]
     public void ATapFloodsTheTappedRegionAndCountsAMove()
@@ -206,7 +206,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Reset (job 3)
+    #region Reset
 
     [Fact]
     public void ResetRestoresTheStartAndTheMoves()
@@ -239,7 +239,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Hints (job 4)
+    #region Hints
 
     [Fact]
     public void AHintShowsTheSolutionsFirstMoveAndIsPaidFor()
@@ -332,7 +332,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Builder (job 6)
+    #region Builder
 
     [Fact]
     public void PaintingInTheBuilderChangesTheSavedTiles()
@@ -395,7 +395,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Level codes (job 7)
+    #region Level codes
 
     [Fact]
     public void ALevelCodeDecodesToTheSamePuzzle()
@@ -437,7 +437,7 @@ public class PuzzleTests : GameTest
         Assert.False(LevelEncoder.Decode(code, new LevelInfo("bad", LevelType.OnlineLatest)));
     }
 
-    // A local puzzle code (job 17), typed in the settings' code popup, opens the story puzzle it names.
+    // A local puzzle code, typed in the settings' code popup, opens the story puzzle it names.
     [Fact]
     public void ALocalPuzzleCodeOpensTheStoryPuzzleItNames()
     {
@@ -461,7 +461,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Rating popup (job 22)
+    #region Rating popup
 
     // Page 3 gives no rank: its last puzzle played to its end asks for a rating, and five stars
     // then rate-now open a store page once.
@@ -502,7 +502,7 @@ public class PuzzleTests : GameTest
 
     #endregion
 
-    #region Tutorial (job 18)
+    #region Tutorial
 
     [Fact]
     public void TheFirstPuzzlesTutorialStepsCompleteWhenTheirActionIsDone()

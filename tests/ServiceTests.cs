@@ -123,7 +123,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region Purchases (job 14)
+    #region Purchases
 
     // The story pages, and the full game bought on the locked one.
     static bool BuyFullGame()
@@ -201,7 +201,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region Ads (job 15)
+    #region Ads
 
     [Fact]
     public void AResetOffersAVideoForAHint()
@@ -326,7 +326,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region Share links (job 7)
+    #region Share links
 
     // Another player has published a puzzle (the first story puzzle's tiles) from their account, and
     // it is today's daily challenge.
@@ -375,7 +375,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region Notifications (job 21), kiosk (job 19), analytics (job 25)
+    #region Notifications, kiosk, analytics
 
     [Fact]
     public void RemindersAreScheduledOnceTheDailyNoteIsTakenAndEachLaunchReplacesThem()
@@ -453,7 +453,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region Screenshots (job 20)
+    #region Screenshots
 
     [Fact]
     public void EachStoryScreenshotAskedForAtTheStartReachesItsHolder()
@@ -496,7 +496,7 @@ public class ServiceTests : GameTest
 
     #endregion
 
-    #region AR (job 24)
+    #region AR
 
     [Fact]
     public void APuzzleSeenByTheARCameraOpensForPlayAndQuittingReturnsToTheMenu()

@@ -6,7 +6,7 @@ using KamiSolver;
 using Xunit;
 
 /// <summary>
-/// The solver (job 5) on puzzles of its own: a model filled as the level director fills it, and
+/// The solver on puzzles of its own: a model filled as the level director fills it, and
 /// the search run on its thread and reported on the main thread.
 /// </summary>
 public class SolverTests : GameTest

@@ -42,7 +42,7 @@ namespace KamiModel
         public event TileRegionEvent EventRefreshRegionColor;
 
         /// <summary>
-        /// Used for "spreading" colours out if one colour is too powerful. Such as levels starting with one compact layout starting from a corner (#704)
+        /// Used for "spreading" colours out if one colour is too powerful. Such as levels starting with one compact layout starting from a corner
         /// </summary>
         public float DistFromCenter = 1e+09f;
 
