@@ -74,9 +74,9 @@ public class CylevoPopupTextField : MonoBehaviour
 		}
 		// This field is not editing yet, so its own StopEditing returns early here. Setting the
 		// flag only after the loop keeps that true.
-		foreach (CylevoPopupTextField cylevoPopupTextField in UnityEngine.Object.FindObjectsOfType<CylevoPopupTextField>())
+		foreach (CylevoPopupTextField field in UnityEngine.Object.FindObjectsOfType<CylevoPopupTextField>())
 		{
-			cylevoPopupTextField.StopEditing();
+			field.StopEditing();
 		}
 		this._cursorFlashCurrent = 0f;
 		this._cursor = true;
@@ -148,7 +148,7 @@ public class CylevoPopupTextField : MonoBehaviour
 		}
 		if (this._editing)
 		{
-			bool flag = false;
+			bool needsRefresh = false;
 			this._cursorFlashCurrent += Time.deltaTime;
 			// The cursor blinks with a 1.2 s period: on for the first 0.6 s, off for the next.
 			while (this._cursorFlashCurrent > this._cursorFlashTime * 2f)
@@ -158,12 +158,12 @@ public class CylevoPopupTextField : MonoBehaviour
 			if (this._cursor && this._cursorFlashCurrent > this._cursorFlashTime)
 			{
 				this._cursor = false;
-				flag = true;
+				needsRefresh = true;
 			}
 			else if (!this._cursor && this._cursorFlashCurrent < this._cursorFlashTime)
 			{
 				this._cursor = true;
-				flag = true;
+				needsRefresh = true;
 			}
 			if (Application.platform != RuntimePlatform.Android)
 			{
@@ -181,7 +181,7 @@ public class CylevoPopupTextField : MonoBehaviour
 							this.String += c;
 						}
 					}
-					flag = true;
+					needsRefresh = true;
 					this._cursorFlashCurrent = 0f;
 					if (this._type == CylevoPopupTextField.TextFieldType.Password)
 					{
@@ -196,7 +196,7 @@ public class CylevoPopupTextField : MonoBehaviour
 					{
 						this._passwordShowCurrent = this._passwordShowTime;
 					}
-					flag = true;
+					needsRefresh = true;
 					this._cursorFlashCurrent = 0f;
 				}
 			}
@@ -205,7 +205,7 @@ public class CylevoPopupTextField : MonoBehaviour
 				if (this._keyboard.GetChanged())
 				{
 					this.String = this._keyboard.Text;
-					flag = true;
+					needsRefresh = true;
 					this._cursorFlashCurrent = 0f;
 					if (this._type == CylevoPopupTextField.TextFieldType.Password)
 					{
@@ -217,7 +217,7 @@ public class CylevoPopupTextField : MonoBehaviour
 					this.StopEditing();
 				}
 			}
-			if (flag)
+			if (needsRefresh)
 			{
 				if (this.String != null && this.String.Length > 0)
 				{
@@ -236,9 +236,9 @@ public class CylevoPopupTextField : MonoBehaviour
 			{
 				// Hit test: the screen point goes to world space, then into this rect's local
 				// space.
-				Vector3 vector = camera.ScreenToWorldPoint(Input.mousePosition);
-				Vector3 vector2 = base.transform.InverseTransformPoint(vector);
-				if (this._rectTransform.rect.Contains(new Vector2(vector2.x, vector2.y)))
+				Vector3 worldPoint = camera.ScreenToWorldPoint(Input.mousePosition);
+				Vector3 localPoint = base.transform.InverseTransformPoint(worldPoint);
+				if (this._rectTransform.rect.Contains(new Vector2(localPoint.x, localPoint.y)))
 				{
 					this.StartEditing();
 				}
@@ -246,12 +246,12 @@ public class CylevoPopupTextField : MonoBehaviour
 		}
 		else if (this.InputEnabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended)
 		{
-			Camera camera2 = this.GetCamera();
-			if (camera2 != null)
+			Camera camera = this.GetCamera();
+			if (camera != null)
 			{
-				Vector3 vector3 = camera2.ScreenToWorldPoint(Input.GetTouch(0).position);
-				Vector3 vector4 = base.transform.InverseTransformPoint(vector3);
-				if (this._rectTransform.rect.Contains(new Vector2(vector4.x, vector4.y)))
+				Vector3 worldPoint = camera.ScreenToWorldPoint(Input.GetTouch(0).position);
+				Vector3 localPoint = base.transform.InverseTransformPoint(worldPoint);
+				if (this._rectTransform.rect.Contains(new Vector2(localPoint.x, localPoint.y)))
 				{
 					this.StartEditing();
 				}
@@ -285,45 +285,45 @@ public class CylevoPopupTextField : MonoBehaviour
 		{
 			this.OnChange();
 		}
-		string text = this.String;
-		if (text == null)
+		string displayText = this.String;
+		if (displayText == null)
 		{
-			text = string.Empty;
+			displayText = string.Empty;
 		}
 		// Masking is skipped while the placeholder is shown so it stays readable. "abcd" shows as
 		// "***d" inside the reveal window and "****" after it.
 		if (this._type == CylevoPopupTextField.TextFieldType.Password && ((this._text != null && this._text.text != this.DefaultText) || (this._textAlt != null && this._textAlt.text != this.DefaultText)))
 		{
-			int num = text.Length;
-			if (this._passwordShowCurrent < this._passwordShowTime && text != null && text.Length > 0)
+			int maskedCount = displayText.Length;
+			if (this._passwordShowCurrent < this._passwordShowTime && displayText != null && displayText.Length > 0)
 			{
-				text = text.Substring(text.Length - 1);
-				num--;
+				displayText = displayText.Substring(displayText.Length - 1);
+				maskedCount--;
 			}
 			else
 			{
-				text = string.Empty;
+				displayText = string.Empty;
 			}
-			while (num-- > 0)
+			while (maskedCount-- > 0)
 			{
-				text = "*" + text;
+				displayText = "*" + displayText;
 			}
 		}
 		if (this._cursor)
 		{
-			text += "|";
+			displayText += "|";
 		}
 		else
 		{
-			text += "  ";
+			displayText += "  ";
 		}
 		if (this._text != null)
 		{
-			this._text.text = text;
+			this._text.text = displayText;
 		}
 		if (this._textAlt != null)
 		{
-			this._textAlt.text = text;
+			this._textAlt.text = displayText;
 		}
 	}
 

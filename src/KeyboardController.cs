@@ -106,10 +106,10 @@ public class KeyboardController : MonoBehaviour
 			return;
 		}
 
-		string text = Limit(_keyboard.text);
-		if (text != _text)
+		string keyboardText = Limit(_keyboard.text);
+		if (keyboardText != _text)
 		{
-			_text = text;
+			_text = keyboardText;
 			_changed = true;
 			_changedFrame = Time.frameCount;
 		}

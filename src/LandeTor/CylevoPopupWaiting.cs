@@ -25,16 +25,16 @@ namespace LandeTor
 				}
 				if (info.Data.HasKey<string[]>("buttons"))
 				{
-					string[] array = info.Data.Get<string[]>("buttons");
-					if (array != null)
+					string[] buttonLabels = info.Data.Get<string[]>("buttons");
+					if (buttonLabels != null)
 					{
-						for (int i = 0; i < array.Length; i++)
+						for (int i = 0; i < buttonLabels.Length; i++)
 						{
-							GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._buttonPrefab);
-							gameObject.transform.SetParent(this._buttonContainer);
-							CylevoPopupGenericButton component = gameObject.GetComponent<CylevoPopupGenericButton>();
-							component.Init(array[i], i, 1f);
-							component.OnClick += this.HandleButtonClick;
+							GameObject buttonObject = UnityEngine.Object.Instantiate<GameObject>(this._buttonPrefab);
+							buttonObject.transform.SetParent(this._buttonContainer);
+							CylevoPopupGenericButton button = buttonObject.GetComponent<CylevoPopupGenericButton>();
+							button.Init(buttonLabels[i], i, 1f);
+							button.OnClick += this.HandleButtonClick;
 						}
 					}
 				}

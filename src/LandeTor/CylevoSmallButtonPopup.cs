@@ -11,19 +11,19 @@ namespace LandeTor
 			// Unlike the waiting popup, info.Data must be non-null here.
 			this._callback = info.Data.Get<Action<int>>("callback");
 			this._titleText.text = info.Data.GetString("title");
-			string[] array = info.Data.Get<string[]>("buttons");
-			if (array != null)
+			string[] buttonLabels = info.Data.Get<string[]>("buttons");
+			if (buttonLabels != null)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < buttonLabels.Length; i++)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._buttonPrefab);
-					gameObject.transform.SetParent(this._buttonContainer);
+					GameObject buttonObject = UnityEngine.Object.Instantiate<GameObject>(this._buttonPrefab);
+					buttonObject.transform.SetParent(this._buttonContainer);
 					// SetParent keeps world scale by default, so the scale is reset to match the
 					// container.
-					gameObject.transform.localScale = Vector3.one;
-					CylevoPopupGenericButton component = gameObject.GetComponent<CylevoPopupGenericButton>();
-					component.Init(array[i], i, 1f);
-					component.OnClick += this.HandleButtonClick;
+					buttonObject.transform.localScale = Vector3.one;
+					CylevoPopupGenericButton button = buttonObject.GetComponent<CylevoPopupGenericButton>();
+					button.Init(buttonLabels[i], i, 1f);
+					button.OnClick += this.HandleButtonClick;
 				}
 			}
 			base.GetComponent<RectTransform>().localPosition = Vector3.zero;
