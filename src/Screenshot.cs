@@ -58,19 +58,19 @@ public static class Screenshot
 		{
 			Screenshot._renderTexture = new RenderTexture(width, height, 24, Screenshot.GetRenderTextureFormat());
 		}
-		Texture2D texture2D = new Texture2D(width, height, Screenshot.GetTextureFormat(), false);
+		Texture2D texture = new Texture2D(width, height, Screenshot.GetTextureFormat(), false);
 		camera.targetTexture = Screenshot._renderTexture;
 		camera.Render();
 		// ReadPixels reads from the active render texture, so it must be set after Render and
 		// before the read.
 		RenderTexture.active = Screenshot._renderTexture;
-		texture2D.ReadPixels(new Rect(0f, 0f, (float)width, (float)height), 0, 0);
+		texture.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
 		camera.targetTexture = null;
 		RenderTexture.active = null;
 		// Share mode 2 is encoded as JPEG at quality 90 and every other mode as PNG, although both
 		// are saved under a .png name.
-		byte[] result = (sharable != 2) ? texture2D.EncodeToPNG() : texture2D.EncodeToJPG(0x5A);
-		UnityEngine.Object.Destroy(texture2D);
+		byte[] result = (sharable != 2) ? texture.EncodeToPNG() : texture.EncodeToJPG(90);
+		UnityEngine.Object.Destroy(texture);
 		if (outTexture == null)
 		{
 			Screenshot._renderTexture.DiscardContents();
@@ -95,28 +95,28 @@ public static class Screenshot
 	/// </summary>
 	public static Sprite TakeScreenshot(Camera camera, string levelID, bool usedTexture, ScreenshotType type, out byte[] bytes, int sharable)
 	{
-		bool flag = true;
+		bool saveToDisk = true;
 		ScreenshotUtils.CreateDirectoryIfDoesNotExist(type, sharable);
-		int num = 0x100;
-		int num2 = ScreenshotUtils.THUMBSIZE_IPHONE_Y;
+		int width = ScreenshotUtils.THUMBSIZE_IPHONE_X;
+		int height = ScreenshotUtils.THUMBSIZE_IPHONE_Y;
 		// A texture-backed capture doubles the phone size, giving 512 by 910.
 		if (usedTexture)
 		{
-			num = Mathf.FloorToInt((float)num * 2f);
-			num2 = Mathf.FloorToInt((float)num2 * 2f);
+			width = Mathf.FloorToInt(width * 2f);
+			height = Mathf.FloorToInt(height * 2f);
 		}
 		// The share size overrides the doubling, so a share capture is always 256 by 455 unless
 		// the NPOT check below applies.
 		if (sharable > 0)
 		{
-			num = 0x100;
-			num2 = ScreenshotUtils.THUMBSIZE_SHARE_Y;
+			width = ScreenshotUtils.THUMBSIZE_SHARE_X;
+			height = ScreenshotUtils.THUMBSIZE_SHARE_Y;
 		}
 		if (sharable == 2)
 		{
 			if (Screenshot._photoSharePrefab == null)
 			{
-				Screenshot._photoSharePrefab = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PhotoShareExtra"));
+				Screenshot._photoSharePrefab = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PhotoShareExtra"));
 				Screenshot._photoSharePrefab.transform.SetParent(camera.transform);
 				Screenshot._photoSharePrefab.transform.localPosition = Vector3.zero;
 			}
@@ -129,11 +129,11 @@ public static class Screenshot
 		// Without any non-power-of-two support, every capture falls back to a 256 by 256 square.
 		if (SystemInfo.npotSupport == NPOTSupport.None)
 		{
-			num = 0x100;
-			num2 = 0x100;
+			width = 256;
+			height = 256;
 		}
-		bytes = Screenshot.CaptureScreen(camera, num, num2, sharable, null);
-		if (flag)
+		bytes = Screenshot.CaptureScreen(camera, width, height, sharable, null);
+		if (saveToDisk)
 		{
 			string pathPng = ScreenshotUtils.GetPathPng(levelID, type, sharable);
 			File.WriteAllBytes(pathPng, bytes);
@@ -147,15 +147,14 @@ public static class Screenshot
 				}
 				else
 				{
-					FileInfo item = new FileInfo(pathPng);
-					Screenshot._OnlineFiles.Add(item);
+					Screenshot._OnlineFiles.Add(new FileInfo(pathPng));
 				}
 				// Above 50 cached online thumbnails, the 10 oldest by creation time are deleted in
 				// one pass.
-				if (Screenshot._OnlineFiles.Count > 0x32)
+				if (Screenshot._OnlineFiles.Count > ScreenshotUtils.ONLINE_SCREENSHOT_CACHE_MAX)
 				{
 					Screenshot._OnlineFiles = Screenshot._OnlineFiles.OrderBy((FileInfo p) => p.CreationTime).ToList<FileInfo>();
-					for (int i = 0; i < 0xA; i++)
+					for (int i = 0; i < ScreenshotUtils.ONLINE_SCREENSHOT_CACHE_CULL; i++)
 					{
 						File.Delete(Screenshot._OnlineFiles[0].FullName);
 						Screenshot._OnlineFiles.RemoveAt(0);
@@ -164,35 +163,34 @@ public static class Screenshot
 			}
 			if (type == ScreenshotType.Online && sharable > 0)
 			{
-				DirectoryInfo directoryInfo = new DirectoryInfo(ScreenshotUtils.ScreenshotDirectory(ScreenshotType.Online, sharable));
-				List<FileInfo> list = new List<FileInfo>(directoryInfo.GetFiles("*.png"));
+				DirectoryInfo shareDirectory = new DirectoryInfo(ScreenshotUtils.ScreenshotDirectory(ScreenshotType.Online, sharable));
+				List<FileInfo> shareFiles = new List<FileInfo>(shareDirectory.GetFiles("*.png"));
 				// The share folder is kept to at most 10 files and the daily folder to at most 5,
 				// oldest first.
-				while (list.Count > 0xA)
+				while (shareFiles.Count > ScreenshotUtils.ONLINE_SHARE_SCREENSHOT_CACHE_MAX)
 				{
-					list = list.OrderBy((FileInfo p) => p.CreationTime).ToList<FileInfo>();
-					File.Delete(list[0].FullName);
-					list.RemoveAt(0);
+					shareFiles = shareFiles.OrderBy((FileInfo p) => p.CreationTime).ToList<FileInfo>();
+					File.Delete(shareFiles[0].FullName);
+					shareFiles.RemoveAt(0);
 				}
 			}
 			if (type == ScreenshotType.Daily)
 			{
-				DirectoryInfo directoryInfo2 = new DirectoryInfo(ScreenshotUtils.ScreenshotDirectory(ScreenshotType.Daily, sharable));
-				List<FileInfo> list2 = new List<FileInfo>(directoryInfo2.GetFiles("*.png"));
-				while (list2.Count > 5)
+				DirectoryInfo dailyDirectory = new DirectoryInfo(ScreenshotUtils.ScreenshotDirectory(ScreenshotType.Daily, sharable));
+				List<FileInfo> dailyFiles = new List<FileInfo>(dailyDirectory.GetFiles("*.png"));
+				while (dailyFiles.Count > ScreenshotUtils.DAILY_SCREENSHOT_CACHE_MAX)
 				{
-					list2 = list2.OrderBy((FileInfo p) => p.CreationTime).ToList<FileInfo>();
-					File.Delete(list2[0].FullName);
-					list2.RemoveAt(0);
+					dailyFiles = dailyFiles.OrderBy((FileInfo p) => p.CreationTime).ToList<FileInfo>();
+					File.Delete(dailyFiles[0].FullName);
+					dailyFiles.RemoveAt(0);
 				}
 			}
 		}
 		// The returned sprite is decoded from the bytes just captured rather than read back from
 		// disk.
-		Texture2D texture2D = new Texture2D(2, 2);
-		texture2D.LoadImage(bytes);
-		Sprite result = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f));
-		return result;
+		Texture2D texture = new Texture2D(2, 2);
+		texture.LoadImage(bytes);
+		return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 	}
 
 	public static void DeleteScreenshot(string levelID)
@@ -210,15 +208,15 @@ public static class Screenshot
 	/// </summary>
 	public static void DeleteScreenshot(string levelID, ScreenshotType type)
 	{
-		string pathPng = ScreenshotUtils.GetPathPng(levelID, type, 0);
-		if (File.Exists(pathPng))
+		string plainPath = ScreenshotUtils.GetPathPng(levelID, type, 0);
+		if (File.Exists(plainPath))
 		{
-			File.Delete(pathPng);
+			File.Delete(plainPath);
 		}
-		string pathPng2 = ScreenshotUtils.GetPathPng(levelID, type, 2);
-		if (File.Exists(pathPng2))
+		string photoSharePath = ScreenshotUtils.GetPathPng(levelID, type, 2);
+		if (File.Exists(photoSharePath))
 		{
-			File.Delete(pathPng2);
+			File.Delete(photoSharePath);
 		}
 	}
 }

@@ -28,18 +28,18 @@ public class ScreenshotDirector : MonoBehaviour
 			return;
 		}
 		this._initialised = true;
-		GameObject gameObject = new GameObject();
-		gameObject.transform.SetParent(base.transform, false);
-		this._puzzleView = gameObject.AddComponent<PuzzleView>();
+		GameObject viewObject = new GameObject();
+		viewObject.transform.SetParent(base.transform, false);
+		this._puzzleView = viewObject.AddComponent<PuzzleView>();
 		this._puzzleView.Init(true);
-		this._paletteController = gameObject.AddComponent<PaletteController>();
+		this._paletteController = viewObject.AddComponent<PaletteController>();
 		this._paletteController.Init(true);
 		// Retain is paired with the Release in OnDestroy.
 		this._paletteController.Retain();
-		GameObject gameObject2 = new GameObject("Camera");
-		gameObject2.transform.SetParent(this._puzzleView.transform, false);
-		gameObject2.transform.localPosition = new Vector3(0f, 0f, -100f);
-		Camera camera = gameObject2.AddComponent<Camera>();
+		GameObject cameraObject = new GameObject("Camera");
+		cameraObject.transform.SetParent(this._puzzleView.transform, false);
+		cameraObject.transform.localPosition = new Vector3(0f, 0f, -100f);
+		Camera camera = cameraObject.AddComponent<Camera>();
 		// The camera is disabled so it draws only when Render is called explicitly.
 		camera.enabled = false;
 		camera.fieldOfView = 62.6f;
@@ -115,7 +115,7 @@ public class ScreenshotDirector : MonoBehaviour
 			this._puzzleView.ShowTiles();
 		}
 		this.Initialise();
-		string text = levelInfo.Palette;
+		string palette = levelInfo.Palette;
 		if (levelInfo.Type == LevelType.Story)
 		{
 			// For story levels, dropping the last GUID character gives a candidate palette name,
@@ -123,7 +123,7 @@ public class ScreenshotDirector : MonoBehaviour
 			string paletteName = levelInfo.GUID.Substring(0, levelInfo.GUID.Length - 1);
 			if (ResourceUtils.GetPaletteForName(paletteName, false, false) != null)
 			{
-				text = paletteName;
+				palette = paletteName;
 			}
 		}
 		if (sharing > 0)
@@ -134,7 +134,7 @@ public class ScreenshotDirector : MonoBehaviour
 		{
 			this._paletteController.SetUnlit();
 		}
-		this._paletteController.SetPalette(ResourceUtils.GetPaletteForName(text, false, true));
+		this._paletteController.SetPalette(ResourceUtils.GetPaletteForName(palette, false, true));
 		this._puzzle.SetLevelInfo(levelInfo);
 		this._puzzleView.RefreshPaletteSettings();
 		this._puzzleView.UpdateFullColorList();
