@@ -34,28 +34,27 @@ public class RankWinSticker : MonoBehaviour
 		_stateAnimationDone = false;
 		_statePopupDone = false;
 		_marker = marker;
-		GameObject gameObject2 = GameObject.FindGameObjectWithTag("AllRendering");
-		if (gameObject2 != null)
+		GameObject allRenderingObject = GameObject.FindGameObjectWithTag("AllRendering");
+		if (allRenderingObject != null)
 		{
-			allRendering = gameObject2.GetComponent<AllRendering>();
+			allRendering = allRenderingObject.GetComponent<AllRendering>();
 		}
 
-		Vector3 vector = fromTransform.TransformVector(new Vector3(1f, 0f, 0f));
-		float num = vector.magnitude;
+		float scale = fromTransform.TransformVector(new Vector3(1f, 0f, 0f)).magnitude;
 		// The sticker takes the source's world x scale, applied to all three axes.
-		num = fromTransform.lossyScale.x;
+		scale = fromTransform.lossyScale.x;
 		base.transform.position = fromTransform.position;
 		base.transform.rotation = Quaternion.AngleAxis(0f, Vector3.back);
-		base.transform.localScale = new Vector3(num, num, num);
+		base.transform.localScale = new Vector3(scale, scale, scale);
 		// The sticker must outlive the screen change so it can fly onto the rank screen.
 		UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
 		SetMaterials(rank, page);
-		SObject sObject = new SObject();
-		sObject.Add("RankEntry", rank);
-		sObject.Add("RankSticker", this);
+		SObject popupData = new SObject();
+		popupData.Add("RankEntry", rank);
+		popupData.Add("RankSticker", this);
 		// Closing the popup supplies one of the two landing conditions.
-		sObject.AddAction("Callback", OnPopupClose);
-		OverlayInfo overlay = new OverlayInfo("KamiPopupRankGet", sObject);
+		popupData.AddAction("Callback", OnPopupClose);
+		OverlayInfo overlay = new OverlayInfo("KamiPopupRankGet", popupData);
 		PopupSettings settings = new PopupSettings(PopupAnim.VerticalMoveFade);
 		SingletonPrefab<OverlayManager>.Instance.ShowMaxPriorityPopup(overlay, settings);
 		StartCoroutine(DoAnimateFrom(page));
@@ -99,10 +98,10 @@ public class RankWinSticker : MonoBehaviour
 			base.transform.DOMove(Vector3.zero, 1.4f).SetEase(Ease.InOutSine);
 			base.transform.DOScale(Vector3.one, 1.5f).SetEase(Ease.InOutSine);
 			yield return new WaitForSeconds(0.45f);
-			SObject sObject = new SObject();
-			sObject.Add("StartPage", startPage);
-			sObject.Add("NewRankPage", startPage);
-			AbstractSingleton<MenuManager>.Instance.RequestScreen(typeof(RankScreen), TransitionType.SlideFromTop, sObject, null, OnScreenLoaded, 2f);
+			SObject screenData = new SObject();
+			screenData.Add("StartPage", startPage);
+			screenData.Add("NewRankPage", startPage);
+			AbstractSingleton<MenuManager>.Instance.RequestScreen(typeof(RankScreen), TransitionType.SlideFromTop, screenData, null, OnScreenLoaded, 2f);
 			// This is a fallback landing check after 15 s. It still lands only if both flags are
 			// set.
 			yield return new WaitForSeconds(15f);
@@ -112,14 +111,14 @@ public class RankWinSticker : MonoBehaviour
 
 	private void OnScreenLoaded(AbstractScreen screen)
 	{
-		RankScreen component = screen.GetComponent<RankScreen>();
-		if (!(component == null))
+		RankScreen rankScreen = screen.GetComponent<RankScreen>();
+		if (!(rankScreen == null))
 		{
-			RankDisplayButton rankButtonFor = component.GetRankButtonFor(_rank);
-			if (rankButtonFor != null)
+			RankDisplayButton rankButton = rankScreen.GetRankButtonFor(_rank);
+			if (rankButton != null)
 			{
-				rankButtonFor.SetHasRank(false);
-				component.SetSelectedRank(rankButtonFor);
+				rankButton.SetHasRank(false);
+				rankScreen.SetSelectedRank(rankButton);
 			}
 		}
 	}
@@ -135,9 +134,9 @@ public class RankWinSticker : MonoBehaviour
 		{
 			// The animation counts as done once a RankScreen exists and no transition is running.
 			// After that it is not rechecked.
-			bool flag = UnityEngine.Object.FindObjectOfType<RankScreen>() != null;
-			bool flag2 = AbstractSingleton<MenuManager>.Instance.Transitioning();
-			_stateAnimationDone = flag && !flag2;
+			bool rankScreenExists = UnityEngine.Object.FindObjectOfType<RankScreen>() != null;
+			bool transitioning = AbstractSingleton<MenuManager>.Instance.Transitioning();
+			_stateAnimationDone = rankScreenExists && !transitioning;
 		}
 		CheckLandNow();
 	}
@@ -155,20 +154,20 @@ public class RankWinSticker : MonoBehaviour
 				SingletonPrefab<OverlayManager>.Instance.DismissCurrentOverlay(true, "KamiPopupRankGet");
 				return;
 			}
-			RankDisplayButton rankButtonFor = rankScreen.GetRankButtonFor(_rank);
-			if (rankButtonFor == null)
+			RankDisplayButton rankButton = rankScreen.GetRankButtonFor(_rank);
+			if (rankButton == null)
 			{
 				SingletonPrefab<OverlayManager>.Instance.DismissCurrentOverlay(true, "KamiPopupRankGet");
 				return;
 			}
-			rankButtonFor.SetHasRank(false);
+			rankButton.SetHasRank(false);
 			rankScreen.FadeInDelayHighlight();
-			rankScreen.SetSelectedRank(rankButtonFor);
+			rankScreen.SetSelectedRank(rankButton);
 			if (AbstractSingleton<SaveLoadManager>.Instance.GetRankType(_rank) == RankPage.StoryFinish)
 			{
 				rankScreen.ShowUnlocks();
 			}
-			AnimateTo(rankButtonFor);
+			AnimateTo(rankButton);
 		}
 	}
 
