@@ -59,36 +59,36 @@ public class PuzzleTilesView : MonoBehaviour
 		this.Tiles = new List<TileView>();
 		this._tileLookup = new Dictionary<TileLocation, TileView>(new TileLocationComparer());
 		this._isTemp = isTemp;
-		GameObject gameObject = new GameObject("Pool");
-		this._poolTransform = gameObject.transform;
+		GameObject poolObject = new GameObject("Pool");
+		this._poolTransform = poolObject.transform;
 		this._poolTransform.parent = base.transform;
-		GameObject gameObject2 = new GameObject("Tiles");
-		this._tilesTransform = gameObject2.transform;
+		GameObject tilesObject = new GameObject("Tiles");
+		this._tilesTransform = tilesObject.transform;
 		this._tilesTransform.parent = base.transform;
 		this._tilesTransform.localPosition = Vector3.zero;
 		this._tilesTransform.localRotation = Quaternion.identity;
 		// Mesh pieces are added in the same order as GenerateTile is called, and CombineMeshes
 		// joins them in array order. So tile number n owns vertices n*3 to n*3+2 of the combined
 		// mesh.
-		CombineInstance[] array = new CombineInstance[290];
-		int num = 0;
+		CombineInstance[] combineInstances = new CombineInstance[NUM_TRIS];
+		int tileCount = 0;
 		TileLocation tileLocation;
 		tileLocation = default(TileLocation);
 		// One helper transform is moved to each tile in turn. Its matrix is copied into each
 		// CombineInstance, so a single object serves all tiles.
-		GameObject gameObject3 = new GameObject("TransformMeasure");
-		Transform transform = gameObject3.transform;
-		transform.SetParent(this._tilesTransform);
+		GameObject measureObject = new GameObject("TransformMeasure");
+		Transform measureTransform = measureObject.transform;
+		measureTransform.SetParent(this._tilesTransform);
 		this._fullColorList = new Color[870];
 		// The loops try 21 * 10 * 2 = 420 candidate cells. Only the in-bounds ones are kept, and
-		// the count is capped at 290 so array and colour offsets stay in range.
+		// the count is capped at 290 so combineInstances and colour offsets stay in range.
 		for (int i = -10; i < 11; i++)
 		{
 			for (int j = -5; j < 5; j++)
 			{
 				for (int k = 0; k < 2; k++)
 				{
-					if (num < 290)
+					if (tileCount < NUM_TRIS)
 					{
 						tileLocation.X = i;
 						tileLocation.Y = j;
@@ -97,22 +97,22 @@ public class PuzzleTilesView : MonoBehaviour
 						{
 							CombineInstance combineInstance;
 							combineInstance = default(CombineInstance);
-							TriangleUtils.ModifyTransform(tileLocation, transform);
+							TriangleUtils.ModifyTransform(tileLocation, measureTransform);
 							combineInstance.mesh = TriangleUtils.GenerateTriangleMesh(tileLocation, true, null);
-							combineInstance.transform = transform.localToWorldMatrix;
-							array[num] = combineInstance;
-							// Offset num * 3 lines this tile up with its three vertices in the
+							combineInstance.transform = measureTransform.localToWorldMatrix;
+							combineInstances[tileCount] = combineInstance;
+							// Offset tileCount * 3 lines this tile up with its three vertices in the
 							// combined mesh.
-							this.GenerateTile(tileLocation, this._fullColorList, num * 3);
-							num++;
+							this.GenerateTile(tileLocation, this._fullColorList, tileCount * 3);
+							tileCount++;
 						}
 					}
 				}
 			}
 		}
-			GameObject gameObject4 = new GameObject("AllTiles");
-			gameObject4.layer = LayerMask.NameToLayer((!this._isTemp) ? "PuzzleTiles" : "PhotoPuzzleTiles");
-			this._allTilesTransform = gameObject4.transform;
+			GameObject allTilesObject = new GameObject("AllTiles");
+			allTilesObject.layer = LayerMask.NameToLayer((!this._isTemp) ? "PuzzleTiles" : "PhotoPuzzleTiles");
+			this._allTilesTransform = allTilesObject.transform;
 			this._allTilesTransform.parent = base.transform;
 			this._allTilesTransform.localPosition = Vector3.zero;
 			this._allTilesTransform.localScale = Vector3.one;
@@ -120,12 +120,12 @@ public class PuzzleTilesView : MonoBehaviour
 			// over the flat mesh.
 			this._allTilesTransform.localRotation = Quaternion.Euler(0f, 0f, -90f);
 			Mesh mesh = new Mesh();
-			mesh.CombineMeshes(array);
-			this._allTilesMeshFilter = gameObject4.AddComponent<MeshFilter>();
+			mesh.CombineMeshes(combineInstances);
+			this._allTilesMeshFilter = allTilesObject.AddComponent<MeshFilter>();
 			this._allTilesMeshFilter.sharedMesh = mesh;
 			
 			
-			this._allTilesMeshRenderer = gameObject4.AddComponent<MeshRenderer>();
+			this._allTilesMeshRenderer = allTilesObject.AddComponent<MeshRenderer>();
 			this._allTilesMeshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 			this._allTilesMeshRenderer.material = Resources.Load<Material>((!this._isTemp) ? "Materials/FlatTriangle" : "Materials/unlitTri");
 			this._allTilesMeshRenderer.material.shader = this._allTilesMeshRenderer.material.shader;
@@ -207,8 +207,8 @@ public class PuzzleTilesView : MonoBehaviour
 				// made opaque, so each textured layer shows just its own colour.
 				Color[] colors = meshFilter.mesh.colors;
 				int j = 0;
-				int num = colors.Length;
-				while (j < num)
+				int vertexCount = colors.Length;
+				while (j < vertexCount)
 				{
 					colors[j].a = 0f;
 					j++;
@@ -431,13 +431,12 @@ public class PuzzleTilesView : MonoBehaviour
 	{
 		if (this._transitionViewPool.Count == 0)
 		{
-			Transform transform = new GameObject("Transition").transform;
-			transform.localPosition = Vector3.zero;
-			transform.localRotation = Quaternion.identity;
-			transform.localScale = Vector3.one;
-			transform.parent = base.transform;
-			TransitionView result = transform.gameObject.AddComponent<TransitionView>();
-			return result;
+			Transform transitionTransform = new GameObject("Transition").transform;
+			transitionTransform.localPosition = Vector3.zero;
+			transitionTransform.localRotation = Quaternion.identity;
+			transitionTransform.localScale = Vector3.one;
+			transitionTransform.parent = base.transform;
+			return transitionTransform.gameObject.AddComponent<TransitionView>();
 		}
 		// Pooled views are taken from the front of the list and reactivated under this object.
 		TransitionView transitionView = this._transitionViewPool[0];
@@ -486,11 +485,11 @@ public class PuzzleTilesView : MonoBehaviour
 		}
 	}
 	
-	private System.Collections.IEnumerator _showShadowAt(TileLocation location, Stack<Transform> _pool, string prefab){
+	private System.Collections.IEnumerator _showShadowAt(TileLocation location, Stack<Transform> pool, string prefab){
 		Transform found = null;
 		
-		if (_pool != null && _pool.Count > 0) {
-			found = _pool.Pop();
+		if (pool != null && pool.Count > 0) {
+			found = pool.Pop();
 			found.gameObject.SetActive(true);
 		} 
 		
@@ -516,7 +515,7 @@ public class PuzzleTilesView : MonoBehaviour
 			// The shadow goes back to its pool only after the fade has had time to finish.
 			yield return new WaitForSeconds(fadeTime);
 			found.gameObject.SetActive(false);
-			_pool.Push(found);
+			pool.Push(found);
 		}
 	}
 	
