@@ -401,12 +401,12 @@ public class CodeManager : MonoBehaviour
 		string[] codeParts = code.Split('?');
 		if(codeParts != null && codeParts.Length == 2)
 		{
-			string auth = codeParts[1];
-			ShareLinkManager slm = GameObject.FindObjectOfType<ShareLinkManager>();
+			string shareCode = codeParts[1];
+			ShareLinkManager shareLinkManager = GameObject.FindObjectOfType<ShareLinkManager>();
 
-			if(slm != null) 
+			if(shareLinkManager != null) 
 			{
-				slm.GotoShare(auth, ShareLinkManager.LinkType.Puzzle_Other);
+				shareLinkManager.GotoShare(shareCode, ShareLinkManager.LinkType.Puzzle_Other);
 			}
 		}
 	}
@@ -420,9 +420,9 @@ public class CodeManager : MonoBehaviour
 		string[] codeParts = code.Split('?');
 		if(codeParts != null && codeParts.Length == 2)
 		{
-			SObject o = new SObject();
-			o.AddString("storyCode", codeParts[1]);
-			AbstractSingleton<MenuManager>.Instance.RequestScreen(typeof(LandeTor.StoryScreen), TransitionType.SlideFromBottom, o);
+			SObject screenData = new SObject();
+			screenData.AddString("storyCode", codeParts[1]);
+			AbstractSingleton<MenuManager>.Instance.RequestScreen(typeof(LandeTor.StoryScreen), TransitionType.SlideFromBottom, screenData);
 		}
 	}
 
@@ -451,8 +451,8 @@ public class CodeManager : MonoBehaviour
 				}
 				else
 				{
-					ParseObject competititon = t.Result;
-					bool active = competititon.Get<bool>("Active");
+					ParseObject competition = t.Result;
+					bool active = competition.Get<bool>("Active");
 					
 					//Total lame. We basically replicate the values up to PlayerPrefs.
 					//But I think we are better keeping this objet seperated from playerprefs
@@ -468,9 +468,9 @@ public class CodeManager : MonoBehaviour
 						_competitionName = competitionName;
 						_shouldSaveCompetitionName = true;
 
-						_competitionHomeName = competititon.Get<string>("HomeName");
-						_competitionTitleName = competititon.Get<string>("TitleName");
-						_competitionSubtitle = competititon.Get<string>("Subtitle");
+						_competitionHomeName = competition.Get<string>("HomeName");
+						_competitionTitleName = competition.Get<string>("TitleName");
+						_competitionSubtitle = competition.Get<string>("Subtitle");
 						_shouldSaveCompetitionName = true;
 					}
 				}

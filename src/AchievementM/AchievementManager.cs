@@ -117,16 +117,16 @@ namespace AchievementM {
         /// the others.
         /// </summary>
         private void HandleAchievementListSuccess(BaseAuthService service) {
-            List<ManagerAchievement> achievements = null;
-            IAchievement[] array = service.AchievementsCurrent();
+            List<ManagerAchievement> updatedAchievements = null;
+            IAchievement[] platformAchievements = service.AchievementsCurrent();
 
             // A null list means no merge and no sync.
-            if (array == null) {
+            if (platformAchievements == null) {
                 return;
             }
 
-            foreach (var a in array) {
-                var localID = service.AchievementLocalIDFromPlatform(a.id);
+            foreach (var platformAchievement in platformAchievements) {
+                var localID = service.AchievementLocalIDFromPlatform(platformAchievement.id);
                 var managerAchievement = FindManagerAchievement(localID);
 
                 if (managerAchievement == null) {
@@ -137,33 +137,33 @@ namespace AchievementM {
                 }
 
                 if (!managerAchievement.completed) {
-                    if (a.completed) {
+                    if (platformAchievement.completed) {
                         managerAchievement.completed = true;
                         managerAchievement.percentCompleted = 100;
 
                         // This list only collects changed entries for the log line.
-                        if (achievements == null) {
-                            achievements = new List<ManagerAchievement>();
+                        if (updatedAchievements == null) {
+                            updatedAchievements = new List<ManagerAchievement>();
                         }
 
-                        achievements.Add(managerAchievement);
+                        updatedAchievements.Add(managerAchievement);
                     }
                     else {
-                        if (a.percentCompleted > managerAchievement.percentCompleted) {
-                            managerAchievement.percentCompleted = a.percentCompleted;
+                        if (platformAchievement.percentCompleted > managerAchievement.percentCompleted) {
+                            managerAchievement.percentCompleted = platformAchievement.percentCompleted;
 
-                            if (achievements == null) {
-                                achievements = new List<ManagerAchievement>();
+                            if (updatedAchievements == null) {
+                                updatedAchievements = new List<ManagerAchievement>();
                             }
 
-                            achievements.Add(managerAchievement);
+                            updatedAchievements.Add(managerAchievement);
                         }
                     }
                 }
             }
 
-            if (achievements != null) {
-                Debug.Log("Updated " + achievements.Count + " Achievements from " + service);
+            if (updatedAchievements != null) {
+                Debug.Log("Updated " + updatedAchievements.Count + " Achievements from " + service);
             }
            
             SyncAllAchievementServices();
@@ -190,10 +190,10 @@ namespace AchievementM {
             }
 
             // Services receive a copy of the list. The entries themselves are shared, not copied.
-            var array = _achievements.ToArray();
+            var achievementsCopy = _achievements.ToArray();
 
             for (int i = 0; i < _services.Length; i++) {
-                _services[i].AchievementsSyncWithManager(array, false);
+                _services[i].AchievementsSyncWithManager(achievementsCopy, false);
             }
         }
     }

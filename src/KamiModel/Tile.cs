@@ -374,7 +374,7 @@ namespace KamiModel
                     side = GetNextSideACW(side);
                 }
 
-                int i2 = 0;
+                int acceptedCount = 0;
                 float wiggleDur = 0f;
                 i = -1;
                 while(++i < iMax)
@@ -384,11 +384,11 @@ namespace KamiModel
                     {
                         if(wave.CanMoveTo(tile.TileLocation))
                         {
-                            i2++;
+                            acceptedCount++;
                             wave.RegisterMoveTo(tile.TileLocation);
                             // Every accepted target but the last adds a random extra delay. A
                             // single target starts with no delay.
-                            if(i2 != amountWiggle)
+                            if(acceptedCount != amountWiggle)
                             {
                                 wiggleDur += wave.GetNextDuration() * UnityEngine.Random.value * 0.5f;
                             }

@@ -11,11 +11,11 @@ namespace PlatformLayout
 		{
 			if (this._platform == Platform.iPhoneX && LayoutHelper.IsIphoneX())
 			{
-				RectTransform component = base.GetComponent<RectTransform>();
+				RectTransform rectTransform = base.GetComponent<RectTransform>();
 				// Without a RectTransform the component does nothing; width is always kept.
-				if (component != null)
+				if (rectTransform != null)
 				{
-					component.sizeDelta = new Vector2(component.sizeDelta.x, this._height);
+					rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, this._height);
 				}
 			}
 		}

@@ -20,14 +20,14 @@ namespace PlatformLayout
 			// in place.
 			if (this._platform == Platform.iPhoneX && LayoutHelper.IsIphoneX())
 			{
-				HorizontalLayoutGroup component = base.GetComponent<HorizontalLayoutGroup>();
+				HorizontalLayoutGroup layoutGroup = base.GetComponent<HorizontalLayoutGroup>();
 				// All four sides are overwritten together, so unset fields become zero padding.
-				if (component != null)
+				if (layoutGroup != null)
 				{
-					component.padding.top = this._top;
-					component.padding.bottom = this._bottom;
-					component.padding.left = this._left;
-					component.padding.right = this._right;
+					layoutGroup.padding.top = this._top;
+					layoutGroup.padding.bottom = this._bottom;
+					layoutGroup.padding.left = this._left;
+					layoutGroup.padding.right = this._right;
 				}
 			}
 		}
