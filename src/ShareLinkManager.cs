@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using Parse;
 
@@ -472,7 +473,7 @@ public class ShareLinkManager : MonoBehaviour
                     _continueShareiMessageURL(imageFile.Url.ToString(), universalObject, linkProperties);
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     void _continueShareiMessageGenerate(BranchUniversalObject universalObject, BranchLinkProperties linkProperties)
@@ -505,7 +506,7 @@ public class ShareLinkManager : MonoBehaviour
                 {
                     _continueShareiMessageURL(pf.Url.ToString(), universalObject, linkProperties);
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         });
     }
 

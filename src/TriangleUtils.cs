@@ -188,9 +188,9 @@ public static class TriangleUtils
                 case 0:
                     return new Vector2(hexStartPosition.X, hexStartPosition.Y+1);
                 case 1:
-                    return new Vector2(hexStartPosition.X, hexStartPosition.Y);
-                default:
                     return new Vector2(hexStartPosition.X+1, hexStartPosition.Y);
+                default:
+                    return new Vector2(hexStartPosition.X, hexStartPosition.Y);
             }
         }
         switch (hexOffset)

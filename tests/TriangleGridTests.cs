@@ -26,6 +26,40 @@ public class TriangleGridTests
         Assert.Equal(TriangleUtils.GridToLocal(new Vector2(2, 3)), lower);
     }
 
+    // The finish zooms to a hex's centre: that is the corner shared by the six tiles that
+    // PositionIsInHex places in the hex, for either side of start tile and each offset.
+    [Fact]
+    public void AHexCentreIsACornerOfEachTileInTheHex()
+    {
+        foreach (TileLocation start in new[] { new TileLocation(5, 5, 0), new TileLocation(5, 5, 1) })
+        {
+            for (int offset = 0; offset < 3; offset++)
+            {
+                Vector3 centre = TriangleUtils.GridToLocal(TriangleUtils.GetHexCenter(start, offset));
+                int members = 0;
+                for (int x = 3; x < 8; x++)
+                {
+                    for (int y = 3; y < 8; y++)
+                    {
+                        for (int side = 0; side < 2; side++)
+                        {
+                            TileLocation tile = new TileLocation(x, y, side);
+                            if (TriangleUtils.PositionIsInHex(tile, start, offset) < 0)
+                            {
+                                continue;
+                            }
+                            members++;
+                            Vector3 anchor = TriangleUtils.GetLocalPosition(tile);
+                            Assert.Contains(TriangleUtils.GenerateTriangleMesh(tile, false).vertices,
+                                v => Vector3.Distance(anchor + v * TriangleUtils.GRID_SIZE, centre) < 0.01f);
+                        }
+                    }
+                }
+                Assert.Equal(6, members);
+            }
+        }
+    }
+
     [Fact]
     public void TileLocationsAreKeyedByAllThreeFields()
     {

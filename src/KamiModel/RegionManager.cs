@@ -38,9 +38,10 @@ namespace KamiModel
 
             if(_regions != null)
             {
-                // Iterates over a copy so the loop is not disturbed if removal handlers or region
-                // teardown change _regions.
+                // Iterates over a copy, and the list is dropped first, so region teardown finds no
+                // listed region to invalidate and each removal is announced once.
                 List<Region> copy = new List<Region>(_regions);
+                _regions = null;
                 for(int i = 0, iMax = copy.Count; i < iMax; i++) 
                 {
                     Region region = copy[i];
@@ -53,7 +54,6 @@ namespace KamiModel
                         region.OnDestroy();
                     }
                 }
-                _regions = null;
             }
         }
 

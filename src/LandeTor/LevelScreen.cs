@@ -502,12 +502,12 @@ namespace LandeTor
 			{
 				_levelInfo = LevelInfo.EmptyWorkshop();
 			}
-			_wasBlankLevel = level.BlankLevel;
+			_wasBlankLevel = _levelInfo.BlankLevel;
 			
-			_director.SetLevelInfo(level);
+			_director.SetLevelInfo(_levelInfo);
 			
 			// A blank level opened for options goes straight to painting.
-			if (playMode == LevelPlayMode.EditOptions && level.BlankLevel)
+			if (playMode == LevelPlayMode.EditOptions && _levelInfo.BlankLevel)
 				playMode = LevelPlayMode.EditPainting;
 			
 			SetMode(playMode, true);
@@ -939,10 +939,11 @@ namespace LandeTor
 						return;
 					}
 					// On iPhone X, Done in Proof is routed through Mode, which takes the Home path
-					// there.
+					// there, and ends no edit.
 					if (LayoutHelper.IsIphoneX() && _playMode == LevelPlayMode.Proof)
 					{
 						ButtonPressed(LevelButton.Mode);
+						break;
 					}
 					StartCoroutine(DoneEditingSequence());
 					break;
